@@ -1,0 +1,7 @@
+using UnityEngine;
+
+
+public class SceneObject : MonoBehaviour
+{
+    public GameObject sceneObject;
+}

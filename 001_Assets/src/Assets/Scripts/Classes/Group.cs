@@ -1,0 +1,5 @@
+public class Group
+{
+    public string name;
+    public string leadersName;
+}

@@ -1,0 +1,6 @@
+using System;
+
+public class RecipeChooseArgs : EventArgs
+{
+    public Recipe recipe { get; set; }
+}

@@ -1,0 +1,8 @@
+using System;
+
+public class ErrorManager : Singleton<ErrorManager>
+{
+    public void ReportExceptionError(Exception exception)
+    {
+    }
+}

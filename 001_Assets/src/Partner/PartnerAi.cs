@@ -1,0 +1,7 @@
+public class PartnerAi : PartnerAI.IPartnerAi
+{
+    public override void SetStartedPartnerAi()
+    {
+        ChangeAiState(new PartnerAI.CreatedAIState());
+    }
+}

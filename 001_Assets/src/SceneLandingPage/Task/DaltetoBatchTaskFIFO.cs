@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using UniRx.Async;
+
+public class DaltetoBatchTaskFIFO : DaltetoBatchTask
+{
+    public DaltetoBatchTaskFIFO(List<DaltetoTask> orderedFifoTasks) : base(orderedFifoTasks) { }
+    
+    protected override async UniTask ExecuteTasks(LoadingProgress progress)
+    {
+        foreach (var task in _tasks)
+        {
+            await Execute(task, progress);
+        }
+    }
+}

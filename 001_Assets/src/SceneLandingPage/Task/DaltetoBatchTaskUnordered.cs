@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+using UniRx.Async;
+
+public class DaltetoBatchTaskUnordered : DaltetoBatchTask
+{
+    public DaltetoBatchTaskUnordered(List<DaltetoTask> unorderedTasks) : base(unorderedTasks) { }
+
+    protected override async UniTask ExecuteTasks(LoadingProgress progress)
+    {
+        await UniTask.WhenAll(_tasks.Select(task => Execute(task, progress)));
+    }
+}

@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public class BackpackItemAttr: IAttribute {
+    
+    public List<BackpackItem> backpackItems = new List<BackpackItem>();
+}

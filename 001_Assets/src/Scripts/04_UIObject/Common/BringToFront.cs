@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class BringToFront : MonoBehaviour
+{
+    private void OnEnable()
+    {
+        transform.SetAsLastSibling();
+    }
+}

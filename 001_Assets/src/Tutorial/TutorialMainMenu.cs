@@ -1,0 +1,14 @@
+using Valderix;
+
+public class TutorialMainMenu : Tutorial
+{
+    #region Analytics
+
+    public void LogTutorialMainMenuFinished()
+    {
+        Singleton<AnalyticsManager>.Instance.Log(AnalyticsEvents.TutorialEvents.TutorialCompleteMainMenu());
+        Singleton<AnalyticsManager>.Instance.Log(AnalyticsEvents.TutorialEvents.TutorialCompleteMainMenuExp());
+    }
+
+    #endregion
+}
