@@ -263,7 +263,7 @@ public class Partner {
     public Type PartnerType {
         get {
             foreach (Type type in Enum.GetValues(typeof(Type))) {
-                if (type.GetDataList(EnumDataName) == Name)
+                if (type.GetEnumDataList(EnumDataName) == Name)
                     return type;
             }
             return Type.Unknown;
@@ -703,7 +703,7 @@ public class AnswerHistory {
                      answer = new[] {
                          isTimeout ? Timeout : NoAnswers
                      },
-                     isAnswerOpen = pair.qType == (int)AppConstants.QuestionType.EssayAnswerQuestion,
+                     isAnswerOpen = pair.qType == (int)Question.QuestionType.Essay,
                      isAnswered = false
                  } : history) {
             jsonSb.Append("{");
@@ -761,9 +761,9 @@ public class AnswerHistory {
 
     private static string GetQTable(ReadingHistory history) {
         switch (history.qType) {
-            case (int)AppConstants.QuestionType.ChoiceQuestion:
+            case (int)Question.QuestionType.DynaChoice:
                 return QTableChoice;
-            case (int)AppConstants.QuestionType.EssayAnswerQuestion:
+            case (int)Question.QuestionType.Essay:
                 return QTableEssay;
             default:
                 return QTableChoice;

@@ -4,83 +4,83 @@ using I2.Loc;
 
 public static class TasksMap
 {
-    public static DaltetoTask RefreshTerrain()
+    public static PagamoTask RefreshTerrain()
     {
-        return new DaltetoTask(executeTask: Terrain.Refresh,
-                              taskDescription: ScriptLocalization.Get("DaltetoTask/Map/RefreshTerrain"));
+        return new PagamoTask(executeTask: Terrain.Refresh,
+                              taskDescription: ScriptLocalization.Get("PagamoTask/Map/RefreshTerrain"));
     }
 
-    public static DaltetoTask RefreshMapSetting()
+    public static PagamoTask RefreshMapSetting()
     {
-        return new DaltetoTask(executeTask: MapUtils.RefreshMapSetting,
-                              taskDescription: ScriptLocalization.Get("DaltetoTask/Map/RefreshMapSetting"));
+        return new PagamoTask(executeTask: MapUtils.RefreshMapSetting,
+                              taskDescription: ScriptLocalization.Get("PagamoTask/Map/RefreshMapSetting"));
     }
 
-    public static DaltetoTask RefreshMonster()
+    public static PagamoTask RefreshMonster()
     {
-        return new DaltetoTask(executeTask: () => Singleton<PropsManager>.Instance.RefreshMonsters(),
-                              taskDescription: ScriptLocalization.Get("DaltetoTask/Map/RefreshMonster") );
+        return new PagamoTask(executeTask: () => Singleton<PropsManager>.Instance.RefreshMonsters(),
+                              taskDescription: ScriptLocalization.Get("PagamoTask/Map/RefreshMonster") );
     }
 
-    public static DaltetoTask RefreshMessage()
+    public static PagamoTask RefreshMessage()
     {
-        return new DaltetoTask(executeTask: () => Singleton<MessageCenter>.Instance.ForceRefreshAllMessages(),
-                              ScriptLocalization.Get("DaltetoTask/Schedule/ForceRefresh"));
+        return new PagamoTask(executeTask: () => Singleton<MessageCenter>.Instance.ForceRefreshAllMessages(),
+                              ScriptLocalization.Get("PagamoTask/Schedule/ForceRefresh"));
     }
 
-    public static DaltetoTask RefreshContents()
+    public static PagamoTask RefreshContents()
     {
         var contentChooser = new ContentChooseController();
-        return new DaltetoTask(executeTask: () => contentChooser.NewContentChoose(),
-                              taskDescription: ScriptLocalization.Get("DaltetoTask/Schedule/Contents"));
+        return new PagamoTask(executeTask: () => contentChooser.NewContentChoose(),
+                              taskDescription: ScriptLocalization.Get("PagamoTask/Schedule/Contents"));
     }
 
-    public static DaltetoTask RefreshShopItems()
+    public static PagamoTask RefreshShopItems()
     {
-        return new DaltetoTask(executeTask: () => Singleton<PropsManager>.Instance.RefreshShopItems(),
-                              taskDescription: ScriptLocalization.Get("DaltetoTask/Map/RefreshShopItem"));
+        return new PagamoTask(executeTask: () => Singleton<PropsManager>.Instance.RefreshShopItems(),
+                              taskDescription: ScriptLocalization.Get("PagamoTask/Map/RefreshShopItem"));
     }
 
-    public static DaltetoTask RefreshMission()
+    public static PagamoTask RefreshMission()
     {
-        return new DaltetoTask(executeTask: () => Singleton<MissionCenter>.Instance.RefreshMissionList(),
-                              taskDescription: ScriptLocalization.Get("DaltetoTask/Map/RefreshMission"));
+        return new PagamoTask(executeTask: () => Singleton<MissionCenter>.Instance.RefreshMissionList(),
+                              taskDescription: ScriptLocalization.Get("PagamoTask/Map/RefreshMission"));
     }
 
-    public static DaltetoTask RefreshMap()
+    public static PagamoTask RefreshMap()
     {
-        return new DaltetoTask(executeTask: () => Singleton<MapManager>.Instance.ForceRefreshMap(),
-                              taskDescription: ScriptLocalization.Get("DaltetoTask/Schedule/ForceRefresh"));
+        return new PagamoTask(executeTask: () => Singleton<MapManager>.Instance.ForceRefreshMap(),
+                              taskDescription: ScriptLocalization.Get("PagamoTask/Schedule/ForceRefresh"));
     }
 
-    public static DaltetoTask RefreshPartners()
+    public static PagamoTask RefreshPartners()
     {
-        return new DaltetoTask(executeTask: () => Singleton<PartnerManager>.Instance.CheckGetPartners(),
-                              taskDescription: ScriptLocalization.Get("DaltetoTask/Schedule/ForceRefresh"));
+        return new PagamoTask(executeTask: () => Singleton<PartnerManager>.Instance.CheckGetPartners(),
+                              taskDescription: ScriptLocalization.Get("PagamoTask/Schedule/ForceRefresh"));
     }
 
-    public static DaltetoTask InitMap()
+    public static PagamoTask InitMap()
     {
-        return new DaltetoTask(executeTask: () => Singleton<MapManager>.Instance.InitMap(),
-                              taskDescription: ScriptLocalization.Get("DaltetoTask/Map/InitMap"));
+        return new PagamoTask(executeTask: () => Singleton<MapManager>.Instance.InitMap(),
+                              taskDescription: ScriptLocalization.Get("PagamoTask/Map/InitMap"));
     }
 
-    public static DaltetoTask RefreshCourseParameter()
+    public static PagamoTask RefreshCourseParameter()
     {
-        return new DaltetoTask(executeTask: () => Singleton<CourseManager>.Instance.RefreshCurrentCourseParameter(),
-                              taskDescription: ScriptLocalization.Get("DaltetoTask/Map/RefreshCourseParameter"));
+        return new PagamoTask(executeTask: () => Singleton<CourseManager>.Instance.RefreshCurrentCourseParameter(),
+                              taskDescription: ScriptLocalization.Get("PagamoTask/Map/RefreshCourseParameter"));
     }
     
-    public static DaltetoTask RefreshDailyRewards()
+    public static PagamoTask RefreshDailyRewards()
     {
-        return new DaltetoTask(executeTask: () => Singleton<DailyRewardsManager>.Instance.RefreshDailyRewards(),
-                              taskDescription: ScriptLocalization.Get("DaltetoTask/Map/SyncDailyRewards"));
+        return new PagamoTask(executeTask: () => Singleton<DailyRewardsManager>.Instance.RefreshDailyRewards(),
+                              taskDescription: ScriptLocalization.Get("PagamoTask/Map/SyncDailyRewards"));
     }
     
-    public static DaltetoTask RefreshFriends()
+    public static PagamoTask RefreshFriends()
     {
-        return new DaltetoTask(executeTask: () => Singleton<FriendsManager>.Instance.RefreshData(),
-                              taskDescription: ScriptLocalization.Get("DaltetoTask/Map/FriendsList"),
+        return new PagamoTask(executeTask: () => Singleton<FriendsManager>.Instance.RefreshData(),
+                              taskDescription: ScriptLocalization.Get("PagamoTask/Map/FriendsList"),
                               runTaskCondition: () => Singleton<FriendsManager>.Instance.IsEnableFriendSystem());
     }
 }

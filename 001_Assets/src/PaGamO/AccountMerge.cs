@@ -70,7 +70,7 @@ public class AccountMerge : MonoBehaviour {
         Singleton<ModalFactory>.Instance.ShowLoadingModal(ModalFactory.HasBackground.Yes, "", ModalFactory.HasProgress.No);
         await Singleton<CourseManager>.Instance.SwitchToNewestCourse();
         await Singleton<AccountProviderManager>.Instance.SignIn(provider);
-        ScenesController.ToScenes(ScenesController.HexagonMap, needToCacheCurrentMapData: false);
+        ScenesController.ToScenes(ScenesController.ScenesHexagonMap, isReloadScene: false);
     }
 
     private async void ResetPassword() {

@@ -57,10 +57,10 @@ public class GameTutorialController : MonoBehaviour {
         var petAvatarPath = "";
         var gc = Singleton<UserManager>.Instance.CurrentGc();
         if (gc.HasPartner) {
-            petAvatarPath = PathPetAvatar + gc.Partner.PartnerType.GetDataList();
+            petAvatarPath = PathPetAvatar + gc.Partner.PartnerType.GetEnumDataList();
         } else {
             var randomType = (Partner.Type)new System.Random().Next(Enum.GetValues(typeof(Partner.Type)).Length - 1);
-            petAvatarPath = PathPetAvatar + randomType.GetDataList();
+            petAvatarPath = PathPetAvatar + randomType.GetEnumDataList();
         }
         petSprite.sprite = Singleton<ResourcesManager>.Instance.GetResources(petAvatarPath) as Sprite;
     }
@@ -84,7 +84,7 @@ public class GameTutorialController : MonoBehaviour {
     }
 
     private void HandleTutorialSuccess() {
-        if (ScenesController.CurrentSceneScreen != ScenesController.MainMenu) {
+        if (ScenesController.CurrentSceneScreen != ScenesHexagonMap.ScreenMainMenu) {
             // tutorial change scene to Mainmenu
             Singleton<MapMenu>.Instance.BackCommandCurrentInvoke();
         }

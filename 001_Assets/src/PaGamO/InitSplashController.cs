@@ -21,7 +21,7 @@ public class InitSplashController : MonoBehaviour {
 
     private void Start() {
         Singleton<AnalyticsManager>.Instance.Log(
-            Valderix.AnalyticsScreens.EnterScreen(ScenesController.InitSplash)
+            Valderix.AnalyticsScreens.EnterScreen(ScenesController.ScenesInit)
         );
         Singleton<AnalyticsManager>.Instance.Log(Valderix.AnalyticsEvents.AppEvents.AppStart());
         Singleton<AudioController>.Instance.PlayInitBgMusic();
@@ -58,8 +58,8 @@ public class InitSplashController : MonoBehaviour {
     private async static void OnRegionChosen(string region) {
         await UniRx.Async.UniTask.Delay(TimeSpan.FromSeconds(0.2f));
         ScenesController.ToScenes(
-            ScenesController.SignIn,
-            needToCacheCurrentMapData: false
+            ScenesController.ScenesSignIn,
+            isReloadScene: false
         );
     }
 
@@ -150,8 +150,8 @@ public class InitSplashController : MonoBehaviour {
             modalChooseRegion.Show();
         } else {
             ScenesController.ToScenes(
-                ScenesController.SignIn,
-                needToCacheCurrentMapData: false
+                ScenesController.ScenesSignIn,
+                isReloadScene: false
                 );
         }
     }
@@ -164,8 +164,8 @@ public class InitSplashController : MonoBehaviour {
             message, null, null, TMPro.TextAlignmentOptions.TopLeft
             );
         ScenesController.ToScenes(
-            ScenesController.SignIn,
-            needToCacheCurrentMapData: false
+            ScenesController.ScenesSignIn,
+            isReloadScene: false
         );
     }
 
@@ -191,8 +191,8 @@ public class InitSplashController : MonoBehaviour {
         await UniRx.Async.UniTask.Delay(TimeSpan.FromSeconds(0.3f));
         Singleton<ModalFactory>.Instance.HideLoadingProgressModal(false);
         ScenesController.ToScenes(
-            ScenesController.HexagonMap,
-            needToCacheCurrentMapData: false
+            ScenesController.ScenesHexagonMap,
+            isReloadScene: false
         );
     }
 }

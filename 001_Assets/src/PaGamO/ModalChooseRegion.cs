@@ -12,7 +12,7 @@ public class ModalChooseRegion : ModalBounce {
     private void Start() {
         dropdownController.OnSubmitAnswerCallback += ChooseRegion;
         dropdownController.InitializeSelectedText(ScriptLocalization.Get("ChooseRegion/Region/Taiwan"));
-        dropdownController.GetComponent<UnityEngine.UI.Image>().enabled = ScenesController.CurrentScene != ScenesController.InitSplash;
+        dropdownController.GetComponent<UnityEngine.UI.Image>().enabled = ScenesController.CurrentScene != ScenesController.ScenesInit;
         InitBouncePanel();
     }
 

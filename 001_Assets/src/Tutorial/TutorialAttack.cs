@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Valderix;
+using AnalyticsEvents = Valderix.AnalyticsEvents;
 using UniRx.Async;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,5 @@
 using Valderix;
+using AnalyticsEvents = Valderix.AnalyticsEvents;
 
 public class TutorialMainMenu : Tutorial
 {

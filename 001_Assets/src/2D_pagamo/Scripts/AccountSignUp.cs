@@ -126,7 +126,7 @@ public class AccountSignUp : MonoBehaviour
 				}
 				
 				ModalFactory.Instance.HideLoadingModal();
-				ModalFactory.Instance.ShowTip(message, alignmentOptions: TextAlignmentOptions.TopLeft);
+				ModalFactory.Instance.ShowTip(message, messageAlignment: TextAlignmentOptions.TopLeft);
 			}
 		}
 		else

@@ -254,7 +254,7 @@ public class PhoneSignUp : MonoBehaviour
 		catch (Exception e)
 		{
 			AnalyticsManager.Instance.Log(SignUpEvents.SignUpFailed(e.Message));
-			ModalFactory.Instance.ShowTip(e.Message, alignmentOptions: TextAlignmentOptions.TopLeft);
+			ModalFactory.Instance.ShowTip(e.Message, messageAlignment: TextAlignmentOptions.TopLeft);
 		}
 		finally
 		{
@@ -295,7 +295,7 @@ public class PhoneSignUp : MonoBehaviour
 		}
 		catch (Exception e)
 		{
-			ModalFactory.Instance.ShowTip(ScriptLocalization.Get("SignUp/Tip/" + e.Message), alignmentOptions: TextAlignmentOptions.TopLeft);
+			ModalFactory.Instance.ShowTip(ScriptLocalization.Get("SignUp/Tip/" + e.Message), messageAlignment: TextAlignmentOptions.TopLeft);
 		}
 	}
 
@@ -310,7 +310,7 @@ public class PhoneSignUp : MonoBehaviour
 		}
 		catch (Exception e)
 		{
-			ModalFactory.Instance.ShowTip(ScriptLocalization.Get("SignUp/Tip/" + e.Message), alignmentOptions: TextAlignmentOptions.TopLeft);
+			ModalFactory.Instance.ShowTip(ScriptLocalization.Get("SignUp/Tip/" + e.Message), messageAlignment: TextAlignmentOptions.TopLeft);
 			return false;
 		}
 	}

@@ -46,7 +46,7 @@ public class SignIn : MonoBehaviour
 
 	private void Start()
 	{
-		fadeIn.StartFade();
+		fadeIn.StartFade(fadeIn.fadeSeconds, fadeIn.isFadeIn);
 		BindButtonClickEvent();
 		btnSignUp.gameObject.SetActive(PreferenceManager.Region != "HongKong");
 
@@ -190,7 +190,7 @@ public class SignIn : MonoBehaviour
 			ErrorManager.Instance.ReportExceptionError(e);
 			var errorMessage = e is NullReferenceException ? I2.Loc.ScriptLocalization.Get("Error/NullReferenceTip") : e.Message;
 
-			ModalFactory.Instance.ShowTip(errorMessage, alignmentOptions: TextAlignmentOptions.TopLeft);
+			ModalFactory.Instance.ShowTip(errorMessage, messageAlignment: TextAlignmentOptions.TopLeft);
 			ModalFactory.Instance.HideLoadingModal();
 		}
 	}

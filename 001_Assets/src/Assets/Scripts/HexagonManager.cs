@@ -80,7 +80,7 @@ public class HexagonManager : Singleton<HexagonManager> {
         return hexagon;
     }
 
-    public IEnumerable<Hexagon> FindPathToTarget(Hexagon startHexagon, Hexagon targetHexagon) {
+    public Queue<Hexagon> FindPathToTarget(Hexagon startHexagon, Hexagon targetHexagon) {
         var unexplored = new Priority_Queue.SimplePriorityQueue<Hexagon, float>();
         unexplored.Enqueue(startHexagon, 0);
 

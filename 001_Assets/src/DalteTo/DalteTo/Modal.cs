@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using DG.Tweening.CustomPlugins.Async;
 using I2.Loc;
-using TextTyper;
 using TMPro;
 using UniRx.Async;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using TextTyper;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -107,7 +106,7 @@ public class ModalFactory : Singleton<ModalFactory>
     /// <param name="negativeColor">negative按鈕顏色 沒輸入時採用默認色碼</param>
     /// <param name="positiveAutoClose">positive按鈕是否自動關閉視窗</param>
     /// <param name="negativeAutoClose">negative按鈕是否自動關閉視窗</param>
-    public void ShowConfirm(Modal.ConfirmType type, string message, UnityAction positiveAction, UnityAction negativeAction, string positiveText = null, string negativeText = null, TextAlignmentOptions alignment = TextAlignmentOptions.Center, string positiveColor = "#5ADB00", string negativeColor = "#FF4D00", bool positiveAutoClose = true, bool negativeAutoClose = true)
+    public void ShowConfirm(Modal.ConfirmType type, string message, UnityAction positiveAction, UnityAction negativeAction = null, string positiveText = null, string negativeText = null, TextAlignmentOptions alignment = TextAlignmentOptions.Center, string positiveColor = "#5ADB00", string negativeColor = "#FF4D00", bool positiveAutoClose = true, bool negativeAutoClose = true)
     {
         ShowConfirm(type, message, new ModalButtonSimpleConfig
         {

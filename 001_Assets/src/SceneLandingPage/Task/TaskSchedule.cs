@@ -3,9 +3,9 @@ using UniRx.Async;
 public static class TaskSchedule
 {
     
-    public static DaltetoTask RefreshRemoteServerConfig()
+    public static PagamoTask RefreshRemoteServerConfig()
     {
-        return new DaltetoTask(UniTask.LazyAction(() =>
+        return new PagamoTask(UniTask.LazyAction(() =>
         {
             var checkServerConfigRefresher = new ScheduledTask(
                                                                () => Singleton<RemoteServerConfig>.Instance.RefreshServerConfig(),

@@ -1,5 +1,6 @@
 using System.Text;
 using Valderix;
+using AnalyticsEvents = Valderix.AnalyticsEvents;
 using TMPro;
 using UniRx.Async;
 using UnityEngine;

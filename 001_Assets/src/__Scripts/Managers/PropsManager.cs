@@ -286,7 +286,7 @@ public class PropsManager : Singleton<PropsManager>
 
         var zid = DefaultZid;
 
-        if (monster.isRangePlaceable && monster.placeEffect.placeType == AreaType.hexagon)
+        if (monster.isRangePlaceable && monster.placeEffect.placeType == HexEffect.PlaceType.Radial)
         {
             zid = (int)HexUtils.GetRadialHexDirection(placeCoord, targetCoord);
             targetCoord = null;

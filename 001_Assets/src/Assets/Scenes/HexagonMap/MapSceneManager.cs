@@ -4,7 +4,6 @@ using Valderix.Exceptions;
 using BestHTTP.SocketIO3;
 using CardAndPages;
 using CourseModel;
-using Hexagon;
 using Reference.Map.Model;
 using I2.Loc;
 using PagamoDataModel;
@@ -287,7 +286,7 @@ public class MapSceneManager : Singleton<MapSceneManager>
         var hintMessage = isReload ? ScriptLocalization.Get("PagamoTask/Loading/ChangeCourse") : "";
         try
         {
-            await Singleton<GlobalTaskExecuter>.Instance.RunTasks(GetInitMapSceneTasks(), hasUnlockButton:true, hintMessage);
+            await Singleton<GlobalTaskExecuter>.Instance.RunTasks(GetInitMapSceneTasks(), showLoadingProgressModal: true, hintMessage);
             _mapSceneState = MapSceneState.Ready;
             Singleton<MapMenu>.Instance.UpdateAvatarIcon();
 
@@ -552,7 +551,7 @@ public class MapSceneManager : Singleton<MapSceneManager>
     {
         if (IsShowAttackAnimation())
         {
-            Singleton<CameraView>.Instance.Lock(CameraView.LockMode.Zoom);
+            Singleton<CameraView>.Instance.Lock(CameraView.CameraLockType.Zoom);
             Singleton<InputManager>.Instance.IsBypassAllEvent(true);
             Singleton<HexagonInfoPanel>.Instance.DisableInfoButtons();
 

@@ -199,7 +199,7 @@ public class QuestionMaterial
         return _answerHistory.IsAnswered(qId);
     }
 
-    public string GenerateJsonAnswer(bool isTimeout)
+    public string GenerateJsonAnswer(bool isTimeout = false)
     {
         return _answerHistory.GenerateJsonAnswer(isTimeout);
     }

@@ -45,12 +45,12 @@ public class AudioController : Singleton<AudioController> {
 
     public void InitializeAudios() {
         switch (ScenesController.CurrentScene) {
-            case Scenes.SignIn:
-            case Scenes.SignUp:
-            case Scenes.UpdateUserInfo:
+            case ScenesController.ScenesSignIn:
+            case ScenesController.ScenesSignUp:
+            case ScenesController.ScenesUpdateUserInfo:
                 _clipMainMenu = GetAudioClip(AudioPath.PathIgnore, "MainMenu");
                 break;
-            case Scenes.HexagonMap:
+            case ScenesController.ScenesHexagonMap:
                 _clipMapBg = GetAudioClip(AudioPath.PathMap, "MapBg");
                 _clipMainMenu = GetAudioClip(AudioPath.PathIgnore, "MainMenu");
                 _clipFightingBg = GetAudioClip(AudioPath.PathMap, "Fighting");
@@ -68,10 +68,10 @@ public class AudioController : Singleton<AudioController> {
                     GetAudioClip(AudioPath.PathMap, "SlashCombo3")
                 };
                 break;
-            case Scenes.CharacterSelect:
+            case ScenesController.ScenesCharacterSelect:
                 _clipCharacterBg = GetAudioClip(AudioPath.CharacterSelect, "CharacterBGM");
                 break;
-            case Scenes.NewCharacterSelect:
+            case ScenesController.ScenesNewCharacterSelect:
                 _clipCharacterBg = GetAudioClip(AudioPath.NewCharacterSelect, "CharacterBGM");
                 _clipCharacterSelect = GetAudioClip(AudioPath.NewCharacterSelect, "select");
                 _clipCharacterDecide = GetAudioClip(AudioPath.NewCharacterSelect, "ok");
@@ -81,11 +81,11 @@ public class AudioController : Singleton<AudioController> {
 
     public void CleanSceneAudio() {
         switch (ScenesController.PreviousScene) {
-            case Scenes.SignIn:
-            case Scenes.SignUp:
+            case ScenesController.ScenesSignIn:
+            case ScenesController.ScenesSignUp:
                 _clipMainMenu = null;
                 break;
-            case Scenes.HexagonMap:
+            case ScenesController.ScenesHexagonMap:
                 _clipMainMenu = null;
                 _clipMapBg = null;
                 _clipFightingBg = null;
@@ -100,10 +100,10 @@ public class AudioController : Singleton<AudioController> {
                 _clipContentDecide = null;
                 _clipContentSelect = null;
                 break;
-            case Scenes.CharacterSelect:
+            case ScenesController.ScenesCharacterSelect:
                 _clipCharacterBg = null;
                 break;
-            case Scenes.NewCharacterSelect:
+            case ScenesController.ScenesNewCharacterSelect:
                 _clipCharacterBg = null;
                 _clipCharacterSelect = null;
                 _clipCharacterDecide = null;

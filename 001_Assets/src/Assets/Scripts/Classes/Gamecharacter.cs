@@ -89,7 +89,7 @@ public class Gamecharacter
 
     public async UniTask SelectPartner(Partner.Type type)
     {
-        var request = APIPartner.SelectPartner(EnumDescExtension.GetDataList(type, 0));
+        var request = APIPartner.SelectPartner(EnumDescExtension.GetEnumDataList(type, 0));
         var result = await Singleton<RequestManager>.Instance.DoQueryAsync(request, BestHTTP.HTTPMethods.Post);
 
         var jsonData = result.GetJsonData();

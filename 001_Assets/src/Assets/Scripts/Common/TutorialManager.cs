@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Valderix;
+using AnalyticsEvents = Valderix.AnalyticsEvents;
 using UnityEngine;
 
 public class TutorialManager : Singleton<TutorialManager>

@@ -88,7 +88,7 @@ public class CourseLobby : MonoBehaviour
             catch {
                 Singleton<ModalFactory>.Instance.ShowTip(
                     ScriptLocalization.Get("Course/NoSuchCourse"), 
-                    timeAlignment: TextAlignmentOptions.TopLeft);
+                    messageAlignment: TextAlignmentOptions.TopLeft);
             }
             finally {
                 Singleton<ModalFactory>.Instance.HideLoadingModal();
@@ -107,7 +107,7 @@ public class CourseLobby : MonoBehaviour
             if (Singleton<CourseManager>.Instance.CurrentCourse == null) {
                 Singleton<ModalFactory>.Instance.ShowTip(
                     ScriptLocalization.Get("CourseLobby/JoinCourseFirst"),
-                    timeAlignment: TextAlignmentOptions.TopLeft);
+                    messageAlignment: TextAlignmentOptions.TopLeft);
                 return;
             }
 

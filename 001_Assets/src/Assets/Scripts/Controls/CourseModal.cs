@@ -112,9 +112,9 @@ public class CourseModal : MonoBehaviour
             Singleton<ModalFactory>.Instance.ShowLoadingModal();
             await Singleton<CourseManager>.Instance.SwitchCourse(_course.id);
             Singleton<ModalFactory>.Instance.ShowTip(
-                content: ScriptLocalization.Get("Course/CourseSwitched"), 
-                onClick: () => Singleton<MapSceneManager>.Instance.ReloadScene(),
-                timeAlignment: TextAlignmentOptions.TopLeft);
+                message: ScriptLocalization.Get("Course/CourseSwitched"), 
+                action: () => Singleton<MapSceneManager>.Instance.ReloadScene(),
+                messageAlignment: TextAlignmentOptions.TopLeft);
 
             MapSceneManager.IsFirstEnterCurrentMap = true;
         }
@@ -135,9 +135,9 @@ public class CourseModal : MonoBehaviour
             await Singleton<CourseManager>.Instance.EnrollCourseByCode(_course.course_code);
             var tip = ScriptLocalization.Get("Map/UserInfo/Info/Class/ClassJoined");
             Singleton<ModalFactory>.Instance.ShowTip(
-                content: tip, 
-                onClick: () => Singleton<MapSceneManager>.Instance.ReloadScene(),
-                timeAlignment: TextAlignmentOptions.TopLeft);
+                message: tip, 
+                action: () => Singleton<MapSceneManager>.Instance.ReloadScene(),
+                messageAlignment: TextAlignmentOptions.TopLeft);
         }
         catch
         {

@@ -1,9 +1,6 @@
-using DalteTo.Logging;
 using SimpleJSON;
 using System.Collections.Generic;
 using System.Linq;
-using DalteTo.GA;
-using dalteto.analytics;
 using UnityEngine;
 
 public class AttackResult

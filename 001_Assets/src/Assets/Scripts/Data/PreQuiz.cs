@@ -1,5 +1,3 @@
-using DalteTo;
-
 public class PreQuiz : Question
 {
     const string AnswerTypeNone = "none";

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Valderix;
+using AnalyticsEvents = Valderix.AnalyticsEvents;
 using Valderix.Exceptions;
 using Components.Misc;
 using Controllers.Contents;
@@ -10,7 +11,6 @@ using DG.Tweening;
 using DG.Tweening.CustomPlugins.Async;
 using I2.Loc;
 using Models.Contents;
-using Modules.Core.Presentation.Mvp;
 using TMPro;
 using UniRx.Async;
 using UnityEngine;
@@ -600,16 +600,16 @@ public class HexagonInfoPanel : Singleton<HexagonInfoPanel> {
 
   private static void ParseTryAttackResult() {
     switch (Singleton<AttackManager>.Instance.GetTryAttackResult().Result) {
-      case AttackManager.TryAttackResult.Result.Success:
+      case (int)TryAttackResult.AttackResult.Success:
         Singleton<ScenesController>.Instance.SwitchScreen("HexagonMap", "AnswerQuestion", false);
         break;
-      case AttackManager.TryAttackResult.Result.NoQuota:
+      case (int)TryAttackResult.AttackResult.FailNoQuota:
         Singleton<ModalFactory>.Instance.HideLoadingModal();
         Singleton<ModalFactory>.Instance.ShowMessage(
           ScriptLocalization.Get("Map/Tip/NoQuota"), 
           TextAlignmentOptions.Center);
         break;
-      case AttackManager.TryAttackResult.Result.NoEnoughQ:
+      case (int)TryAttackResult.AttackResult.FailNoEnoughQ:
         Singleton<ModalFactory>.Instance.HideLoadingModal();
         Singleton<ModalFactory>.Instance.ShowMessage(
           ScriptLocalization.Get("Map/Tip/NoEnoughQ"), 

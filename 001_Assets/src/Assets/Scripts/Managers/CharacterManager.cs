@@ -43,12 +43,12 @@ public class CharacterManager : Singleton<CharacterManager> {
             await Singleton<RequestManager>.Instance.DoQueryAsync(request, HTTPMethods.Post);
             SaveCurrentCharacterId(id);
             await Singleton<AccountProviderManager>.Instance.AutoSignIn();
-            ScenesController.ToScenes(Scenes.HexagonMap);
+            ScenesController.ToScenes(ScenesController.ScenesHexagonMap);
         } catch (Exception e) {
             switch (e) {
                 case ResponseHasErrorException ex when ex.ErrorCode == ErrorCodeAlreadyChosen:
                     await Singleton<AccountProviderManager>.Instance.AutoSignIn();
-                    ScenesController.ToScenes(Scenes.HexagonMap);
+                    ScenesController.ToScenes(ScenesController.ScenesHexagonMap);
                     break;
                 case ResponseHasErrorException ex:
                     throw ex;

@@ -554,7 +554,7 @@ public class QuestionManager : Singleton<QuestionManager>
     }
 
     [PublicAPI]
-    public async UniTask ShowExplanationByQId(int qId, bool isCorrect, bool isMedia)
+    public async UniTask ShowExplanationByQId(int qId, bool isCorrect, bool isMedia = false)
     {
         await GetExplanationByQId(qId);
         ShowSavedExplanation(isCorrect, isMedia);
@@ -568,7 +568,7 @@ public class QuestionManager : Singleton<QuestionManager>
     #region Render Question
 
     [PublicAPI]
-    public void RenderQuestion(Question q, bool isAttack)
+    public void RenderQuestion(Question q, bool isAttack = true)
     {
         string htmlText = "";
 

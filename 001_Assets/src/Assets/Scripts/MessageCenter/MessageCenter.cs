@@ -174,7 +174,7 @@ public class MessageCenter : Singleton<MessageCenter>
 
         int receiverId = Convert.ToInt32(receiverInfo["id"]);
         int receiverLevel = Convert.ToInt32(receiverInfo["level"]);
-        string receiverNickname = ((string)receiverInfo["nickname"].ToString()).SanitizeDirtyWordsWithLoveDalteTo();
+        string receiverNickname = ((string)receiverInfo["nickname"].ToString()).SanitizeDirtyWordsWithLovePaGamO();
         string receiverProfilePic = receiverInfo["profile_pic"] == null ? string.Empty : receiverInfo["profile_pic"].ToString();
         int receiverRemainMsgCount = Convert.ToInt32(receiverInfo["remain_msg_count"]);
         var receiver = new ReceiverInfo(receiverId, receiverLevel, receiverNickname, receiverProfilePic, receiverRemainMsgCount);

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Valderix;
+using AnalyticsEvents = Valderix.AnalyticsEvents;
 using DG.Tweening;
 using I2.Loc;
 using TMPro;

@@ -1,7 +1,7 @@
 using I2.Loc;
 using TMPro;
 using UnityEngine.Events;
-using Modal;
+using static Modal;
 
 public class ParentalGateManager : Singleton<ParentalGateManager>
 {
@@ -19,10 +19,10 @@ public class ParentalGateManager : Singleton<ParentalGateManager>
 
         UnityAction unCorrectCallback = delegate {
             Singleton<ModalFactory>.Instance.ShowTip(
-                confirmText: ScriptLocalization.Get("ParentalGate/Tip/IncorrectAnswer"), 
-                confirmAction: wrongAction, 
+                message: ScriptLocalization.Get("ParentalGate/Tip/IncorrectAnswer"), 
+                action: wrongAction, 
                 null, 
-                alignment: TextAlignmentOptions.TopLeft
+                messageAlignment: TextAlignmentOptions.TopLeft
             );
         };
 

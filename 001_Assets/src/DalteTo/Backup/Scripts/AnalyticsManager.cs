@@ -4,6 +4,11 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
 {
     public UnityAnalyticsLogger unityAnalyticsLogger;
     public AmplitudeAnalyticsLogger amplitudeAnalyticsLogger;
+    protected override void Initialize()
+    {
+        if (unityAnalyticsLogger == null) unityAnalyticsLogger = gameObject.AddComponent<UnityAnalyticsLogger>();
+        if (amplitudeAnalyticsLogger == null) amplitudeAnalyticsLogger = gameObject.AddComponent<AmplitudeAnalyticsLogger>();
+    }
     public void Log(IAnalyticsLog analyticsLog, AnalyticsLoggerConfig logConfig = null)
     {
         if (logConfig == null)

@@ -1,6 +1,7 @@
 namespace Models.Contents.Content
 {
     using Domain;
+    using CSharpFunctionalExtensions;
     using Domain.Common;
     using Modules.Core.Domain.Entities;
     using System.Collections.Generic;

@@ -1,6 +1,6 @@
 namespace Models.Contents.Content.Year
 {
-    using APIContents;
+    using static APIContents;
     using Models.Contents.OwnBookContents;
     using Modules.Core.Domain.Entities;
     using System.Collections.Generic;

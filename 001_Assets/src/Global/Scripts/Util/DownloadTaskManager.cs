@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Collections.Generic;
-using FileUtils;
 using UniRx.Async;
 using UnityEngine;
 

@@ -88,12 +88,12 @@ public class MissionNotificationPanel : MonoBehaviour
 
     private void UpdateEnterCourseButton(UnityAction onEnterCourse)
     {
-        buttonEnterCourse.AddClick(onEnterCourse, autoHide: true);
+        buttonEnterCourse.AddClick(onEnterCourse, isOverride: true);
     }
 
     private void UpdateEnterLaterButton(UnityAction onEnterLater)
     {
-        buttonEnterLater.AddClick(onEnterLater, autoHide: true);
+        buttonEnterLater.AddClick(onEnterLater, isOverride: true);
     }
 
     #endregion

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Valderix;
+using AnalyticsEvents = Valderix.AnalyticsEvents;
 using TMPro;
 using UniRx.Async;
 using UnityEngine;

@@ -1,5 +1,6 @@
 using System.Linq;
 using Valderix;
+using AnalyticsEvents = Valderix.AnalyticsEvents;
 using UnityEngine.Serialization;
 using UnityEngine;
 using UnityEngine.UI;

@@ -241,7 +241,7 @@ public class QuestionView : Singleton<QuestionView> {
 		textTimeRemain.gameObject.SetActive(false);
 
 		var attackTryResult = Singleton<AttackManager>.Instance.GetTryAttackResult();
-		var isPurposedWebview = attackTryResult == null || attackTryResult.BattleType != (int)TryAttackResult.BattleModel.Tutorial;
+		var isPurposedWebview = attackTryResult == null || attackTryResult.BattleType != (int)TryAttackResult.AttackBattleType.Tutorial;
 		_webviewBuilder =
 			new WebviewBuilder()
 				.TargetObject(questionBody)
@@ -379,7 +379,7 @@ public class QuestionView : Singleton<QuestionView> {
 		var attackTryResult = Singleton<AttackManager>.Instance.GetTryAttackResult();
 		if(attackTryResult == null) return;
 		// Receive question
-		if(attackTryResult.Result == (int)TryAttackResult.ResultValue.Ok) {
+		if(attackTryResult.Result == (int)TryAttackResult.AttackResult.Success) {
 			ShowQuestion(attackTryResult.AttackQuestions, attackTryResult.RemainSeconds, attackTryResult.IsAttackMonster);
 		}
 	}
@@ -596,7 +596,7 @@ public class QuestionView : Singleton<QuestionView> {
 
 	private void CheckAndShowTutorialStep() {
 		var attackResult = Singleton<AttackManager>.Instance.GetTryAttackResult();
-		if(attackResult == null || attackResult.BattleType != (int) TryAttackResult.BattleModel.Tutorial)
+		if(attackResult == null || attackResult.BattleType != (int) TryAttackResult.AttackBattleType.Tutorial)
 			return;
 		_isTutorial = true;
 		_remainSeconds = TutorialRemainSeconds;
@@ -609,7 +609,7 @@ public class QuestionView : Singleton<QuestionView> {
 		if(_currentQuestions[0].isExam)
 			SubmitExamAnswers(answers);
 		else if(Singleton<AttackManager>.Instance.GetTryAttackResult() is TryAttackResult tryAttackResult
-		        && tryAttackResult.BattleType == (int) TryAttackResult.BattleModel.Tutorial)
+		        && tryAttackResult.BattleType == (int) TryAttackResult.AttackBattleType.Tutorial)
 			SubmitTutorialAnswer(answers);
 		else
 			SubmitAnswer(
@@ -822,8 +822,8 @@ public class QuestionView : Singleton<QuestionView> {
 		if(!_isTimesUp) {
 			var submitResult = Singleton<AttackManager>.Instance.GetAttackResult();
 			isCorrect = submitResult.correct;
-			isHealQuestion = submitResult.battle_type == (int) AttackResult.BattleModel.Heal;
-			var isAttackQuestion = submitResult.battle_type == (int) AttackResult.BattleModel.Attack;
+			isHealQuestion = submitResult.battle_type == (int) AttackManager.BattleType.Train;
+			var isAttackQuestion = submitResult.battle_type == (int) AttackManager.BattleType.Attack;
 			hasProps = isCorrect && submitResult.has_props;
 			if(isAttackQuestion) {
 				totalDamage = submitResult.total_damage.ToString();
@@ -1036,7 +1036,7 @@ public class QuestionView : Singleton<QuestionView> {
 		textTimeRemain.text = "00:00:00";
 
 		if(GetCurrentQuestion().isExam) {
-			Singleton<ModalFactory>.Instance.HideAllModals(hasEvent: true);
+			Singleton<ModalFactory>.Instance.HideAllModals(isDelay: true);
 			panelExam.ForceSubmitExamAnswers();
 		} else {
 			_isTimesUp = true;

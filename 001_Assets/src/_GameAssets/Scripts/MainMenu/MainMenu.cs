@@ -1,5 +1,6 @@
 using System;
 using Valderix;
+using AnalyticsEvents = Valderix.AnalyticsEvents;
 using UniRx.Async;
 using I2.Loc;
 using TMPro;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Modules.Core.Domain.Entities;
+using Entity = Modules.Core.Domain.Entities.Entity;
 using Modules.Core.Infrastructure;
 using Models.Contents.ContentLevel;
 using Models.Contents.Content;

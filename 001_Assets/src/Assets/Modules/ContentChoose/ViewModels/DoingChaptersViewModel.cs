@@ -28,6 +28,8 @@ namespace ViewModels.Contents.ContentChoose
             => ContentChoose.SelectedDoingChapters.Select(DoingChapterViewModel.Create)
                 .ToArray();
 
+        private MissionCenter MissionManager => Singleton<MissionCenter>.Instance;
+
         private bool IsNeedQuitMissionCheck =>
             MissionManager.HasOnGoingMission();
 
@@ -111,7 +113,7 @@ namespace ViewModels.Contents.ContentChoose
         {
             await LoadingAction(async () =>
             {
-                LogAnalyticsEvent(AnalyticsEvents.ChooseContentEvents.ClickConfirm(), AnalyticsLoggerConfig.All);
+                LogAnalyticsEvent(Valderix.AnalyticsEvents.ChooseContentEvents.ClickConfirm(), AnalyticsLoggerConfig.All);
 
                 if (MissionManager.HasOnGoingMission())
                 {

@@ -283,7 +283,7 @@ public class ForgePanelController : Singleton<ForgePanelController>
         {
             _levelUpGroupFade = levelUpGroup.GetComponent<FadeIn>();
         }
-        _levelUpGroupFade.StartFade(0.5f);
+        _levelUpGroupFade.StartFade(0.5f, false);
         await UniTask.Delay(TimeSpan.FromSeconds(0.6f));
         levelUpGroup.transform.parent.gameObject.SetActive(false);
         _levelUpGroupFade.ResetImageAlpha(1f);

@@ -118,7 +118,7 @@ public class PartnerManager : Singleton<PartnerManager>
 
             await UniTask.Delay(System.TimeSpan.FromSeconds(2d));
 
-            await _partnerDialoguePanel.ShowDialoguesAsync(selectedPartner.GetDataList(0), DialogueNumberPetIntro);
+            await _partnerDialoguePanel.ShowDialoguesAsync(selectedPartner.GetEnumDataList(0), DialogueNumberPetIntro);
         }
     }
 
@@ -180,7 +180,7 @@ public class PartnerManager : Singleton<PartnerManager>
 
     private void CreatePartner(Partner.Type partnerType)
     {
-        var prefab = LoadPartnerPrefab(partnerType.GetDataList(1));
+        var prefab = LoadPartnerPrefab(partnerType.GetEnumDataList(1));
 
         if (prefab == null)
         {
@@ -188,7 +188,7 @@ public class PartnerManager : Singleton<PartnerManager>
         }
 
         var go = Instantiate(prefab, partnerContainer.transform, true);
-        go.name = partnerType.GetDataList(0);
+        go.name = partnerType.GetEnumDataList(0);
 
         _partnerGameObjects.Add(go);
     }

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.EventSystems;
 using frame8.Logic.Misc.Other.Extensions;
 using System;
 using I2.Loc;
@@ -8,10 +9,11 @@ using Com.TheFallenGames.OSA.CustomParams;
 
 namespace frame8.scrollRectItemsAdapter.CharacterController
 {
-	public class CharacterController : OSA<CharacterItemParams, CharacterItemViewsHolder>
+	public class CharacterController : OSA<CharacterItemParams, CharacterItemViewsHolder>, IBeginDragHandler, IEndDragHandler
 	{
 		private int nowIndex;
 		private bool isNeedToResetBtnAlpha = false;
+		private Action _onDragEnd, _onBeginDrag;
 
 		private enum CharacterAudioEnum
 		{
@@ -91,6 +93,16 @@ namespace frame8.scrollRectItemsAdapter.CharacterController
 
 		}
 		
+		private void BindEventCallback(Action onDragEnd, Action onBeginDrag)
+		{
+			_onDragEnd = onDragEnd;
+			_onBeginDrag = onBeginDrag;
+		}
+
+		public void OnBeginDrag(PointerEventData eventData) => _onBeginDrag?.Invoke();
+
+		public void OnEndDrag(PointerEventData eventData) => _onDragEnd?.Invoke();
+
 		private void SetUILanguage()
 		{
 			_Params.selectBtnParent.gameObject.SetActive(true);

@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using Valderix;
+using AnalyticsEvents = Valderix.AnalyticsEvents;
 using UniRx.Async;
 
 public class ShopScreen : MonoBehaviour

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using UniRx.Async;
-using Models.Courses.Parameter.Audios;
+using static Models.Courses.Parameter.Audios;
 using UnityEngine;
 using UnityEngine.Networking;
 

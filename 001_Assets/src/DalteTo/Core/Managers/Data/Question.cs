@@ -1,4 +1,3 @@
-using dalteto.analytics;
 using System;
 using System.Collections.Generic;
 using System.Linq;

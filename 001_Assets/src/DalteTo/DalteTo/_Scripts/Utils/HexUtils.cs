@@ -100,7 +100,7 @@ public static class HexUtils
         return HexRadialDir.Unknown;
     }
 
-    public static IEnumerable<HexCoord> GetRoundNeighbors(HexCoord center, int distance, int start = 1)
+    public static IEnumerable<HexCoord> GetRoundNeighbors(HexCoord center, int distance = 1, int start = 1)
     {
         var hexCoords = new List<HexCoord>();
         var maxRange = start + distance - 1;

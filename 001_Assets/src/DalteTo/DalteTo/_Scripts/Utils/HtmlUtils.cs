@@ -27,7 +27,7 @@ public static class HtmlUtils
     /// <summary>
     /// Reference:<see href="https://www.howtogeek.com/161137/htmlcheat-sheet-which-html-tags-can-you-still-use/">HTML tags</see>
     /// </summary>
-    public static string SanitizeHtml(string html, string[] allowedTags)
+    public static string SanitizeHtml(string html, params string[] allowedTags)
     {
         html = html.Replace("&nbsp;", "");
         string allow = allowedTags.Length > 0 ? "(" + string.Join("|", allowedTags) + ")" : " ";

@@ -32,7 +32,7 @@ public class ImageNumberUtil : MonoBehaviour
 
         var nowNumCharArray = _nowNumber.ToCharArray();
 
-        var resourcePath = EnumDescExtension.GetEnumData(type);
+        var resourcePath = EnumDescExtension.GetEnumDataList(type);
 
         for (var i = 0; i < _numberList.Count; i++)
         {

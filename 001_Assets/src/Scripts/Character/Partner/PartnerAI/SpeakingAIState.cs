@@ -1,4 +1,4 @@
-using Modal;
+using static Modal;
 using UnityEngine;
 using BestHTTP;
 using I2.Loc;

@@ -1,4 +1,5 @@
 using Valderix;
+using AnalyticsEvents = Valderix.AnalyticsEvents;
 using Utils.Extensions;
 using I2.Loc;
 using TMPro;

@@ -1,5 +1,6 @@
 using System;
 using Valderix;
+using AnalyticsEvents = Valderix.AnalyticsEvents;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;

@@ -139,7 +139,7 @@ public class PanelExam : MonoBehaviour {
 
   public void SubmitExamTempAnswers(string[] answers) {
     Question question = Singleton<QuestionManager>.Instance.GetQuestion(_currentQuestionId);
-    if (question.ques_type_id == (int)Global.QuestionType.SupportSentence) {
+    if (question.ques_type_id == (int)Question.QuestionType.DynaChoice) {
       answers = Singleton<QuestionManager>.Instance.GetRearrangedAnswerFromCache(answers, question.q_info_id);
     }
 
@@ -211,7 +211,7 @@ public class PanelExam : MonoBehaviour {
         return;
       }
       
-      isCurrentReading = question.ques_type_id == (int)Global.QuestionType.TextBox;
+      isCurrentReading = question.ques_type_id == (int)Question.QuestionType.Reading;
       questionNotFound.SetActive(false);
       _currentQuestionId = qId;
       
@@ -318,7 +318,7 @@ public class PanelExam : MonoBehaviour {
 
   void SubmitExamQuestionAnswer(string[] answers, bool isTemp) {
     Question question = Singleton<QuestionManager>.Instance.GetQuestion(_currentQuestionId);
-    if (question.ques_type_id == (int)Global.QuestionType.SupportSentence) {
+    if (question.ques_type_id == (int)Question.QuestionType.DynaChoice) {
       answers = Singleton<QuestionManager>.Instance.GetRearrangedAnswerFromCache(answers, question.q_info_id);
     }
 

@@ -230,7 +230,7 @@ public class ItemDescPanel : MonoBehaviour
 
     Singleton<ModalFactory>.Instance.ShowConfirm(
       Modal.ConfirmType.YesNo, confirmText,
-      UseItem, colorButtonNoSelected: "#FF4D00");
+      UseItem, negativeColor: "#FF4D00");
   }
 
   private void CheckTreasureUseIntention(string monsterName)
@@ -241,7 +241,7 @@ public class ItemDescPanel : MonoBehaviour
 
     Singleton<ModalFactory>.Instance.ShowConfirm(
       Modal.ConfirmType.YesNo, confirmText,
-      UseItem, colorButtonNoSelected: "#FF4D00");
+      UseItem, negativeColor: "#FF4D00");
   }
 
   private void CheckParachuteUseIntention(string monsterName)
@@ -251,7 +251,7 @@ public class ItemDescPanel : MonoBehaviour
 
     Singleton<ModalFactory>.Instance.ShowConfirm(
       Modal.ConfirmType.YesNo, confirmText,
-      UseItem, colorButtonNoSelected: "#FF4D00");
+      UseItem, negativeColor: "#FF4D00");
   }
 
   /// <summary>

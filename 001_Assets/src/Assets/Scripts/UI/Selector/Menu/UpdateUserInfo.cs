@@ -115,9 +115,9 @@ public class UpdateUserInfo : MonoBehaviour
         nextPageBtnGroup.AddClick(() =>
             {
                 SwitchPage(_currentPage + 1);
-            }, reuseRecentSound: true);
+            });
 
-        submitBtnGroup.AddClick(SubmitUserInfo, reuseRecentSound: false);
+        submitBtnGroup.AddClick(SubmitUserInfo);
         
         var pages = pageGroup.GetComponentsInChildren<UserInfoPage>();
         foreach (var page in pages)

@@ -156,7 +156,7 @@ namespace Views.Contents.ContentChoose
 
         private void SetConfirmButton()
         {
-            CommonButton.ButtonState confirmButtonState = DoingChaptersViewModel.IsConfirmButtonInteractable ? CommonButton.ButtonState.Enable : CommonButton.ButtonState.Disable;
+            CommonButton.ButtonState confirmButtonState = DoingChaptersViewModel.IsConfirmButtonInteractable ? CommonButton.ButtonState.Interactable : CommonButton.ButtonState.Inactive;
             btnConfirm.SetButtonState(confirmButtonState);
         }
 

@@ -1,3 +1,4 @@
+using CSharpFunctionalExtensions;
 using I2.Loc;
 using UniRx.Async;
 using UnityEngine;

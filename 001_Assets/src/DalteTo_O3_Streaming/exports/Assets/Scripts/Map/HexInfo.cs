@@ -22,7 +22,7 @@ public class HexInfo {
   public string teamName { get; private set; }
 
   public List<int> hexMonsterIds = new List<int> ();
-  public List<GameScene.Battle.Monster> monsters = new List<GameScene.Battle.Monster> ();
+  public List<Monster> monsters = new List<Monster> ();
 
   private bool _isRefreshing;
 
@@ -54,7 +54,7 @@ public class HexInfo {
     currentHp = hexagonInfoResponse.CurrentHp;
     level = hexagonInfoResponse.Level;
     isWild = hexagonInfoResponse.IsWild;
-    ownerNickname = hexagonInfoResponse.OwnerNickname.SanitizeDirtyWordsWithLoveDalteTo ();
+    ownerNickname = hexagonInfoResponse.OwnerNickname.SanitizeDirtyWordsWithLovePaGamO ();
     owner_id = hexagonInfoResponse.OwnerId;
     owner_gcid = hexagonInfoResponse.OwnerGcId;
     teamName = hexagonInfoResponse.TeamName;
@@ -72,7 +72,7 @@ public class HexInfo {
     monsters.Clear ();
     foreach (var monster in hexagonInfoResponse.Monsters) {
       hexMonsterIds.Add (monster.HmId);
-      var m = new GameScene.Battle.Monster {
+      var m = new Monster {
         id = monster.Id,
         url = monster.Url,
         name = monster.Name,

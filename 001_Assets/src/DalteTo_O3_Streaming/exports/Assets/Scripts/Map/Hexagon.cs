@@ -40,7 +40,7 @@ public class Hexagon : MonoBehaviour {
   public HexInfo HexInfo { get; set; }
 
   // HexData
-  public Controllers.Maps.Terrain Terrain => HexData.terrain;
+  public Terrain Terrain => HexData.terrain;
   public bool IsExplosionLand => HexData.terrain.kind == "team" && HexData.terrain.name == "explosion";
   public bool IsSelf => HexData.isMine;
   public bool IsWild => HexData.isWild;

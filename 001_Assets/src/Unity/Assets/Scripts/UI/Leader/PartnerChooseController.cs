@@ -82,8 +82,8 @@ public class PartnerChooseController : MonoBehaviour
     private void SwitchButton(bool isSwitchOn)
     {
         var state = isSwitchOn
-            ? CommonButton.ButtonState.Normal
-            : CommonButton.ButtonState.Disabled;
+            ? CommonButton.ButtonState.Interactable
+            : CommonButton.ButtonState.Inactive;
         btnConfirm.SetButtonState(state);
         if (!isSwitchOn)
             return;

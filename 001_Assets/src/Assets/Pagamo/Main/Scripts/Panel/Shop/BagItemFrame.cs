@@ -1,4 +1,5 @@
 using Valderix;
+using AnalyticsEvents = Valderix.AnalyticsEvents;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,5 @@
 using Valderix;
+using AnalyticsEvents = Valderix.AnalyticsEvents;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
@@ -119,18 +120,18 @@ public class ModalSell : ModalShopItem
     private void UpdateButtons()
     {
         var buttonState = currentKind == "Material"
-            ? CommonButton.ButtonState.Normal
-            : CommonButton.ButtonState.Off;
+            ? CommonButton.ButtonState.Interactable
+            : CommonButton.ButtonState.Inactive;
         btnUse.SetButtonState(buttonState);
 
         buttonState = _item.can_be_gifted
-            ? CommonButton.ButtonState.Normal
-            : CommonButton.ButtonState.Off;
+            ? CommonButton.ButtonState.Interactable
+            : CommonButton.ButtonState.Inactive;
         btnGift.SetButtonState(buttonState);
 
         buttonState = _item.sell_price > 0
-            ? CommonButton.ButtonState.Normal
-            : CommonButton.ButtonState.Off;
+            ? CommonButton.ButtonState.Interactable
+            : CommonButton.ButtonState.Inactive;
         btnSell.SetButtonState(buttonState);
     }
 

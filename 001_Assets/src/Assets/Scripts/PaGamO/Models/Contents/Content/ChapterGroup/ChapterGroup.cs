@@ -4,10 +4,10 @@ using Models.Contents.Content.Chapter;
 using Models.Contents.Content.Volume;
 using Models.Contents.ContentLevel.ChapterGroup;
 using Models.Contents.Grade;
-using Models.Contents.OwnBookContents;
 
 namespace Models.Contents.Content.ChapterGroup
 {
+using Models.Contents.OwnBookContents;
 public class ChapterGroup : ContentWithParentChildren<Volume.Volume, Chapter.Chapter>
 {
     public ChapterGroupIdentity Id => (ChapterGroupIdentity) base.Id;

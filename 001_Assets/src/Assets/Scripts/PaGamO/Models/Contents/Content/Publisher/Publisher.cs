@@ -2,10 +2,10 @@ using System.Linq;
 using static APIContents.PublishersResponse;
 using Domain.Common;
 using Models.Contents.Content.Subject;
-using Models.Contents.OwnBookContents;
 
 namespace Models.Contents.Content.Publisher
 {
+using Models.Contents.OwnBookContents;
 public class Publisher : ContentWithChildren<Subject.Subject>, IContentChildrenLoadable
 {
     public PublisherIdentity Id => (PublisherIdentity) base.Id;

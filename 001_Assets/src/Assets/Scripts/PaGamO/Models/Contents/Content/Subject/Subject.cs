@@ -2,10 +2,10 @@ using System.Linq;
 using static APIContents.SubjectsResponse;
 using Domain.Common;
 using Models.Contents.Content.Publisher;
-using Models.Contents.OwnBookContents;
 
 namespace Models.Contents.Content.Subject
 {
+using Models.Contents.OwnBookContents;
 public class Subject : ContentWithParentChildren<Publisher.Publisher, Year.Year>, IContentChildrenLoadable
 {
     public SubjectIdentity Id => (SubjectIdentity) base.Id;

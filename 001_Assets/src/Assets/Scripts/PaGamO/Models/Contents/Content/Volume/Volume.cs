@@ -5,10 +5,10 @@ using Domain.Common;
 using Models.Contents.Content.ChapterGroup;
 using Models.Contents.Content.Year;
 using Models.Contents.Grade;
-using Models.Contents.OwnBookContents;
 
 namespace Models.Contents.Content.Volume
 {
+using Models.Contents.OwnBookContents;
 public class Volume : ContentWithParentChildren<Year.Year, ChapterGroup.ChapterGroup>, IContentChildrenLoadable, IContentGradable
 {
     public VolumeIdentity Id => (VolumeIdentity) base.Id;

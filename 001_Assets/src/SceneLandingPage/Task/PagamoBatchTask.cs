@@ -2,13 +2,13 @@ using System.Collections.Generic;
 using System.Linq;
 using UniRx.Async;
 
-public abstract class DaltetoBatchTask : DaltetoTask
+public abstract class PagamoBatchTask : PagamoTask
 {
-    protected readonly List<DaltetoTask> _tasks;
+    protected readonly List<PagamoTask> _tasks;
     
     protected abstract UniTask ExecuteTasks(LoadingProgress progress);
     
-    protected DaltetoBatchTask(List<DaltetoTask> tasks)
+    protected PagamoBatchTask(List<PagamoTask> tasks)
     {
         _tasks = tasks;
     }
@@ -25,7 +25,7 @@ public abstract class DaltetoBatchTask : DaltetoTask
         UpdateBatchProgress();
     }
 
-    protected async UniTask Execute(DaltetoTask task, LoadingProgress progress)
+    protected async UniTask Execute(PagamoTask task, LoadingProgress progress)
     {
         UpdateBatchProgress();
         await task.Execute(progress);

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using UniRx.Async;
 
-public class DaltetoBatchTaskUnordered : DaltetoBatchTask
+public class PagamoBatchTaskUnordered : PagamoBatchTask
 {
-    public DaltetoBatchTaskUnordered(List<DaltetoTask> unorderedTasks) : base(unorderedTasks) { }
+    public PagamoBatchTaskUnordered(List<PagamoTask> unorderedTasks) : base(unorderedTasks) { }
 
     protected override async UniTask ExecuteTasks(LoadingProgress progress)
     {

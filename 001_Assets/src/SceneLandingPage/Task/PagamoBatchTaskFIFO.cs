@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using UniRx.Async;
 
-public class DaltetoBatchTaskFIFO : DaltetoBatchTask
+public class PagamoBatchTaskFIFO : PagamoBatchTask
 {
-    public DaltetoBatchTaskFIFO(List<DaltetoTask> orderedFifoTasks) : base(orderedFifoTasks) { }
+    public PagamoBatchTaskFIFO(List<PagamoTask> orderedFifoTasks) : base(orderedFifoTasks) { }
     
     protected override async UniTask ExecuteTasks(LoadingProgress progress)
     {

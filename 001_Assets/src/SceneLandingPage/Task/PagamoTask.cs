@@ -3,7 +3,7 @@ using Valderix.Exceptions;
 using UniRx.Async;
 using UnityEngine;
 
-public class DaltetoTask
+public class PagamoTask
 {
     public delegate UniTask ExecuteTask();
     public const float MinProgress = 0f; 
@@ -17,9 +17,9 @@ public class DaltetoTask
 
     protected float _progress;
 
-    public DaltetoTask() {  }
+    public PagamoTask() {  }
 
-    public DaltetoTask(UniTask executeTask, string taskDescription = "", bool isRandomProgress = true, Func<bool> runTaskCondition = null)
+    public PagamoTask(UniTask executeTask, string taskDescription = "", bool isRandomProgress = true, Func<bool> runTaskCondition = null)
     {
         _executeTask = () => executeTask;
         _runTaskCondition = runTaskCondition;
@@ -27,7 +27,7 @@ public class DaltetoTask
         _isRandomProgress = isRandomProgress;
     }
 
-    public DaltetoTask(ExecuteTask executeTask, string taskDescription = "", bool isRandomProgress = true, Func<bool> runTaskCondition = null)
+    public PagamoTask(ExecuteTask executeTask, string taskDescription = "", bool isRandomProgress = true, Func<bool> runTaskCondition = null)
     {
         _executeTask = executeTask;
         _runTaskCondition = runTaskCondition;
@@ -100,6 +100,6 @@ public class DaltetoTask
     {
         var taskDesc = string.IsNullOrEmpty(_taskDescription) ? "" : $" (Task Description: {_taskDescription})";
         Debug.LogError($"Error when executing task{taskDesc}, error message: {err.Message}");
-        throw new DaltetoTaskException(_taskDescription, err.Message, err);
+        throw new PagamoTaskException(_taskDescription, err.Message, err);
     }
 }

@@ -1,0 +1,8 @@
+namespace Valderix.Exceptions
+{
+  public interface IPagamoTaskException
+  {
+    bool IsRethrow { get; set; }
+    bool IsShowTip { get; set; }
+  }
+}

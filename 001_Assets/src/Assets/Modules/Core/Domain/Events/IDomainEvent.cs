@@ -1,0 +1,6 @@
+namespace Modules.Core.Domain.Events
+{
+    public interface IDomainEvent
+    {
+    }
+}

@@ -1,0 +1,3 @@
+namespace PagamoDataModel.Course
+{
+}

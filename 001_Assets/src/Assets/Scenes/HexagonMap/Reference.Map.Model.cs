@@ -1,0 +1,3 @@
+namespace Reference.Map.Model
+{
+}

@@ -1,0 +1,7 @@
+using UniRx.Async;
+
+public interface IItemPanel
+{
+    UniTask AnimationShowPanel(string kind);
+    UniTask AnimationHidePanel();
+}

@@ -1,0 +1,5 @@
+using UniRx.Async;
+
+public interface ICommand {
+    UniTask Execute();
+}

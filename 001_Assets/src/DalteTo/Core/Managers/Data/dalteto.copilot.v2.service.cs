@@ -1,0 +1,3 @@
+namespace dalteto.copilot.v2.service
+{
+}

@@ -1,0 +1,7 @@
+namespace Models.Contents.Content
+{
+    public interface IContentGradable
+    {
+        bool IsProperGrade { get; }
+    }
+}

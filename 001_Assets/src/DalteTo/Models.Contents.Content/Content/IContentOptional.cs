@@ -1,0 +1,7 @@
+namespace Models.Contents.Content
+{
+    public interface IContentOptional
+    {
+        bool IsAvailable { get; }
+    }
+}

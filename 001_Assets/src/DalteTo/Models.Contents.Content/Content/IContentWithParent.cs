@@ -1,0 +1,10 @@
+namespace Models.Contents.Content
+{
+    public interface IContentWithParent
+    {
+    }
+
+    public interface IContentWithParent<T> : IContentWithParent where T : Content
+    {
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Course categories (Course.category) as the server numbers them.
+/// </summary>
+public static class CourseCategory
+{
+    public const int MsiaCategory = 1;
+}

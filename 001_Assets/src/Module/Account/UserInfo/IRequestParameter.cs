@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public interface IRequestParameter
+{
+    Dictionary<string, object> ToParametersDic();
+}

@@ -1,0 +1,8 @@
+namespace PartnerAI
+{
+    public enum MoveType
+    {
+        Walk,
+        Jump
+    }
+}
