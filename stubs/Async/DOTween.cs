@@ -3,6 +3,7 @@
 // whether or not the file imports the async plugin's namespace, whose awaiter is here too). The start value is read
 // when a tween starts playing. DG.Tweening.Plugins.Options is imported by the game but nothing of it is used.
 using System;
+using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using DG.Tweening.Core;
 using DG.Tweening.CustomPlugins.Async;
@@ -10,7 +11,7 @@ using UnityEngine;
 
 namespace DG.Tweening
 {
-    public enum Ease { Unset, Linear, InSine, OutSine, OutQuad, InExpo, OutExpo, InOutExpo, InCirc, OutBack, InOutBack, OutBounce, OutFlash }
+    public enum Ease { Linear, InSine, OutSine, OutQuad, InExpo, OutExpo, InOutExpo, InCirc, OutBack, InOutBack, OutBounce, OutFlash }
 
     public static class DOTween
     {
@@ -24,7 +25,7 @@ namespace DG.Tweening
     {
         internal float duration, delay, elapsed;
         internal Ease ease = Ease.OutQuad;
-        internal Action onUpdate, onComplete, onKill, waiters;
+        internal Action onUpdate, onComplete, waiters;
         internal bool nested, started;
         bool killed;
 
@@ -35,7 +36,6 @@ namespace DG.Tweening
         }
 
         internal float FullDuration => delay + duration;
-        internal bool IsDone => killed;
 
         bool Step()
         {
@@ -83,7 +83,6 @@ namespace DG.Tweening
             if (killed) return;
             killed = true;
             OnKilled();
-            onKill?.Invoke();
             var resume = waiters;
             waiters = null;
             resume?.Invoke();
@@ -130,7 +129,7 @@ namespace DG.Tweening
 
     public class Sequence : Tween
     {
-        readonly System.Collections.Generic.List<(float start, Tween tween)> items = new System.Collections.Generic.List<(float, Tween)>();
+        readonly List<(float start, Tween tween)> items = new List<(float, Tween)>();
         float lastStart;
 
         internal Sequence() : base(0) { }
@@ -155,15 +154,13 @@ namespace DG.Tweening
             return this;
         }
 
-        public Sequence AppendCallback(Action callback) => Append(new Tweener(0, () => { }, k => { }, null).OnComplete(() => callback()));
-
         internal override void Begin() { }
 
         // In insertion order, so that a tween starting where another ends reads the value that one left.
         internal override void Update(float time)
         {
             foreach (var (start, tween) in items.ToArray())
-                if (!tween.IsDone) tween.Goto(time - start);
+                if (tween.IsActive()) tween.Goto(time - start);
         }
 
         internal override void OnKilled()
@@ -195,12 +192,6 @@ namespace DG.Tweening
         public static T OnComplete<T>(this T tween, Action action) where T : Tween
         {
             tween.onComplete = action;
-            return tween;
-        }
-
-        public static T OnKill<T>(this T tween, Action action) where T : Tween
-        {
-            tween.onKill = action;
             return tween;
         }
 

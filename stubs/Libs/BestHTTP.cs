@@ -219,34 +219,20 @@ namespace BestHTTP
 		public Dictionary<string, List<string>> Headers { get; }
 		public string DataAsText => _text ??= Data == null ? null : Encoding.UTF8.GetString(Data);
 
-		/// <summary>A blank texture of the image's size (PNG or JPEG header); null when there is no data.</summary>
+		/// <summary>A blank texture of the image's size (Texture2D.LoadImage reads it); null when there is no data.</summary>
 		public Texture2D DataAsTexture2D
 		{
 			get
 			{
 				if (_texture != null || Data == null || Data.Length == 0) return _texture;
-				var (w, h) = ImageSize(Data);
-				return _texture = new Texture2D(w, h);
+				_texture = new Texture2D(0, 0);
+				_texture.LoadImage(Data);
+				return _texture;
 			}
 		}
 
 		public List<string> GetHeaderValues(string name) => Headers.TryGetValue(name, out var values) ? values : null;
 		public string GetFirstHeaderValue(string name) => GetHeaderValues(name)?.FirstOrDefault();
-
-		static (int, int) ImageSize(byte[] d)
-		{
-			if (d.Length >= 24 && d[0] == 0x89 && d[1] == 'P' && d[2] == 'N' && d[3] == 'G')
-				return (d[16] << 24 | d[17] << 16 | d[18] << 8 | d[19], d[20] << 24 | d[21] << 16 | d[22] << 8 | d[23]);
-			for (var i = 2; d[0] == 0xFF && d[1] == 0xD8 && i + 9 < d.Length;)
-			{
-				if (d[i] != 0xFF) break;
-				var marker = d[i + 1];
-				if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
-					return (d[i + 7] << 8 | d[i + 8], d[i + 5] << 8 | d[i + 6]);
-				i += 2 + (d[i + 2] << 8 | d[i + 3]);
-			}
-			return (8, 8);
-		}
 	}
 }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BestHTTP;
+using MiniJSON;
 using SimpleJSON;
 using UniRx.Async;
 
@@ -87,8 +88,11 @@ public class ArenaRankingManager : Singleton<ArenaRankingManager>
 
     #region Private Functions
 
-    private static void ParseRankingResponse(ServerResponse serverResponse)
+    private void ParseRankingResponse(ServerResponse serverResponse)
     {
+        var data = JSON.Parse(Json.Serialize(serverResponse.Data));
+        worldRankings = ParseRankings(data["worldRankings"].AsArray);
+        friendRankings = ParseRankings(data["friendRankings"].AsArray);
     }
 
     private List<ArenaRanking> ParseRankings(JSONArray array)
@@ -104,8 +108,11 @@ public class ArenaRankingManager : Singleton<ArenaRankingManager>
         return res;
     }
 
-    private static void ParsePlayerResponse(ServerResponse serverResponse)
+    private void ParsePlayerResponse(ServerResponse serverResponse)
     {
+        _myPlayerInfo = ArenaRanking.ParseArenaRanking(JSON.Parse(Json.Serialize(serverResponse.Data)));
+        UpdateWinRateStatus(_myPlayerInfo.winRate);
+        _currentWinRate = _myPlayerInfo.winRate;
     }
 
     private void PrepareUserInfo()

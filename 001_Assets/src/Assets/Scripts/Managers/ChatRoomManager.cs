@@ -43,8 +43,6 @@ public class ChatRoomManager : Singleton<ChatRoomManager>
         try
         {
             GetRooms();
-            SetCurrentRoom();
-            GetMessages(_currentRoom.Id);
         }
         catch (Exception e)
         {
@@ -103,6 +101,10 @@ public class ChatRoomManager : Singleton<ChatRoomManager>
 
             _allRooms.Add(room);
         }
+
+        // the rooms arrive in this ack, after InitData has returned
+        SetCurrentRoom();
+        GetMessages(_currentRoom.Id);
     }
 
     private void OnGetMessages(ActionResponse response, string roomId)

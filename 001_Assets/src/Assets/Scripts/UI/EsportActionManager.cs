@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using BestHTTP;
-using PagamoRealtime;
+using DaltetoRealtime;
 using UniRx.Async;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -7,7 +7,7 @@ using UniRx.Async;
 public class ContestQuestionManager : Singleton<ContestQuestionManager>
 {
     private const int UnknownSelectionIndex = -1;
-    private const string QuestionSourceUrl = "https://questions.example/UnityApp/Contests/Questions/sample_questions.json";
+    private static string QuestionSourceUrl => ServerDef.RealtimeApiHost + "/UnityApp/Contests/Questions/sample_questions.json";
 
     private readonly List<QuestionChoice> _choiceQuestions = new List<QuestionChoice>();
 
@@ -83,5 +83,6 @@ public class ContestQuestionManager : Singleton<ContestQuestionManager>
     private void ParseContestQuestions(ServerResponse res)
     {
         _choiceQuestions.Clear();
+        res.GetListJsonData().ForEach(q => _choiceQuestions.Add(QuestionChoice.FromJson((Dictionary<string, object>)q)));
     }
 }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Modules.Core.Domain.Entities;
-using Entity = Modules.Core.Domain.Entities.Entity;
 using Modules.Core.Infrastructure;
 using Models.Contents.ContentLevel;
 using Models.Contents.Content;

@@ -1,4 +1,4 @@
-using PagamoRealtime;
+using DaltetoRealtime;
 
 public class ActionContestQuestion
 {

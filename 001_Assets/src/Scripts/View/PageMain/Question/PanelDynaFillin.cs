@@ -64,7 +64,7 @@ public class PanelDynaFillin : PanelAnswer {
 		if (btn == null) return;
 
 		btn.interactable = isEnable;
-		btn.Uncheck();
+		((CheckButton)btn).Uncheck();
 
 		if (text != null) {
 			text.enabled = isEnable;
@@ -87,11 +87,11 @@ public class PanelDynaFillin : PanelAnswer {
 			_answerStateMap.Add(ansBtnText, answerState);
 		}
 
-		answerState.AnswerButton = btn;
+		answerState.AnswerButton = (CheckButton)btn;
 		if (_answers != null) {
 			answerState.AnswerText = _answers[order - 1];
 			if (answerState.AnswerText != "") {
-				btn.Check();
+				((CheckButton)btn).Check();
 			}
 		}
 		else {
@@ -162,7 +162,7 @@ public class PanelDynaFillin : PanelAnswer {
 			Singleton<QuestionView>.Instance.panelReading.HideIndicatorPanel();
 		}
 
-		await btn.PlayOnClickAnimation();
+		await ((CheckButton)btn).PlayOnClickAnimation();
 
 		if (fillInModal == null) return;
 
@@ -250,7 +250,7 @@ public class PanelDynaFillin : PanelAnswer {
 	}
 
 	private class AnswerState {
-		public Button AnswerButton;
+		public CheckButton AnswerButton;
 		public string AnswerText;
 	}
 }

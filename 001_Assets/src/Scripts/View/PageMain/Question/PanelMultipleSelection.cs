@@ -51,7 +51,7 @@ public class PanelMultipleSelection : PanelAnswer {
 					var selectionBtnText = Convert.ToChar(order).ToString();
 					AddAnswerBtn(selectionButton, selectionBtnText);
 					if (_answers != null && _answers.Contains(selectionBtnText)) {
-						selectionButton.Check();
+						((CheckButton)selectionButton).Check();
 					}
 
 					order++;
@@ -70,20 +70,20 @@ public class PanelMultipleSelection : PanelAnswer {
 
 	private string[] GetAllAnsTexts() {
 		return GetSelectionButtons()
-			.Where(btn => btn.IsChecked)
+			.Where(btn => ((CheckButton)btn).IsChecked)
 			.Select(btn => btn.GetComponentInChildren<Text>().text)
 			.ToArray();
 	}
 
 	private void ResetAnswers() {
 		foreach (var selectionButton in GetSelectionButtons()) {
-			selectionButton.Uncheck();
+			((CheckButton)selectionButton).Uncheck();
 		}
 	}
 
 	private void BindAnsBtnEvent(Button btn) {
 		btn.onClick.RemoveAllListeners();
-		btn.onClick.AddListener(() => { OnBtnAnsClicked(btn); });
+		btn.onClick.AddListener(() => { OnBtnAnsClicked((CheckButton)btn); });
 	}
 
 	private void AddBtnListeners() {
@@ -95,7 +95,7 @@ public class PanelMultipleSelection : PanelAnswer {
 		btnLeftArrow.onClick.AddListener(OnLeftArrowClicked);
 	}
 
-	private void OnBtnAnsClicked(Button btn) {
+	private void OnBtnAnsClicked(CheckButton btn) {
 		if (btn.IsChecked) {
 			btn.Uncheck();
 		}

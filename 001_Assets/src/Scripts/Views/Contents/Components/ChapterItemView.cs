@@ -40,7 +40,7 @@ namespace Views.Contents.Components
 
         private void HandleChapterClicked()
         {
-            ChapterViewModel.ToggleChapterCommand.CheckExecute(ChapterViewModel.ChapterId);
+            ChapterViewModel.ToggleChapterCommand.CheckExecute();
         }
     }
 }

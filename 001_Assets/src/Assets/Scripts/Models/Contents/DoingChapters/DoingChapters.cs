@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Domain.Common;
 using Modules.Core.Domain.Entities;
-using Entity = Modules.Core.Domain.Entities.Entity;
 
 namespace Models.Contents.DoingChapters
 {
