@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -7,14 +8,17 @@ using UnityEngine.UI;
 namespace PaGamO.Player
 {
 	/// The scenes' root scripts, read off the code (there are no scene files): each scene is built from them, and the
-	/// engine stand-in fills their serialized references with blank placeholders, as Unity would from scene data.
-	public static class Scenes
+	/// engine stand-in fills their remaining serialized references with blank placeholders, as Unity would from scene
+	/// data. What the code looks up by name or by child is laid out here.
+	public static partial class Scenes
 	{
 		static readonly string[] ModalNames =
 		{
 			"ModalTip", "ModalConfirm", "ModalMessage", "ModalError", "ModalLoading", "ModalRewardTip",
 			"ModalLoadingProgress", "HexModalLoadingProgress", "SigninupModalLoadingProgress",
 		};
+
+		static readonly string[] Regions = { "Taiwan", "Malaysia", "HongKong" };
 
 		static GameObject _persistent;
 
@@ -23,23 +27,14 @@ namespace PaGamO.Player
 			SceneManager.RegisterScene(ScenesController.ScenesInit, () =>
 			{
 				Persistent();
-				Root<InitSplashController>();
+				var splash = Root<InitSplashController>();
+				splash.modalChooseRegion = RegionModal(splash.gameObject);
 			});
-			SceneManager.RegisterScene(ScenesController.ScenesSignIn, () =>
-			{
-				Root<SignIn>();
-			});
-			SceneManager.RegisterScene(ScenesController.ScenesSignUp, () =>
-			{
-				Root<SignUp>();
-			});
-			SceneManager.RegisterScene(ScenesController.ScenesHexagonMap, () =>
-			{
-				Root<MapSceneManager>();
-			});
+			RegisterAccountScenes();
+			RegisterMapScenes();
 		}
 
-		/// The objects kept across scenes that carry scene data: the modals and the scene controller.
+		/// The objects kept across scenes that carry scene data: the modals, the scene controller, audio, analytics, input.
 		static void Persistent()
 		{
 			if (_persistent != null) return;
@@ -48,6 +43,9 @@ namespace PaGamO.Player
 			var factory = Child<ModalFactory>(_persistent, "ModalFactory");
 			factory.modals = ModalNames.Select(name => Modal(factory.gameObject, name)).ToArray();
 			Child<ScenesController>(_persistent, "ScenesController");
+			Child<AudioController>(_persistent, "AudioController");
+			Child<AnalyticsManager>(_persistent, "AnalyticsManager");
+			Child<InputManager>(_persistent, "InputManager");
 		}
 
 		static Modal Modal(GameObject parent, string name)
@@ -58,6 +56,31 @@ namespace PaGamO.Player
 			return modal;
 		}
 
+		/// The region chooser: a drop-down whose menu lists the regions.
+		static ModalChooseRegion RegionModal(GameObject parent)
+		{
+			var modal = Child<ModalChooseRegion>(parent, "modalChooseRegion");
+			var dropdown = Child<DropDownParent>(modal.gameObject, "dropdownController");
+			dropdown.gameObject.AddComponent<Image>();
+			Set(modal, "dropdownController", dropdown);
+			var menu = Child<DropDownMenuManager>(dropdown.gameObject, "menu");
+			var items = new GameObject("toggleGroup");
+			items.transform.SetParent(menu.transform, false);
+			Set(menu, "toggleGroup", items);
+			foreach (var region in Regions)
+			{
+				Child<Text>(Child<ToggleButton>(items, region).gameObject, "Text").text = "ChooseRegion/Region/" + region;
+			}
+			return modal;
+		}
+
+		static GameObject Go(GameObject parent, string name)
+		{
+			var go = new GameObject(name);
+			go.transform.SetParent(parent.transform, false);
+			return go;
+		}
+
 		static T Root<T>() where T : Component => new GameObject(typeof(T).Name).AddComponent<T>();
 
 		static T Child<T>(GameObject parent, string name) where T : Component
@@ -65,6 +88,21 @@ namespace PaGamO.Player
 			var child = new GameObject(name);
 			child.transform.SetParent(parent.transform, false);
 			return child.AddComponent<T>();
+		}
+
+		/// Sets a serialized field (also a private one), as Unity does from scene data.
+		public static void Set(object target, string field, object value)
+		{
+			for (var type = target.GetType(); type != null; type = type.BaseType)
+			{
+				var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				if (info != null)
+				{
+					info.SetValue(target, value);
+					return;
+				}
+			}
+			throw new MissingFieldException(target.GetType().Name, field);
 		}
 	}
 }

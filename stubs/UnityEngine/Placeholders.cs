@@ -39,18 +39,37 @@ namespace UnityEngine
             return result;
         }
 
+        // A button or toggle placeholder carries its label children, as Unity's default controls do.
+        static void Label(GameObject control)
+        {
+            new GameObject("Text", typeof(UI.Text)).transform.SetParent(control.transform, false);
+            new GameObject("Text (TMP)", typeof(TMPro.TextMeshProUGUI)).transform.SetParent(control.transform, false);
+        }
+
+        // What Unity deserialises where scene data holds no value: empty strings, arrays and lists, and a blank asset.
+        static object Blank(Type t)
+        {
+            if (t == typeof(string)) return "";
+            if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
+            bool asset = typeof(Object).IsAssignableFrom(t) && !typeof(Component).IsAssignableFrom(t) && t != typeof(GameObject);
+            return asset && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(t) : null;
+        }
+
         static void Fill(Component c, int depth)
         {
             if (depth >= MaxDepth || c.go == null) return;
             foreach (var f in Engine.Fields(c.GetType(), false))
             {
                 var t = f.FieldType;
+                if (f.GetValue(c) is null && Blank(t) is object blank) { f.SetValue(c, blank); continue; }
                 bool isGo = t == typeof(GameObject);
                 if (!isGo && (!typeof(Component).IsAssignableFrom(t) || t.IsAbstract || t.IsGenericTypeDefinition || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour))) continue;
                 if (!(f.GetValue(c) is null)) continue;
                 var g = new GameObject(f.Name, t == typeof(RectTransform) || c.transform is RectTransform || Engine.IsUi(t));
                 g.transform.SetParent(c.transform, false);
                 object v = isGo ? g : typeof(Transform).IsAssignableFrom(t) ? g.transform : g.AddComponent(t);
+                if (typeof(UI.Button).IsAssignableFrom(t) || typeof(UI.Toggle).IsAssignableFrom(t)) Label(g);
                 foreach (var k in g.comps) Current.depth[k] = depth + 1;
                 f.SetValue(c, v);
             }

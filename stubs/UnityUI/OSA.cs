@@ -33,7 +33,6 @@ namespace Com.TheFallenGames.OSA.Core
     public class BaseParams
     {
         public RectTransform content;
-        public RectTransform viewport;
     }
 
     public abstract class OSA<TParams, TItemViewsHolder> : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
@@ -52,7 +51,6 @@ namespace Com.TheFallenGames.OSA.Core
         protected int _VisibleItemsCount => _VisibleItems.Count;
         public virtual int GetItemsCount() => _ItemsCount;
 
-        protected virtual void Awake() { }
         protected virtual void Start() => Init();
         protected virtual void Update() { }
 

@@ -19,8 +19,8 @@ namespace PaGamO.Tests
 			var holder = new GameObject("DirtyWords");
 			holder.SetActive(false);
 			var provider = holder.AddComponent<DirtyWordProvider>();
-			Serialized.Set(provider, "sources", new[] { source });
-			Serialized.Set(holder.AddComponent<DirtyWordManager>(), "dirtyWordProvider", provider);
+			PaGamO.Player.Scenes.Set(provider, "sources", new[] { source });
+			PaGamO.Player.Scenes.Set(holder.AddComponent<DirtyWordManager>(), "dirtyWordProvider", provider);
 			holder.SetActive(true);
 			FrameLoop.RunFrame();
 			try
