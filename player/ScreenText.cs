@@ -27,7 +27,7 @@ namespace PaGamO.Player
 			for (int i = 0; i < t.childCount; i++)
 			{
 				var child = t.GetChild(i);
-				if (child.gameObject.activeInHierarchy) Add(text, child, path + "/" + child.name);
+				if (child.gameObject.activeInHierarchy && child.localScale.x != 0 && child.localScale.y != 0) Add(text, child, path + "/" + child.name);
 			}
 		}
 	}

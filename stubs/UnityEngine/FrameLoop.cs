@@ -85,6 +85,16 @@ namespace UnityEngine
             Pump();
         }
 
+        /// Stand-in only: a fresh player (for tests): every object, also the DontDestroyOnLoad ones, is destroyed at once;
+        /// posted work, per-frame steps, pending scene loads and scene-load listeners are dropped.
+        public static void Reset()
+        {
+            foreach (var g in Engine.AllLiveObjects(true)) if (g.transform.parent == null) Object.DestroyImmediate(g);
+            lock (perFrame) perFrame.Clear();
+            while (queue.TryDequeue(out _)) { }
+            SceneManager.Reset();
+        }
+
         public static void RunFrames(int n) { for (int i = 0; i < n; i++) RunFrame(); }
 
         public static bool RunUntil(Func<bool> done, int maxFrames = 100000)

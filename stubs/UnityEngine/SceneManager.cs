@@ -63,6 +63,14 @@ namespace UnityEngine.SceneManagement
             if (!order.Contains(name)) order.Add(name);
         }
 
+        internal static void Reset()
+        {
+            pending.Clear();
+            sceneLoaded = null;
+            sceneUnloaded = null;
+            activeSceneChanged = null;
+        }
+
         public static int sceneCount => loaded.Count;
         public static Scene GetActiveScene() => new Scene(active);
         public static Scene GetSceneAt(int index) => new Scene(loaded[index]);

@@ -29,20 +29,22 @@ public class OpenIdAccountProvider : AccountProvider
             throw new NotSupportedException($"{Name} sign-in is not available on this device");
         }
 
-        if (!_isReady)
-        {
-            await WaitForAnswer(OpenId.Setup);
-            _isReady = true;
-        }
-
+        var ready = _isReady ? null : Start(OpenId.Setup);
         if (!OpenId.IsOpenIdAppInstalled())
         {
+            ready?.TrySetCanceled();
             throw new Exception(I2.Loc.ScriptLocalization.Get(OpenId.OpenIdAppNotInstalledLocaleKey()));
+        }
+
+        if (ready != null)
+        {
+            await WaitForAnswer(ready);
+            _isReady = true;
         }
 
         if (!OpenId.IsAuthorized())
         {
-            var status = await WaitForAnswer(OpenId.Authenticate);
+            var status = await WaitForAnswer(Start(OpenId.Authenticate));
             if (status != OpenId.AuthStatusSuccess)
             {
                 throw new Exception($"{Name}: {status}");
@@ -61,13 +63,18 @@ public class OpenIdAccountProvider : AccountProvider
         }
     }
 
-    // A device without the plug-in never answers: give up after a while.
-    private UniTask<string> WaitForAnswer(Action<Action<string>> start)
+    private static UniTaskCompletionSource<string> Start(Action<Action<string>> start)
     {
         var answer = new UniTaskCompletionSource<string>();
         start(result => answer.TrySetResult(result));
+        return answer;
+    }
+
+    // A device without the plug-in never answers: give up after a while.
+    private async UniTask<string> WaitForAnswer(UniTaskCompletionSource<string> answer)
+    {
         GiveUpLater(answer);
-        return answer.Task;
+        return await answer.Task;
     }
 
     private async void GiveUpLater(UniTaskCompletionSource<string> answer)

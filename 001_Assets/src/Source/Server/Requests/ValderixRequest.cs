@@ -15,6 +15,7 @@ using Valderix.Exceptions;
 public class ValderixRequest
 {
     private const int StatusUnauthorized = 401;
+    private const float RetryDelay = 1f;
     private const string ErrorCodeUserAuthFailed = "USER_AUTH_FAILED";
     private const string ErrorCodeVersionNotCorrect = "VERSION_NOT_CORRECT";
     private const string ErrorCodeForceUpgrade = "FORCE_UPGRADE";
@@ -69,6 +70,8 @@ public class ValderixRequest
             {
                 throw new MaxRetryReachedException($"{verb} {RequestUrl}: {result.State}", result.Exception);
             }
+
+            await UniTask.Delay(TimeSpan.FromSeconds(RetryDelay));
         }
     }
 
