@@ -10,7 +10,12 @@ namespace PaGamO.Player
 		{
 			SceneManager.RegisterScene(ScenesController.ScenesHexagonMap, () =>
 			{
-				Root<MapSceneManager>();
+				var map = Root<MapSceneManager>().gameObject;
+				MapBattle(map);
+				MapItems(map);
+				MapSocial(map);
+				MapContent(map);
+				MapPet(map);
 			});
 		}
 	}

@@ -32,7 +32,26 @@ namespace PaGamO.Player
 			});
 			RegisterAccountScenes();
 			RegisterMapScenes();
+			RegisterBattle();
+			RegisterItems();
+			RegisterSocial();
+			RegisterContent();
+			RegisterPet();
+			RegisterRealtime();
 		}
+
+		// Each area's scenes and prefabs, in Scenes.<Area>.cs; the Map* parts add the area's objects to the HexagonMap scene.
+		static partial void RegisterBattle();
+		static partial void RegisterItems();
+		static partial void RegisterSocial();
+		static partial void RegisterContent();
+		static partial void RegisterPet();
+		static partial void RegisterRealtime();
+		static partial void MapBattle(GameObject map);
+		static partial void MapItems(GameObject map);
+		static partial void MapSocial(GameObject map);
+		static partial void MapContent(GameObject map);
+		static partial void MapPet(GameObject map);
 
 		/// The objects kept across scenes that carry scene data: the modals, the scene controller, audio, analytics, input.
 		static void Persistent()

@@ -44,10 +44,22 @@ namespace Stubs.Server
 			_listener.Prefixes.Add(Url + "/");
 			AccountRoutes();
 			WorldRoutes();
+			BattleRoutes();
+			ItemRoutes();
+			SocialRoutes();
+			ContentRoutes();
+			PetRoutes();
 			Seed();
 			_listener.Start();
 			Task.Run(Listen);
 		}
+
+		// Each area's paths, in GameServer.<Area>.cs.
+		partial void BattleRoutes();
+		partial void ItemRoutes();
+		partial void SocialRoutes();
+		partial void ContentRoutes();
+		partial void PetRoutes();
 
 		/// <summary>Adds (or replaces) the answer to VERB pattern; "{name}" matches one path segment. auth: only for a signed-in user.</summary>
 		public void Route(string verb, string pattern, Func<Call, JsonNode> handler, bool auth = true)
