@@ -13,6 +13,7 @@ namespace PaGamO.Tests
 		[Fact]
 		public void ManagerFindsAndMasksListedWordsOnly()
 		{
+			FrameLoop.Reset();
 			var source = ScriptableObject.CreateInstance<Source>();
 			source.sourceName = "names";
 			source.resource = new TextAsset("# comment line\nbadword\nrude#trailing note");
