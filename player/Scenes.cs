@@ -86,9 +86,12 @@ namespace PaGamO.Player
 			var items = new GameObject("toggleGroup");
 			items.transform.SetParent(menu.transform, false);
 			Set(menu, "toggleGroup", items);
+			var group = items.AddComponent<ToggleGroup>();
 			foreach (var region in Regions)
 			{
-				Child<Text>(Child<ToggleButton>(items, region).gameObject, "Text").text = "ChooseRegion/Region/" + region;
+				var toggle = Child<ToggleButton>(items, region);
+				toggle.group = group;
+				Child<Text>(toggle.gameObject, "Text").text = "ChooseRegion/Region/" + region;
 			}
 			return modal;
 		}

@@ -66,6 +66,8 @@ namespace UnityEngine.SceneManagement
         internal static void Reset()
         {
             pending.Clear();
+            loaded.Clear();
+            loaded.Add(active = new SceneData { name = "", isLoaded = true, handle = ++handles });
             sceneLoaded = null;
             sceneUnloaded = null;
             activeSceneChanged = null;
