@@ -4,6 +4,7 @@
 //   scene            the active scene and the texts on screen
 //   click PATH       taps the object at PATH (object path in the hierarchy, e.g. SignIn/btnSignIn)
 //   type PATH TEXT   types TEXT into the input field at PATH
+//   tap X Y          taps the screen at pixel X,Y past the UI (the map: its centre is the land in view)
 //   frames N         runs N frames
 //   quit
 using System;
@@ -58,12 +59,16 @@ namespace PaGamO.Player
 				case "click" when parts.Length > 1:
 					Console.WriteLine(UIInput.Click(GameObject.Find(parts[1])) ? "clicked " + parts[1] : "nothing to click at " + parts[1]);
 					break;
+				case "tap" when parts.Length > 2 && float.TryParse(parts[1], out var x) && float.TryParse(parts[2], out var y):
+					foreach (var tap in UnityEngine.Object.FindObjectsOfType<TouchScript.Gestures.TapGesture>()) tap.RaiseTapped(new Vector2(x, y));
+					Console.WriteLine($"tapped {x} {y}");
+					break;
 				case "type" when parts.Length > 1:
 					var text = parts.Length > 2 ? parts[2] : "";
 					Console.WriteLine(UIInput.Type(GameObject.Find(parts[1]), text) ? "typed into " + parts[1] : "no input field at " + parts[1]);
 					break;
 				default:
-					Console.WriteLine("commands: scene | click PATH | type PATH TEXT | frames N | quit");
+					Console.WriteLine("commands: scene | click PATH | type PATH TEXT | tap X Y | frames N | quit");
 					break;
 			}
 			return true;

@@ -1,22 +1,295 @@
+using System;
+using System.Linq;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 namespace PaGamO.Player
 {
-	/// The map scene and its screens.
+	/// The map scene (HexagonMap): the 3-D map and its camera, the managers, the map's UI under GUIs/UI, and the screens'
+	/// prefabs (MainMenu, CourseLobby; the map screen itself is a scene object). Other areas add theirs through MapX;
+	/// what they have not laid out stays a blank object, as in scene data.
 	public static partial class Scenes
 	{
+		const string HexagonPrefab = "Prefabs/Map/Hexagon", LandPrefab = "Prefabs/Map/Land", FlagPrefab = "Prefabs/Map/LandFlag", OceanPrefab = "Prefabs/Map/Ocean";
+
+		// The daily-rewards modal lives in the MainMenu screen (DailyRewardsManager finds it there); the items area may lay it out.
+		static partial void MainMenuItems(GameObject sceneObject);
+
 		static void RegisterMapScenes()
 		{
 			SceneManager.RegisterScene(ScenesController.ScenesHexagonMap, () =>
 			{
-				var map = Root<MapSceneManager>().gameObject;
+				var manager = Root<MapSceneManager>();
+				var map = manager.gameObject;
+				var ui = MapRect(Go(map, "GUIs"), "UI");
+				ui.AddComponent<Canvas>();
+				ui.AddComponent<CanvasScaler>();
+				var mapScreen = Screen(MapRect(ui, "Scenes"), ScenesHexagonMap.ScreenMap).sceneObject;
 				MapBattle(map);
 				MapItems(map);
 				MapSocial(map);
 				MapContent(map);
 				MapPet(map);
+				Set(manager, "mapRenderer", World(map));
+				Set(manager, "missionNotificationController", Notices(ui));
+				MapUi(map, ui, mapScreen);
+				MapRect<TutorialManager>(ui, "TutorialManager").tutorialsContainer = MapRect(ui, "Tutorials");
+				MapRect<FunctionTipManager>(ui, "FunctionTipManager");
+				foreach (var type in new[] { typeof(HexagonManager), typeof(HexagonSelectManager), typeof(MapManager),
+					typeof(HighlightManager), typeof(Canvas3DManager), typeof(EsportActionManager), typeof(PartnerManager) })
+				{
+					Ensure(map, type);
+				}
 			});
+			// The map screen is a scene object (ScenesHexagonMap falls back to it when no prefab is at its path).
+			Resources.RegisterPrefab(ScreenPath(ScenesHexagonMap.ScreenMap), () => null);
+			Resources.RegisterPrefab(ScreenPath(ScenesHexagonMap.ScreenMainMenu), MainMenuScreen);
+			Resources.RegisterPrefab(ScreenPath(ScenesHexagonMap.ScreenCourseLobby), CourseLobbyScreen);
+			Resources.RegisterPrefab("Prefabs/CourseLobby/CourseItem", () =>
+			{
+				var item = MapSized(MapRect<CourseItem>(null, "CourseItem"), 300, 300);
+				item.btnCourse = Child<Button>(item.gameObject, "btnCourse");
+				return item.gameObject;
+			});
+			Resources.RegisterPrefab("Prefabs/CourseLobby/CourseListItem", () => MapSized(MapRect<CourseListItem>(null, "CourseListItem"), 1000, 200).gameObject);
+			SceneManager.RegisterScene(ScenesController.ScenesCharacterSelect, CharacterSelectScene);
+			Resources.RegisterPrefab("Prefabs/CharacterSelect/PanelCharacterV2", () =>
+			{
+				var panel = MapRect<CharacterPanel>(null, "PanelCharacterV2");
+				panel.rearObjParent = MapRect(panel.gameObject, "rearObjParent");
+				// The large picture of each character (by key), and the general one for others.
+				foreach (var key in new[] { "antelope", "cat", "cheetah", "eagle", "lizard", "wolf", "LargeCharacter" }) Child<Image>(panel.rearObjParent, key);
+				return panel.gameObject;
+			});
+			SceneManager.RegisterScene(ScenesController.ScenesNewCharacterSelect, () => MapRect(null, "UI").AddComponent<Canvas>());
+			Resources.RegisterPrefab("Prefabs/NewCharacterSelect/CharacterPanel", NewCharacterPanel);
+			// The first-login tutorials (the attack one first, then the main menu's), steps of the narrator's words, and the tips.
+			Resources.RegisterPrefab(TutorialTips + "TutorialAttack", () => Tutorial<TutorialAttack>(0, "Intro", "Attack"));
+			Resources.RegisterPrefab(TutorialTips + "TutorialMainMenu", () => Tutorial<TutorialMainMenu>(1, "MainMenu"));
+			foreach (var tip in new[] { "ClickHead", "ZoomPinch", "ClickMission", "HpBar", "ExpBar" })
+				Resources.RegisterPrefab(TutorialTips + "FunctionTipMap" + tip, () => MapRect<FunctionTip>(null, "FunctionTipMap" + tip).gameObject);
+			Resources.RegisterPrefab(HexagonPrefab, () => new GameObject("Hexagon").AddComponent<Hexagon>().gameObject);
+			Resources.RegisterPrefab(LandPrefab, () => new GameObject("Land"));
+			Resources.RegisterPrefab(FlagPrefab, () => new GameObject("LandFlag").AddComponent<BannerFlag>().gameObject);
+			Resources.RegisterPrefab(OceanPrefab, () => new GameObject("Ocean").AddComponent<OceanGrid>().gameObject);
+		}
+
+		/// The 3-D map: camera, hexagons, ocean, pointer and effects; the returned root is what the map screen shows and hides.
+		static GameObject World(GameObject map)
+		{
+			var world = Go(map, "Map3D");
+			var camera = Child<CameraView>(world, "CameraView");
+			var mapCamera = Child<Camera>(camera.gameObject, "MapCamera");
+			mapCamera.tag = "MainCamera";
+			Set(camera, "mapCamera", mapCamera);
+			Child<CameraDrag>(camera.gameObject, "CameraDrag");
+			Child<CameraEdge>(camera.gameObject, "CameraEdge").enabled = false;
+			Child<CameraRotate>(camera.gameObject, "CameraRotate");
+			var renderer = Child<MapRenderer>(world, "MapRenderer");
+			var land = Resources.Load<GameObject>(LandPrefab);
+			renderer.defaultPrefabs = new[] { land, land };
+			renderer.landFlagPrefab = Resources.Load<GameObject>(FlagPrefab);
+			renderer.oceanPrefab = Resources.Load<GameObject>(OceanPrefab);
+			renderer.oceanContainer = Go(world, "Ocean");
+			Child<OceanManager>(world, "OceanManager");
+			var factory = Child<HexagonFactory>(world, "HexagonFactory");
+			factory.mapContainer = Go(world, "Hexagons");
+			factory.hexagonPrefab = Resources.Load<GameObject>(HexagonPrefab);
+			Child<SelectPointerRenderer>(world, "SelectPointerRenderer").selectPointerContainer = Go(world, "SelectPointer");
+			Child<HexagonEffectManager>(world, "HexagonEffectManager");
+			return world;
+		}
+
+		/// Course notices (new subscriptions, unfinished first missions) shown while the map loads.
+		static MissionNotificationController Notices(GameObject ui)
+		{
+			var notices = MapRect<MissionNotificationController>(ui, "MissionNotificationController");
+			var panel = MapRect<MissionNotificationPanel>(notices.gameObject, "MissionNotificationPanel");
+			var shown = MapRect(panel.gameObject, "panel");
+			Set(panel, "panel", shown);
+			foreach (var text in new[] { "textTitle", "textContent", "textCourse" }) Set(panel, text, Child<TextMeshProUGUI>(shown, text));
+			foreach (var button in new[] { "buttonEnterCourse", "buttonEnterLater" }) Set(panel, button, MapRect<CommonButton>(shown, button));
+			Set(notices, "missionNotificationPanel", panel);
+			return notices;
+		}
+
+		/// The map's UI: the top menu (the scene's shared HUD: its back button serves every screen) and the user panels over
+		/// any screen; the user-info drawer and the land info panel on the map screen.
+		static void MapUi(GameObject map, GameObject hud, GameObject ui)
+		{
+			var menu = MapRect<MapMenu>(hud, "MapMenu");
+			var bar = MapRect(menu.gameObject, "menuPanel");
+			menu.menuPanel = bar;
+			menu.btnBack = Child<Button>(bar, "btnBack");
+			menu.btnBack.gameObject.SetActive(false);
+			menu.btnAvatar = Child<Button>(bar, "btnAvatar");
+			menu.imgAvatar = Child<Image>(menu.btnAvatar.gameObject, "imgAvatar");
+			menu.textNickname = Child<Text>(bar, "textNickname");
+			menu.textMoney = Child<TextMeshProUGUI>(bar, "textMoney");
+			var top = MapRect(menu.gameObject, "topMenuPanel");
+			top.AddComponent<VerticalLayoutGroup>();
+			menu.topMenuPanel = top;
+			var content = MapRect(top, "Content");
+			content.AddComponent<GridLayoutGroup>();
+			Button Item(string name) => Child<Button>(MapRect(MapRect(content, name), "Frame"), "btn" + name);
+			(menu.btnChooseContent, menu.btnShop, menu.btnFriends, menu.btnMission, menu.btnSignal, menu.btnForge) =
+				(Item("ChooseContent"), Item("Shop"), Item("Friends"), Item("Mission"), Item("Signal"), Item("Forge"));
+			menu.btnCloseMore = Child<Button>(top, "btnCloseMore");
+			menu.info = MapRect<UserInfo>(ui, "UserInfo");
+			menu.info.messagePanel = map.GetComponentInChildren<MessagePanel>(true);
+			menu.backpackPanel = map.GetComponentInChildren<BackpackPanel>(true);
+
+			var info = MapRect<HexagonInfoPanel>(ui, "HexagonInfoPanel");
+			info.hintModalTrain = MapRect<ModalTrainHint>(info.gameObject, "hintModalTrain");
+			info.hintModalTrain.gameObject.SetActive(false);
+			info.teamName = Child<Text>(MapRect(info.gameObject, "Team"), "teamName");
+			var monsters = MapRect(info.gameObject, "panelMonsters");
+			info.panelMonsters = monsters;
+			info.btnMonsters = Enumerable.Range(1, 3).Select(i => Child<Button>(monsters, "btnMonster" + i)).ToArray();
+			info.backpackPanel = menu.backpackPanel;
+			info.sendMessagePanel = map.GetComponentInChildren<SendMessagePanel>(true);
+
+			var panels = MapRect<ModalPanelFactory>(hud, "ModalPanelFactory");
+			Set(panels, "userInfoPanel", MapRect<UserInfoPanel>(panels.gameObject, "UserInfoPanel"));
+			Set(panels, "otherUserInfoPanel", MapRect<OtherUserInfoPanel>(panels.gameObject, "OtherUserInfoPanel"));
+		}
+
+		static GameObject MainMenuScreen()
+		{
+			var screen = Screen(null, ScenesHexagonMap.ScreenMainMenu);
+			var menu = MapRect<MainMenu>(screen.sceneObject, "MainMenu");
+			// Each menu block plays its animation when tapped: the map's block holds the map button.
+			Button Block(GameObject parent, string name) => Child<Button>(parent, name).gameObject.AddComponent<Animator>().GetComponent<Button>();
+			menu.btnContent = Block(menu.gameObject, "btnContent");
+			var mapBlock = MapRect<MenuBlock>(menu.gameObject, "MapBlock");
+			mapBlock.gameObject.AddComponent<Animator>();
+			menu.btnMap = Child<Button>(mapBlock.gameObject, "btnMap");
+			menu.btnShop = Block(menu.gameObject, "btnShop");
+			menu.btnSetting = Block(menu.gameObject, "btnSetting");
+			menu.modalHelp = HelpModal(menu.gameObject);
+			MainMenuItems(screen.sceneObject);
+			if (screen.GetComponentInChildren<ModalDailyRewards>(true) == null)
+			{
+				var rewards = MapRect<ModalDailyRewards>(MapRect(screen.sceneObject, "CanvasDailyReward"), "ModalDailyRewards");
+				rewards.rewards = Enumerable.Range(1, 7).Select(i => Child<DailyRewardsItem>(rewards.gameObject, "Day" + i)).ToArray();
+			}
+			return screen.gameObject;
+		}
+
+		/// A UI object (with a RectTransform) under parent (none: a prefab's root).
+		static GameObject MapRect(GameObject parent, string name)
+		{
+			var go = new GameObject(name, typeof(RectTransform));
+			if (parent != null) go.transform.SetParent(parent.transform, false);
+			return go;
+		}
+
+		static T MapRect<T>(GameObject parent, string name) where T : Component => MapRect(parent, name).AddComponent<T>();
+
+		/// The course lobby: the hot and my course lists (10 each, "more" opens the full list), join by code, the course modal.
+		static GameObject CourseLobbyScreen()
+		{
+			var screen = Screen(null, ScenesHexagonMap.ScreenCourseLobby);
+			var lobby = MapRect<CourseLobby>(screen.sceneObject, "LobbySceneObject");
+			ListViewLayout List(string container, string name)
+			{
+				var list = MapSized(MapRect<ListViewLayout>(MapSized(MapRect<RectTransform>(lobby.gameObject, container), 1000, 300).gameObject, name), 1000, 300);
+				list.listview = list.transform;
+				return list;
+			}
+			lobby.hotCourses = List("hotContainer", "hotCourses");
+			lobby.myCourses = List("mineContainer", "myCourses");
+			lobby.hotContainer = (RectTransform)lobby.hotCourses.transform.parent;
+			lobby.mineContainer = (RectTransform)lobby.myCourses.transform.parent;
+			lobby.objCourseCode = MapRect(lobby.gameObject, "objCourseCode");
+			lobby.ifCourseCode = Child<InputField>(lobby.objCourseCode, "ifCourseCode");
+			lobby.btnSearch = Child<Button>(lobby.objCourseCode, "btnSearch");
+			var list = lobby.courseList = MapRect<CourseList>(lobby.gameObject, "courseList");
+			list.panel = MapSized(MapRect<ScrollRect>(list.gameObject, "panel"), 1000, 1600);
+			list.listCourse = MapRect<ListViewLayout>(list.panel.gameObject, "listCourse");
+			list.listCourse.listview = list.listCourse.transform;
+			list.listCourse.isVertical = true;
+			var modal = lobby.courseModal = MapRect<CourseModal>(lobby.gameObject, "courseModal");
+			modal.bouncePanel = MapRect(modal.gameObject, "bouncePanel");
+			modal.txtCourseName = Child<Text>(modal.bouncePanel, "txtCourseName");
+			modal.btnConfirm = Child<Button>(modal.bouncePanel, "btnConfirm");
+			Child<Text>(modal.btnConfirm.gameObject, "Text");
+			modal.btnCancel = Child<Button>(modal.bouncePanel, "btnCancel");
+			return screen.gameObject;
+		}
+
+		/// Choose character: a swipe page per character, a top button per page, confirm.
+		static void CharacterSelectScene()
+		{
+			var select = MapRect<CharacterSelect>(null, "CharacterSelect");
+			select.swipePage = MapSized(MapRect<SwipePage>(select.gameObject, "swipePage"), 1000, 1400);
+			select.swipePage.viewport = MapSized(MapRect<RectTransform>(select.swipePage.gameObject, "Viewport"), 1000, 1400);
+			var top = MapRect(select.gameObject, "topButtons");
+			select.topButtons = Enumerable.Range(0, 6).Select(i => Child<Button>(top, "top" + i)).ToArray();
+			select.btnConfirm = Child<Button>(select.gameObject, "btnConfirm");
+		}
+
+		/// The new character choice: an OSA carousel of the characters with next/previous, their story and abilities, and select.
+		static GameObject NewCharacterPanel()
+		{
+			var controller = MapRect<frame8.scrollRectItemsAdapter.CharacterController.CharacterController>(null, "CharacterPanel");
+			var p = controller.Parameters;
+			p.content = MapRect<RectTransform>(controller.gameObject, "Content");
+			p.itemPrefab = MapSized(MapRect<RectTransform>(controller.gameObject, "item"), 400, 600);
+			Child<Image>(p.itemPrefab.gameObject, "image");
+			p.itemPrefab.gameObject.SetActive(false);
+			p.characters = Enumerable.Range(0, 6).Select(i => new Sprite()).ToArray();
+			Button Arrow(string name) => Child<Button>(MapRect(controller.gameObject, name + "Frame"), name).gameObject.AddComponent<Animator>().GetComponent<Button>();
+			(p.btnNext, p.btnPrevious) = (Arrow("btnNext"), Arrow("btnPrevious"));
+			var info = MapRect(controller.gameObject, "Info");
+			(p.characterMotto, p.characterName, p.characterSkill1, p.characterSkill2, p.characterStory) =
+				(Child<Text>(info, "characterMotto"), Child<Text>(info, "characterName"), Child<Text>(info, "characterSkill1"), Child<Text>(info, "characterSkill2"), Child<Text>(info, "characterStory"));
+			p.characterAbility = Enumerable.Range(1, 6).Select(i => { var a = MapRect(info, "ability" + i); MapRect(a, "Expertise"); return a; }).ToList();
+			p.selectBtnParent = MapRect<CommonButton>(controller.gameObject, "selectBtnParent");
+			return controller.gameObject;
+		}
+
+		const string TutorialTips = "Prefabs/TutorialTips/";
+
+		/// A tutorial: a step per name, each with the narrator, its words and next (the last one: go).
+		static GameObject Tutorial<T>(int order, params string[] steps) where T : Tutorial
+		{
+			var tutorial = MapRect<T>(null, typeof(T).Name);
+			tutorial.sortOrder = order;
+			foreach (var name in steps)
+			{
+				var step = MapRect<TutorialStep>(tutorial.gameObject, name);
+				step.tutorial = tutorial;
+				step.narrator = Child<Image>(step.gameObject, "narrator").gameObject;
+				Child<Text>(step.dialog = MapRect(step.gameObject, "dialog"), "Text").text = "Tutorial/" + typeof(T).Name + "/" + name;
+				step.isShowNextButton = name != steps[steps.Length - 1];
+				step.isShowGoButton = !step.isShowNextButton;
+			}
+			return tutorial.gameObject;
+		}
+
+		static T MapSized<T>(T c, float width, float height) where T : Component
+		{
+			((RectTransform)c.transform).sizeDelta = new Vector2(width, height);
+			return c;
+		}
+
+		/// A blank object of type unless an area has laid one out.
+		static void Ensure(GameObject map, Type type)
+		{
+			if (map.GetComponentInChildren(type, true) == null) Go(map, type.Name).AddComponent(type);
+		}
+
+		static string ScreenPath(string screen) => ScenesHexagonMap.SceneFolder + screen + "/" + screen;
+
+		/// A screen of the map scene: its root carries SceneObject, whose sceneObject is what is shown and hidden.
+		static SceneObject Screen(GameObject parent, string name)
+		{
+			var screen = MapRect<SceneObject>(parent, name);
+			screen.sceneObject = MapRect(screen.gameObject, "SceneObject");
+			return screen;
 		}
 	}
 }

@@ -65,14 +65,29 @@ namespace PaGamO.Player
 			Child<AudioController>(_persistent, "AudioController");
 			Child<AnalyticsManager>(_persistent, "AnalyticsManager");
 			Child<InputManager>(_persistent, "InputManager");
+			Child<GameController>(_persistent, "GameController");
 		}
 
 		static Modal Modal(GameObject parent, string name)
 		{
 			var modal = Child<Modal>(parent, name);
+			modal.modalPanelObject = Go(modal.gameObject, "modalPanelObject");
+			Child<Image>(modal.modalPanelObject, "Background");
+			modal.modalPanelObject.SetActive(false);
+			modal.btnPositive = ModalButton(modal.gameObject, "btnPositive");
+			modal.btnNegative = ModalButton(modal.gameObject, "btnNegative");
 			if (name.EndsWith("LoadingProgress")) modal.gameObject.AddComponent<LoadingProgress>();
 			if (name == "ModalLoading") Child<Image>(Child<Image>(modal.gameObject, "ModalBackground").gameObject, "ImgLoading");
 			return modal;
+		}
+
+		static Button ModalButton(GameObject parent, string name)
+		{
+			var button = Child<Button>(parent, name);
+			button.gameObject.AddComponent<CommonButton>();
+			Child<Text>(button.gameObject, "Text");
+			Child<TMPro.TextMeshProUGUI>(button.gameObject, "Text (TMP)");
+			return button;
 		}
 
 		/// The region chooser: a drop-down whose menu lists the regions.

@@ -55,7 +55,7 @@ namespace Stubs.Server
 		{
 			var view = new JsonObject();
 			foreach (var pair in user.Where(p => !Hidden.Contains(p.Key))) view[pair.Key] = pair.Value?.DeepClone();
-			view["notify_info"] = new JsonArray();
+			view["notify_info"] ??= new JsonArray();
 			return view;
 		}
 
@@ -114,6 +114,7 @@ namespace Stubs.Server
 				if (!SamePassword(c.User, c["org_password"])) throw new Fail("PASSWORD01", "Original password is incorrect");
 				if (c["new_password"].Length < 8) throw new Fail("PASSWORD02", "New password needs 8 characters");
 				c.User["password"] = c["new_password"];
+				c.User["need_merge_account"] = false; // an account made for the player is activated by its own password
 				return new JsonObject();
 			});
 			Route("POST", "/api/users/update_locale", c =>
@@ -124,8 +125,9 @@ namespace Stubs.Server
 			Route("POST", "/api/users/merge", c =>
 			{
 				var old = FindUser(c["account"]);
-				if (c["account"] == "" || c["password"] == "") throw new Fail("INVALID_PARAMETER", "Account and password are needed");
-				if (old == null || old == c.User || !SamePassword(old, c["password"])) throw new Fail("CANT_MERGE", "This account cannot be merged");
+				// the client shows the message as a key (AccountMerge.HandleMergeException)
+				if (c["account"] == "" || c["password"] == "") throw new Fail("INVALID_PARAMETER", "INVALID_PARAMETER");
+				if (old == null || old == c.User || !SamePassword(old, c["password"])) throw new Fail("CANT_MERGE", "CANT_MERGE");
 				c.User["need_merge_account"] = false;
 				return new JsonObject();
 			});

@@ -1,6 +1,7 @@
 // Stand-in for the game's server (see GameServer.cs): the start (translations, app config) and the map-world load chain
 // (courses, course parameter, characters, pre-quiz, terrains, monsters, map settings, messages, contents, missions, shop
-// items, friends, daily rewards, map refresh, hexagons, pets), answered with small, well-formed data.
+// items, friends, daily rewards, map refresh, hexagons, pets), answered with small, well-formed data; and the map's own
+// calls: land info, course lobby and notices, the IP check, classes, free respawn and holiday mode.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,10 +29,11 @@ namespace Stubs.Server
 			 {"id":4,"kind":"self_prop","name":"P_EnergyPill1","money":200,"level":1,"url":"P_EnergyPill1","sell_price":100},
 			 {"id":5,"kind":"attack_prop","name":"bomb","money":400,"level":1,"url":"bomb","sell_price":200},
 			 {"id":6,"kind":"material","name":"iron_ore","money":50,"level":1,"url":"iron_ore","sell_price":20},
-			 {"id":7,"kind":"defend_prop","name":"shield","money":300,"level":1,"url":"shield","sell_price":150}]
+			 {"id":7,"kind":"defend_prop","name":"shield","money":300,"level":1,"url":"shield","sell_price":150},
+			 {"id":8,"kind":"self_prop","name":"junior_high_parachute","money":100,"level":1,"url":"junior_high_parachute","sell_price":0}]
 			""").AsArray();
 
-		static readonly int[] ShopItems = { 1, 2, 3, 4, 5, 7 };
+		static readonly int[] ShopItems = { 1, 2, 3, 4, 5, 6, 7, 8 };
 		static readonly int[] DailyRewards = { 4, 1, 6, 4, 2, 5, 3 };
 
 		static readonly JsonNode Parameter = Json("""
@@ -64,7 +66,8 @@ namespace Stubs.Server
 		static readonly JsonNode Translations = Json("""
 			{"private_msgs":{"MSGS":{"hello":"Hello!","thanks":"Thank you!","attack":"Watch out, I am coming!"}},
 			 "pets":{"names":{"dog":"Dog","cat":"Cat"}},
-			 "map":{"hexinfo_explains":{"too_many_messages":"You have sent too many messages today."}}}
+			 "map":{"hexinfo_explains":{"too_many_messages":"You have sent too many messages today."}},
+			 "backpack":{"mon_infos":{"junior_high_parachute":{"confirm_keys":{"use":"Fly to the junior high school lands?"}}}}}
 			""");
 
 		// Contents: one publisher > subject > book volume > chapter > two sections.
@@ -83,6 +86,17 @@ namespace Stubs.Server
 			   "category":"world","assigner":"PaGamO","remain_text":"3 days","description":"Answer five questions correctly.",
 			   "mission_answer_mode":"default","reward_name":"P_EnergyPill1","remain_rewards":10,"finish_count":0,"total_count":5}]}
 			""");
+
+		// The classes a player joins by code (seat numbers 1-40).
+		static readonly JsonArray Groups = Json("""
+			[{"id":1,"code":"CLASS5A","name":"Class 5A","leaders_name":["Ms. Lee"]},{"id":2,"code":"CLASS5B","name":"Class 5B","leaders_name":["Mr. Tan"]}]
+			""").AsArray();
+
+		static JsonArray JoinedGroups(JsonObject user) => (user["joined_groups"] ??= new JsonArray()).AsArray();
+
+		int RankOf(JsonObject user, Func<JsonObject, int> score) => Users.Count(u => score(u) > score(user)) + 1;
+
+		JsonObject LandOwnerOf(int x, int y) => Users.FirstOrDefault(u => u["lands"].AsArray().Any(l => (int)l[0] == x && (int)l[1] == y));
 
 		JsonObject UserByGc(int gcId) => Users.FirstOrDefault(u => (int)u["gc"]["id"] == gcId);
 
@@ -128,7 +142,23 @@ namespace Stubs.Server
 				c.Gc["course_id"] = c.Int("id");
 				return new JsonObject();
 			});
-			Route("GET", "/api/v2/parameter", c => Parameter.DeepClone());
+			// The IP check of an IP-limited course: a user whose "ip_allowed" is false (set by a test) is outside the school.
+			Route("POST", "/api/valid_user_ip_auth", c => (bool?)c.User["ip_allowed"] == false ? throw new Fail("IP_AUTH001", "INVALID") : new JsonObject());
+			// Course notices (the user's "notify_info", given at sign-in): read ones are dropped.
+			Route("PATCH", "/current_user/notifications/new_subscriptions/read", c =>
+			{
+				var slugs = (c.Params["slugs"] as JsonArray ?? new JsonArray()).Select(s => (string)s).ToList();
+				if (c.User["notify_info"] is JsonArray notices)
+					foreach (var notice in notices.Where(n => slugs.Contains((string)n["data"]["slug"])).ToList()) notices.Remove(notice);
+				return new JsonObject();
+			});
+			// A user's "course_config" (set by a test) overrides the course's switches.
+			Route("GET", "/api/v2/parameter", c =>
+			{
+				var parameter = Parameter.DeepClone();
+				foreach (var pair in (c.User["course_config"] as JsonObject ?? new JsonObject()).ToList()) parameter["config"][pair.Key] = pair.Value?.DeepClone();
+				return parameter;
+			});
 
 			Route("POST", "/api/gamecharacters/characters", c => Characters.DeepClone());
 			Route("POST", "/api/gamecharacters/choose_character/{id}", c =>
@@ -140,7 +170,7 @@ namespace Stubs.Server
 			Route("POST", "/api/gamecharacters/daily_rewards", c => new JsonObject
 			{
 				["received_count"] = (int)c.User["received_days"], ["current_day_count"] = (int)c.User["received_days"] + 1,
-				["has_received_today"] = false, ["course_rewards"] = new JsonArray(DailyRewards.Select(id => (JsonNode)id).ToArray()),
+				["has_received_today"] = RewardedToday.Contains(c.User), ["course_rewards"] = new JsonArray(DailyRewards.Select(id => (JsonNode)id).ToArray()),
 			});
 			Route("POST", "/users/personal_information.json", c =>
 			{
@@ -155,11 +185,36 @@ namespace Stubs.Server
 						["character_id"] = gc["character_id"]?.DeepClone(), ["exp"] = gc["exp"].DeepClone(), ["hexagons_count"] = gc["hexagon_occupation"].DeepClone(),
 						["level"] = gc["level"].DeepClone(), ["money"] = gc["money"].DeepClone(), ["problem_solving"] = gc["problem_solving"].DeepClone(),
 						["invited_status"] = new JsonObject { ["invited"] = false, ["is_friend"] = isFriend },
+						["normal_rank_hexagon"] = RankOf(user, u => u["lands"].AsArray().Count), ["normal_rank_problem"] = RankOf(user, u => (int)u["gc"]["problem_solving"]),
 					},
 				};
 			});
 
-			Route("POST", "/api/map/pre_quiz", c => throw new Fail("PRE_QUIZ003", "No pre-quiz"));
+			Route("POST", "/api/gamecharacters/joined_groups", c => new JsonArray(Groups.Where(g => JoinedGroups(c.User).Any(id => (int)id == (int)g["id"]))
+				.Select(g => (JsonNode)new JsonObject { ["id"] = g["id"].DeepClone(), ["name"] = g["name"].DeepClone(), ["leaders_name"] = g["leaders_name"].DeepClone() }).ToArray()));
+			Route("POST", "/api/gamecharacters/join_group/{code}/{seat}", c =>
+			{
+				var group = Groups.FirstOrDefault(g => (string)g["code"] == c["code"].ToUpperInvariant()) ?? throw new Fail("JOIN_GROUP001", "WRONG_CLASSCODE_MESSAGE");
+				var needSeat = (bool)(c.User["course_config"]?["need_seat_number"] ?? Parameter["config"]["need_seat_number"]);
+				if (needSeat && (!int.TryParse(c["seat"], out var seat) || seat < 1 || seat > 40)) throw new Fail("JOIN_GROUP002", "WRONG_SEAT_NUMBER");
+				if (JoinedGroups(c.User).Any(id => (int)id == (int)group["id"])) throw new Fail("JOIN_GROUP003", "YOU_HAD_JOINED_CLASS");
+				JoinedGroups(c.User).Add((int)group["id"]);
+				return new JsonObject();
+			});
+			// Free respawn: the lands are given up for one new land away from the others.
+			Route("POST", "/gamecharacters/free_respawn", c =>
+			{
+				var id = (int)c.User["id"];
+				c.User["lands"] = new JsonArray(new JsonArray(-4 * id, 4 * id, 1));
+				return new JsonObject();
+			});
+			Route("POST", "/api/gamecharacters/holiday_mode_info", c => new JsonObject { ["enable"] = (bool)c.Gc["in_holiday_mode"] });
+			Route("POST", "/gamecharacters/holiday_mode", c =>
+			{
+				c.Gc["in_holiday_mode"] = true;
+				return new JsonObject();
+			});
+
 			Route("POST", "/api/map/terrains", c => Terrains.DeepClone());
 			Route("POST", "/api/map/monsters", c => Monsters.DeepClone());
 			Route("POST", "/api/map/settings", c => MapSettings.DeepClone());
@@ -177,7 +232,7 @@ namespace Stubs.Server
 					["gc_data"] = new JsonObject
 					{
 						["level"] = gc["level"].DeepClone(), ["exp"] = gc["exp"].DeepClone(), ["quota"] = gc["quota"].DeepClone(),
-						["money"] = gc["money"].DeepClone(), ["in_holiday_mode"] = gc["in_holiday_mode"].DeepClone(), ["room_id"] = 0, ["novice_protection"] = 0,
+						["money"] = gc["money"].DeepClone(), ["in_holiday_mode"] = gc["in_holiday_mode"].DeepClone(), ["room_id"] = gc["room_id"]?.DeepClone() ?? 0, ["novice_protection"] = 0,
 					},
 					["left_gift_quota"] = 5,
 					["hexagon_change"] = HexagonGroups(c.User, (x, y) => true),
@@ -191,6 +246,28 @@ namespace Stubs.Server
 					}).ToArray()),
 				};
 			});
+
+			Route("POST", "/api/v2/map/hexagon_info", c =>
+			{
+				int x = c.Int("x"), y = c.Int("y");
+				var owner = LandOwnerOf(x, y);
+				var land = owner?["lands"].AsArray().First(l => (int)l[0] == x && (int)l[1] == y);
+				var terrain = Terrains.AsArray().First(t => (int)t["id"] == (land == null ? 2 : (int)land[2]));
+				var mine = owner != null && owner == c.User;
+				return new JsonObject
+				{
+					["max_exp"] = 100, ["current_exp"] = mine ? 40 : 0, ["max_hp"] = terrain["max_hp"].DeepClone(), ["current_hp"] = terrain["max_hp"].DeepClone(),
+					["level"] = terrain["tier"].DeepClone(), ["is_wild"] = owner == null, ["owner_id"] = (int?)owner?["id"] ?? 0,
+					["owner_gc_id"] = (int?)owner?["gc"]["id"] ?? 0, ["owner_nickname"] = (string)owner?["nickname"], ["team_name"] = null,
+					["cant_fight_status"] = mine ? "own_land" : null, ["cant_train_status"] = mine ? null : "not_own_land",
+					["monster_list"] = new JsonArray((land?.AsArray().Skip(3) ?? Enumerable.Empty<JsonNode>()).Select((id, i) =>
+					{
+						var monster = Monsters.First(m => (int)m["id"] == (int)id);
+						return (JsonNode)new JsonObject { ["id"] = (int)id, ["hm_id"] = i + 1, ["name"] = monster["name"].DeepClone(), ["level"] = monster["level"].DeepClone() };
+					}).ToArray()),
+				};
+			});
+			Route("GET", "/api/map/hexagon/{hx}/{hy}", c => HexagonGroups(c.User, (x, y) => x == c.Int("hx") && y == c.Int("hy")));
 
 			Route("GET", "/api/messages", c => new JsonObject
 			{

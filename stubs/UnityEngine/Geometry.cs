@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Rect, Bounds, Ray, Plane, RaycastHit, Physics, Color, Color32, ColorUtility (Unity engine): plain math; Physics hits nothing.
+// Stand-in for UnityEngine's Rect, Bounds, Ray, Plane, RaycastHit, Physics, Color, Color32, ColorUtility (Unity engine): plain math; Physics.Raycast hits the bounds of the enabled colliders.
 using System;
 using System.Globalization;
 
@@ -90,9 +90,34 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = -1) { hitInfo = default; return false; }
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = -1) => false;
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = -1) { hitInfo = default; return false; }
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = -1)
+        {
+            hitInfo = default;
+            foreach (var c in Engine.AllLive<Collider>(false))
+                if (c.enabled && Hit(ray, c.bounds, out var d) && d <= maxDistance && (hitInfo.collider == null || d < hitInfo.distance))
+                    hitInfo = new RaycastHit { collider = c, point = ray.GetPoint(d), distance = d };
+            return hitInfo.collider != null;
+        }
+        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = -1) => Raycast(ray, out _, maxDistance, layerMask);
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = -1) => Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
+
+        // Slab test of the ray against the box: the distance to where it enters (0 when it starts inside).
+        static bool Hit(Ray r, Bounds b, out float distance)
+        {
+            float near = 0, far = float.PositiveInfinity;
+            distance = 0;
+            for (int i = 0; i < 3; i++)
+            {
+                float o = r.origin[i], v = r.direction[i], lo = b.min[i], hi = b.max[i];
+                if (Math.Abs(v) < 1e-8f) { if (o < lo || o > hi) return false; continue; }
+                float t1 = (lo - o) / v, t2 = (hi - o) / v;
+                near = Math.Max(near, Math.Min(t1, t2));
+                far = Math.Min(far, Math.Max(t1, t2));
+                if (near > far) return false;
+            }
+            distance = near;
+            return true;
+        }
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = -1) => new RaycastHit[0];
     }
 

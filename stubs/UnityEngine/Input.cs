@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Input, KeyCode and Touch (Unity engine): idle (no touches, no buttons) unless the stand-in-only
-// Input.PressKey(key) makes GetKeyDown/GetKey true during the next frame.
+// Input.PressKey(key) makes GetKeyDown/GetKey true during the next frame, or Input.Touch(position)...Release() holds one finger.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -35,16 +35,28 @@ namespace UnityEngine
 
         /// Stand-in only: the key goes down during the next frame (GetKeyDown and GetKey are true in it).
         public static void PressKey(KeyCode key) { lock (pending) pending.Add(key); }
-        internal static void BeginFrame() { lock (pending) { down = pending; pending = new HashSet<KeyCode>(); } }
+        internal static void BeginFrame()
+        {
+            lock (pending) { down = pending; pending = new HashSet<KeyCode>(); }
+            fingerDown = touching && !finger;
+            fingerUp = !touching && finger;
+            finger = touching;
+        }
+
+        static bool touching, finger, fingerDown, fingerUp;
+        /// Stand-in only: one finger (mouse button 0) touches the screen at position from the next frame on (moves there if it
+        /// already does) until Release; the frame after Release is its last (button up).
+        public static void Touch(Vector2 position) { mousePosition = position; touching = true; }
+        public static void Release() => touching = false;
 
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetKey(KeyCode key) => down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => false;
         public static bool anyKey => down.Count > 0;
         public static bool anyKeyDown => down.Count > 0;
-        public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
+        public static bool GetMouseButton(int button) => button == 0 && finger;
+        public static bool GetMouseButtonDown(int button) => button == 0 && fingerDown;
+        public static bool GetMouseButtonUp(int button) => button == 0 && fingerUp;
         public static bool GetButton(string buttonName) => false;
         public static bool GetButtonDown(string buttonName) => false;
         public static bool GetButtonUp(string buttonName) => false;
@@ -52,7 +64,7 @@ namespace UnityEngine
         public static float GetAxisRaw(string axisName) => 0;
         public static Vector3 mousePosition { get; set; }
         public static Vector2 mouseScrollDelta => Vector2.zero;
-        public static int touchCount => 0;
+        public static int touchCount => finger || fingerUp ? 1 : 0;
         public static Touch[] touches => new Touch[0];
         public static Touch GetTouch(int index) => default;
         public static bool touchSupported => true;

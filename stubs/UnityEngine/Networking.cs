@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Networking (Unity engine): UnityWebRequest really downloads through System.Net.Http; the
+// Stand-in for UnityEngine.Networking (Unity engine): UnityWebRequest really downloads through System.Net.Http (file:// reads the local file); the
 // UnityWebRequestAsyncOperation completes on the main thread (posted to the FrameLoop). Textures get their PNG/JPEG size;
 // audio clips are blank.
 using System;
@@ -115,7 +115,8 @@ namespace UnityEngine.Networking
                 byte[] body = null; long code = 0; string err = null; var rh = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase); var res = Result.Success;
                 try
                 {
-                    using (var resp = await client.SendAsync(msg, token))
+                    if (msg.RequestUri.IsFile) { body = await System.IO.File.ReadAllBytesAsync(msg.RequestUri.LocalPath, token); code = 200; }
+                    else using (var resp = await client.SendAsync(msg, token))
                     {
                         code = (long)resp.StatusCode;
                         body = await resp.Content.ReadAsByteArrayAsync();

@@ -45,6 +45,7 @@ namespace UnityEngine
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static T[] FindObjectsOfType<T>() where T : Object => Engine.AllLive<T>(false).ToArray();
         public static Object FindObjectOfType(Type t) { var a = FindObjectsOfType(t); return a.Length > 0 ? a[0] : null; }
+        public static T FindObjectOfType<T>(bool includeInactive) where T : Object { var l = Engine.AllLive<T>(includeInactive); return l.Count > 0 ? l[0] : null; }
         public static Object[] FindObjectsOfType(Type t) => Engine.AllLive<Object>(false).FindAll(t.IsInstanceOfType).ToArray();
 
         public static Object Instantiate(Object original) => Clone(original, null, false, false, default, default);
@@ -69,7 +70,7 @@ namespace UnityEngine
                 copy.name = original.name + "(Clone)";
                 return copy;
             }
-            var map = new Dictionary<Object, Object>();
+            var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             var root = CloneTree(src, map, null);
             foreach (var kv in map)
                 if (kv.Key is Component c && !(c is Transform)) CopyFields(c, (Component)kv.Value, map);
@@ -121,6 +122,11 @@ namespace UnityEngine
                     var n = (IList)Activator.CreateInstance(v.GetType());
                     foreach (var x in l) n.Add(CopyValue(x, map));
                     return n;
+                case object x when x.GetType().IsClass && x.GetType().IsDefined(typeof(SerializableAttribute), false) && x.GetType().Assembly != typeof(object).Assembly:
+                    // a [Serializable] class is held by value, its object references pointing into the copy
+                    var c = Activator.CreateInstance(x.GetType(), true);
+                    foreach (var f in x.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) f.SetValue(c, CopyValue(f.GetValue(x), map));
+                    return c;
                 default: return v;
             }
         }

@@ -13,7 +13,7 @@ namespace UnityEngine
         {
             public bool asset;
             public readonly List<Component> added = new List<Component>();
-            public readonly Dictionary<Component, int> depth = new Dictionary<Component, int>();
+            public readonly Dictionary<Component, int> depth = new Dictionary<Component, int>(ReferenceEqualityComparer.Instance);
         }
         static readonly List<Build> builds = new List<Build>();
         internal static Build Current => builds.Count > 0 ? builds[builds.Count - 1] : null;

@@ -83,6 +83,7 @@ public class MissionItem : MonoBehaviour
 
 	public void InitMissionItem(Mission mission, MissionPanel.OnShowDetailHandler onClickDelegate)
 	{
+		gameObject.SetActive(value: true);
 		_mission = mission;
 		_onShowMissionDetail = onClickDelegate;
 		frameActive.enabled = _mission.IsCurrentMission();
@@ -115,7 +116,6 @@ public class MissionItem : MonoBehaviour
 		}
 		textMissionName.text = mission.name;
 		SetMissionProgress();
-		gameObject.SetActive(value: true);
 	}
 
 	public void Reset()

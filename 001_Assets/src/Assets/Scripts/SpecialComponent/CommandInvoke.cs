@@ -30,10 +30,12 @@ public class CommandInvoke<T> where T : ICommand {
 
     public async void ExecuteToIndex(int index) {
         if (_isAnimLocked) return;
-        while (_commands.Count > index && HasCommands) {
-            var command = _commands[_commands.Count - 1];
-            _commands.RemoveAt(_commands.Count - 1);
-            await command.Execute();
+        // the commands above index now, last first; one added while they run (a screen opened meanwhile) stays
+        var start = System.Math.Max(index, 0);
+        var due = _commands.GetRange(start, _commands.Count - start);
+        for (var i = due.Count - 1; i >= 0; i--) {
+            _commands.Remove(due[i]);
+            await due[i].Execute();
         }
         if (!HasCommands) OnFinalCommandExecuted.Invoke();
     }

@@ -277,7 +277,7 @@ public class MapMenu : Singleton<MapMenu> {
             ShowBtnBack();
         }
         else {
-            VerticalLayoutGroup LG = topMenuPanel.GetComponentInChildren<VerticalLayoutGroup>();
+            VerticalLayoutGroup LG = topMenuPanel.GetComponentInChildren<VerticalLayoutGroup>(true);
             LG.enabled = false;
             HideBtnBack();
             SetMoreTitleImg();

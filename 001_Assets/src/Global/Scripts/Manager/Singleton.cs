@@ -17,7 +17,7 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
                 return _instance;
             }
 
-            _instance = FindObjectOfType<T>();
+            _instance = FindObjectOfType<T>(true);
             if (_instance == null)
             {
                 var go = new GameObject(typeof(T).Name);

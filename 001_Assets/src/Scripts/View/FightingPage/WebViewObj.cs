@@ -1,11 +1,14 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Text.RegularExpressions;
 using UniRx.Async;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// The web view a question or an explanation page (HTML, PDF) is shown in, over its target object.
-/// No browser runs here: it loads and holds the page it is given, and whether it is shown.
+/// No browser runs here: it loads and holds the page it is given, and while shown puts the page's text on its object.
 /// </summary>
 public class WebViewObj : MonoBehaviour {
 	public string Url { get; private set; }
@@ -36,10 +39,12 @@ public class WebViewObj : MonoBehaviour {
 
 	public void ShowWebView() {
 		IsShowing = true;
+		Render();
 	}
 
 	public void HideWebView() {
 		IsShowing = false;
+		Render();
 	}
 
 	public void Pause() {
@@ -53,5 +58,12 @@ public class WebViewObj : MonoBehaviour {
 	public void Destroy() {
 		HideWebView();
 		Page = null;
+	}
+
+	// The page's text (no comments, styles or scripts), as the page shows it.
+	private void Render() {
+		var text = GetComponent<Text>() ?? gameObject.AddComponent<Text>();
+		var page = IsShowing && Page != null ? Regex.Replace(Page, @"<!--.*?-->|<(style|script)[^>]*>.*?</\1>", "", RegexOptions.Singleline) : "";
+		text.text = Regex.Replace(WebUtility.HtmlDecode(Regex.Replace(page, "<[^>]*>", " ")), @"\s+", " ").Trim();
 	}
 }

@@ -107,7 +107,7 @@ public class PanelSelection : PanelAnswer {
 
 	private void BindSelectionBtnEvents() {
 		foreach (var selectionButton in GetSelectionButtons()) {
-			var answerText = selectionButton.GetComponentInChildren<Text>().text;
+			var answerText = selectionButton.GetComponentInChildren<Text>(true).text;
 			if (_answerType == "trueFalse") {
 				answerText = answerText == I2.Loc.ScriptLocalization.Get(FTrue) ? "O" : "X";
 			}
