@@ -9,7 +9,7 @@ namespace PaGamO.Tests
 {
 	public class SocialTests
 	{
-		const string Friends = Game.MapScreens + "PanelFriends/SceneObject/",
+		const string Ranks = "PanelRanking(Clone)/slideDownPanel/scrollContentFitter/BlockRanks(Clone)/Content/", Friends = Game.MapScreens + "PanelFriends/SceneObject/",
 			Missions = Game.MapScreens + "MissionPanel/SceneObject/", Messages = "MessagePanel/slideDownPanel/",
 			Modals = "Persistent/ModalFactory/", Esport = "EsportActionManager/";
 
@@ -153,11 +153,10 @@ namespace PaGamO.Tests
 			game.EnterMap();
 			game.OpenMap();
 			game.Click("UserInfo/btnRanking");
-			const string ranks = "PanelRanking(Clone)/slideDownPanel/scrollContentFitter/BlockRanks(Clone)/Content/";
-			Assert.True(Shows(game, ranks + "RankNo1(Clone)/textNickname: ****** Sam"), game.Screen);
-			Assert.Contains(ranks + "RankNo2(Clone)/textNickname: Student One", game.Screen);
+			Assert.True(Shows(game, Ranks + "RankNo1(Clone)/textNickname: ****** Sam"), game.Screen);
+			Assert.Contains(Ranks + "RankNo2(Clone)/textNickname: Student One", game.Screen);
 			game.Click("PanelRanking(Clone)/slideDownPanel/toggleAnswerRank");
-			Assert.True(Shows(game, ranks + "RankNo3(Clone)/textNickname: ****** Sam"), game.Screen);
+			Assert.True(Shows(game, Ranks + "RankNo3(Clone)/textNickname: ****** Sam"), game.Screen);
 		}
 
 		// Opens the mission's detail from the mission screen and taps one of its buttons (btnStart, btnParse, btnComplete).
@@ -206,18 +205,22 @@ namespace PaGamO.Tests
 		}
 
 		[Fact]
-		public void ContestCountsDownThenShowsLiveRanksAndTheResult()
+		public void ContestCountsDownThenShowsLiveRanksTheContestRankingAndTheResult()
 		{
 			using var game = new Game();
 			var user = game.Server.FindUser("student01");
 			user["courses"].AsArray().Add(GameServer.ContestCourseId);
 			user["current_course_id"] = GameServer.ContestCourseId;
 			user["gc"]["course_id"] = GameServer.ContestCourseId;
-			(game.Server.ContestStartsIn, game.Server.ContestLasts) = (TimeSpan.FromSeconds(5), TimeSpan.FromSeconds(1));
+			(game.Server.ContestStartsIn, game.Server.ContestLasts) = (TimeSpan.FromSeconds(8), TimeSpan.FromSeconds(1));
 			game.EnterMap();
-			Assert.Matches("hintBoard/board/esportHintCountDown: [1-5]", game.Screen);
+			Assert.Matches("hintBoard/board/esportHintCountDown: [1-8]", game.Screen);
 			game.Click(Esport + "esportPanel/btnLiveRanking");
 			Assert.True(Shows(game, "PanelLiveRanking/rank1/txtName: Student One"), game.Screen);
+			game.OpenMap();
+			game.Click("UserInfo/btnRanking");
+			Assert.True(Shows(game, Ranks + "RankNo1(Clone)/textNickname: Student One"), game.Screen);
+			Assert.Contains("GET /api/rankings/contest/50/normal", game.Server.Requests);
 			Assert.True(game.RunUntil(() => game.Find(Esport + "resultController/ownName") != null, 20000), game.Screen);
 			Assert.True(Shows(game, Esport + "resultController/rankingPanel/top1/TeamName: Student One"), game.Screen);
 		}
