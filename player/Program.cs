@@ -2,7 +2,8 @@
 // the game's own host setting, loads the first scene (InitSplash, whose script is InitSplashController), runs frames
 // and takes typed commands from standard input, one a line:
 //   scene            the active scene and the texts on screen
-//   click PATH       taps the object at PATH (object path in the hierarchy, e.g. SignIn/btnSignIn)
+//   click PATH       taps the object at PATH (object path in the hierarchy, e.g. SignInPanel/btnGeneralLogin;
+//                    name#N is the Nth of same-named siblings), a UI element or an object on the map
 //   type PATH TEXT   types TEXT into the input field at PATH
 //   tap X Y          taps the screen at pixel X,Y past the UI (the map: its centre is the land in view)
 //   frames N         runs N frames
@@ -57,7 +58,7 @@ namespace PaGamO.Player
 					Console.WriteLine(ScreenText.Describe());
 					break;
 				case "click" when parts.Length > 1:
-					Console.WriteLine(UIInput.Click(GameObject.Find(parts[1])) ? "clicked " + parts[1] : "nothing to click at " + parts[1]);
+					Console.WriteLine(ScreenText.Tap(ScreenText.Find(parts[1])) ? "clicked " + parts[1] : "nothing to click at " + parts[1]);
 					break;
 				case "tap" when parts.Length > 2 && float.TryParse(parts[1], out var x) && float.TryParse(parts[2], out var y):
 					foreach (var tap in UnityEngine.Object.FindObjectsOfType<TouchScript.Gestures.TapGesture>()) tap.RaiseTapped(new Vector2(x, y));
@@ -65,7 +66,7 @@ namespace PaGamO.Player
 					break;
 				case "type" when parts.Length > 1:
 					var text = parts.Length > 2 ? parts[2] : "";
-					Console.WriteLine(UIInput.Type(GameObject.Find(parts[1]), text) ? "typed into " + parts[1] : "no input field at " + parts[1]);
+					Console.WriteLine(UIInput.Type(ScreenText.Find(parts[1]), text) ? "typed into " + parts[1] : "no input field at " + parts[1]);
 					break;
 				default:
 					Console.WriteLine("commands: scene | click PATH | type PATH TEXT | tap X Y | frames N | quit");

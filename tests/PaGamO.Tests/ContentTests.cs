@@ -142,7 +142,7 @@ namespace PaGamO.Tests
 			Assert.True(game.RunUntil(() => Idle(game)));
 			Assert.Contains("POST /api/missions/quit_mission/1", game.Server.Requests);
 			Assert.False(MissionCenter.Instance.HasOnGoingMission());
-			Assert.Equal("[11,12]", game.Server.FindUser("student01")["doing_sections"].ToJsonString());
+			Assert.True(game.RunUntil(() => game.Server.FindUser("student01")["doing_sections"]?.ToJsonString() == "[11,12]"));
 		}
 	}
 }
