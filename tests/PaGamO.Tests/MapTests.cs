@@ -80,7 +80,7 @@ namespace PaGamO.Tests
 		static void OpenLobby(Game game)
 		{
 			game.Click(Menu + "btnCourseLobby");
-			Assert.True(game.RunUntil(() => game.Find(Lobby + "objCourseCode/btnSearch") != null && !game.Loading), game.Screen);
+			Assert.True(game.RunUntil(() => game.Find(Lobby + "objCourseCode/btnSearch") != null && !game.Loading && game.Find(Lobby + "courseModal") == null), game.Screen);
 		}
 
 		[Fact]

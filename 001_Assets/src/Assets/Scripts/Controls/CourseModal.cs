@@ -49,11 +49,11 @@ public class CourseModal : MonoBehaviour
             btnConfirm.gameObject.SetActive(false);
         }
         else if (CourseManager.IsEnrolled(_course.id)) {
-            btnConfirm.GetComponentInChildren<Text>().text = ScriptLocalization.Get(SwitchString);
+            btnConfirm.GetComponentInChildren<Text>(true).text = ScriptLocalization.Get(SwitchString);
             ChangeEnrollButtonListener(SwitchCourse);
         }
         else {
-            btnConfirm.GetComponentInChildren<Text>().text = ScriptLocalization.Get(EnrollString);
+            btnConfirm.GetComponentInChildren<Text>(true).text = ScriptLocalization.Get(EnrollString);
             ChangeEnrollButtonListener(EnrollCourse);
         }
 
