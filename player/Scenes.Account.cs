@@ -181,24 +181,6 @@ namespace PaGamO.Player
 				Child<Text>(button.gameObject, "Text").text = language;
 				return button.gameObject;
 			}
-
-			/// A drop-down of the regions, as in the region chooser.
-			static DropDownParent RegionDropdown(GameObject parent)
-			{
-				var dropdown = Child<DropDownParent>(parent, "dropdownController");
-				dropdown.gameObject.AddComponent<Image>();
-				var menu = Child<DropDownMenuManager>(dropdown.gameObject, "menu");
-				var items = Go(menu.gameObject, "toggleGroup");
-				Set(menu, "toggleGroup", items);
-				var group = items.AddComponent<ToggleGroup>();
-				foreach (var region in Regions)
-				{
-					var toggle = Child<ToggleButton>(items, region);
-					toggle.group = group;
-					Child<Text>(toggle.gameObject, "Text").text = "ChooseRegion/Region/" + region;
-				}
-				return dropdown;
-			}
 		}
 	}
 }

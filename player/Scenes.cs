@@ -94,12 +94,16 @@ namespace PaGamO.Player
 		static ModalChooseRegion RegionModal(GameObject parent)
 		{
 			var modal = Child<ModalChooseRegion>(parent, "modalChooseRegion");
-			var dropdown = Child<DropDownParent>(modal.gameObject, "dropdownController");
+			Set(modal, "dropdownController", RegionDropdown(modal.gameObject));
+			return modal;
+		}
+
+		static DropDownParent RegionDropdown(GameObject parent)
+		{
+			var dropdown = Child<DropDownParent>(parent, "dropdownController");
 			dropdown.gameObject.AddComponent<Image>();
-			Set(modal, "dropdownController", dropdown);
 			var menu = Child<DropDownMenuManager>(dropdown.gameObject, "menu");
-			var items = new GameObject("toggleGroup");
-			items.transform.SetParent(menu.transform, false);
+			var items = Go(menu.gameObject, "toggleGroup");
 			Set(menu, "toggleGroup", items);
 			var group = items.AddComponent<ToggleGroup>();
 			foreach (var region in Regions)
@@ -108,7 +112,7 @@ namespace PaGamO.Player
 				toggle.group = group;
 				Child<Text>(toggle.gameObject, "Text").text = "ChooseRegion/Region/" + region;
 			}
-			return modal;
+			return dropdown;
 		}
 
 		static GameObject Go(GameObject parent, string name)

@@ -44,6 +44,10 @@ namespace PaGamO.Player
 			if (camera == null || go.GetComponentInParent<Collider>() == null) return false;
 			Vector2 point = camera.WorldToScreenPoint(go.transform.position);
 			foreach (var gesture in Object.FindObjectsOfType<TapGesture>()) gesture.RaiseTapped(point);
+			Input.Touch(point);
+			FrameLoop.RunFrame();
+			Input.Release();
+			FrameLoop.RunFrame();
 			return true;
 		}
 

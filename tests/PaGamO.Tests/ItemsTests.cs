@@ -49,7 +49,10 @@ namespace PaGamO.Tests
 		static void OpenForge(Game game)
 		{
 			game.OpenMap();
-			MapMenu.Instance.OpenForgePanel(); // interim, what MapMenu's btnForge runs: its drop menu (btnMore) fails yet
+			const string menu = "MapSceneManager/GUIs/UI/MapMenu/";
+			game.Click(menu + "btnMore");
+			game.RunUntil(() => game.Find(menu + "topMenuPanel/Content/Forge/Frame/btnForge") != null);
+			game.Click(menu + "topMenuPanel/Content/Forge/Frame/btnForge");
 			game.RunUntil(() => game.Find(Forge) != null);
 			FrameLoop.RunFrames(60);
 		}
