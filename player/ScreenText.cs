@@ -41,7 +41,7 @@ namespace PaGamO.Player
 			if (go == null) return false;
 			if (UIInput.Click(go)) return true;
 			var camera = Camera.main ?? Object.FindObjectOfType<Camera>();
-			if (camera == null || go.GetComponentInParent<Collider>() == null) return false;
+			if (camera == null || go.transform is RectTransform) return false;
 			Vector2 point = camera.WorldToScreenPoint(go.transform.position);
 			foreach (var gesture in Object.FindObjectsOfType<TapGesture>()) gesture.RaiseTapped(point);
 			Input.Touch(point);
