@@ -71,13 +71,21 @@ namespace PaGamO.Player
 		static Modal Modal(GameObject parent, string name)
 		{
 			var modal = Child<Modal>(parent, name);
-			modal.modalPanelObject = Go(modal.gameObject, "modalPanelObject");
-			Child<Image>(modal.modalPanelObject, "Background");
-			modal.modalPanelObject.SetActive(false);
-			modal.btnPositive = ModalButton(modal.gameObject, "btnPositive");
-			modal.btnNegative = ModalButton(modal.gameObject, "btnNegative");
-			if (name.EndsWith("LoadingProgress")) modal.gameObject.AddComponent<LoadingProgress>();
+			var panel = modal.modalPanelObject = Go(modal.gameObject, "modalPanelObject");
+			Child<Image>(panel, "Background");
+			modal.message = Child<TMPro.TextMeshProUGUI>(panel, "message");
+			modal.btnPositive = ModalButton(panel, "btnPositive");
+			modal.btnNegative = ModalButton(panel, "btnNegative");
+			modal.btnBackground = Child<Button>(panel, "btnBackground");
+			modal.blockUnderstood = Go(panel, "blockUnderstood");
+			modal.toggleUnderstood = Child<Toggle>(modal.blockUnderstood, "toggleUnderstood");
+			foreach (var info in new[] { "txtAccount", "txtGc", "txtCourse", "txtTimestamp", "txtVersion" })
+			{
+				typeof(Modal).GetField(info).SetValue(modal, Child<Text>(panel, info));
+			}
+			if (name.EndsWith("LoadingProgress")) modal.gameObject.AddComponent<LoadingProgress>().progressBar = Child<ValueBar>(panel, "progressBar");
 			if (name == "ModalLoading") Child<Image>(Child<Image>(modal.gameObject, "ModalBackground").gameObject, "ImgLoading");
+			panel.SetActive(false);
 			return modal;
 		}
 

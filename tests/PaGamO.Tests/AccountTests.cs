@@ -35,7 +35,7 @@ namespace PaGamO.Tests
 			return game;
 		}
 
-		static string Tip => GameObject.Find("Persistent/ModalFactory/ModalTip/message").GetComponent<TMP_Text>().text;
+		static string Tip => GameObject.Find("Persistent/ModalFactory/ModalTip/modalPanelObject/message")?.GetComponent<TMP_Text>().text;
 
 		static string Text(Game game, string path) => game.Find(path).GetComponent<Text>().text;
 
@@ -340,12 +340,12 @@ namespace PaGamO.Tests
 		public void AccountMergeLinksTheOldAccountAndSignsInWithIt()
 		{
 			using var game = AtAccountMerge();
-			Assert.Equal("AccountMerge/Tip/LinkExistedAccount", GameObject.Find("Persistent/ModalFactory/ModalConfirm/message").GetComponent<TMP_Text>().text);
-			game.Click("Persistent/ModalFactory/ModalConfirm/btnPositive");
+			Assert.Equal("AccountMerge/Tip/LinkExistedAccount", GameObject.Find("Persistent/ModalFactory/ModalConfirm/modalPanelObject/message").GetComponent<TMP_Text>().text);
+			game.Click("Persistent/ModalFactory/ModalConfirm/modalPanelObject/btnPositive");
 			Fill(game, "AccountMerge/mergeAccount/", "inputField1", GameServer.SeedAccount, "inputField2", GameServer.SeedPassword);
 			game.Click("AccountMerge/mergeAccount/btnPositive");
 			Assert.True(Shows(game, "AccountMerge/Tip/MergeSuccess"));
-			game.Click("Persistent/ModalFactory/ModalTip/btnPositive");
+			game.Click("Persistent/ModalFactory/ModalTip/modalPanelObject/btnPositive");
 			Assert.True(OnMap(game));
 			Assert.Equal(GameServer.SeedAccount, UserManager.Instance.currentUser.account);
 		}
@@ -354,16 +354,15 @@ namespace PaGamO.Tests
 		public void AccountMergeRefusesAWrongPasswordThenActivatesTheAccountWithANewOne()
 		{
 			using var game = AtAccountMerge();
-			game.Click("Persistent/ModalFactory/ModalConfirm/btnPositive");
+			game.Click("Persistent/ModalFactory/ModalConfirm/modalPanelObject/btnPositive");
 			Fill(game, "AccountMerge/mergeAccount/", "inputField1", GameServer.SeedAccount, "inputField2", "wrong-password");
 			game.Click("AccountMerge/mergeAccount/btnPositive");
-			var message = GameObject.Find("Persistent/ModalFactory/ModalMessage/message").GetComponent<TMP_Text>();
-			Assert.True(game.RunUntil(() => message.text == "AccountMerge/Error/CantMerge"));
+			Assert.True(game.RunUntil(() => game.Modal("ModalMessage") == "AccountMerge/Error/CantMerge"));
 			game.Click("AccountMerge/mergeAccount/btnNegative");
 			Fill(game, "AccountMerge/resetPassword/", "inputField1", "My-Own-Pass1", "inputField2", "My-Own-Pass1");
 			game.Click("AccountMerge/resetPassword/btnPositive");
 			Assert.True(Shows(game, "MainMenu/Setting/ChangePasswordSuccess"));
-			game.Click("Persistent/ModalFactory/ModalTip/btnPositive");
+			game.Click("Persistent/ModalFactory/ModalTip/modalPanelObject/btnPositive");
 			Assert.True(OnMap(game));
 			Assert.Equal("itteacher01", UserManager.Instance.currentUser.account);
 			Assert.Equal("my-own-pass1", PreferenceManager.Password);

@@ -11,7 +11,7 @@ namespace PaGamO.Tests
 	public class ContentTests
 	{
 		const string Screen = Game.MapScreens + "ContentChoose/SceneObject/ContentChooseView/";
-		const string Confirm = "Persistent/ModalFactory/ModalConfirm/";
+		const string Confirm = "Persistent/ModalFactory/ModalConfirm/modalPanelObject/";
 
 		static Game OpenScreen()
 		{
@@ -44,7 +44,7 @@ namespace PaGamO.Tests
 		}
 
 		/// The confirm modal's message while it is shown.
-		static string Prompt(Game game) => game.Find(Confirm + "modalPanelObject") == null ? null
+		static string Prompt(Game game) => game.Find(Confirm.TrimEnd('/')) == null ? null
 			: game.Find(Confirm + "message").GetComponent<TMP_Text>().text is var message && message != "" ? message : null;
 
 		static string[] DoingChapters(Game game) => game.Find(Screen + "DoingChaptersView/contentContainer").GetComponentsInChildren<TMP_Text>()
@@ -104,7 +104,7 @@ namespace PaGamO.Tests
 			Assert.DoesNotContain(game.Server.Requests, r => r.EndsWith("/bv1/sections"));
 
 			Pick(game, "Grade 4 Volume 1");
-			game.Click(Confirm + "toggleUnderstood");
+			game.Click(Confirm + "blockUnderstood/toggleUnderstood");
 			game.Click(Confirm + "btnPositive");
 			Assert.True(game.RunUntil(() => Shown("Times tables") != null && Idle(game)), game.Screen);
 

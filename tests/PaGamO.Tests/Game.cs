@@ -96,12 +96,12 @@ namespace PaGamO.Tests
 
 		/// The message of a modal (ModalTip, ModalMessage, ModalConfirm...) while it is up, else null.
 		public string Modal(string modal = "ModalTip") => Find($"Persistent/ModalFactory/{modal}/modalPanelObject") == null ? null
-			: Find($"Persistent/ModalFactory/{modal}/message")?.GetComponent<TMPro.TMP_Text>()?.text;
+			: Find($"Persistent/ModalFactory/{modal}/modalPanelObject/message")?.GetComponent<TMPro.TMP_Text>()?.text;
 
 		/// Taps the modal's button (btnPositive, btnNegative) and waits until the modal is put away.
 		public void Answer(string modal = "ModalTip", string button = "btnPositive")
 		{
-			Click($"Persistent/ModalFactory/{modal}/{button}");
+			Click($"Persistent/ModalFactory/{modal}/modalPanelObject/{button}");
 			RunUntil(() => Modal(modal) == null);
 		}
 

@@ -14,7 +14,7 @@ namespace PaGamO.Tests
 			Bag = Shop + "SwipeBagPanel/swipePage/Viewport/Content/ItemsPage(Clone)/", Forge = Screens + "Forge/SceneObject/",
 			Recipes = Forge + "ForgePanel/swipePage/Viewport/Content/ForgePage/", Rewards = Screens + "MainMenu/SceneObject/CanvasDailyReward/ModalDailyRewards/",
 			Map = Screens + "HexagonMap/SceneObject/", Info = Map + "HexagonInfoPanel/", Backpack = Map + "PanelBackpack/",
-			Items = Backpack + "BackpackFrame/swipePage/Viewport/Content/ItemPage(Clone)/", Confirm = "Persistent/ModalFactory/ModalConfirm/btnPositive";
+			Items = Backpack + "BackpackFrame/swipePage/Viewport/Content/ItemPage(Clone)/", Confirm = "Persistent/ModalFactory/ModalConfirm/modalPanelObject/btnPositive";
 		/// student01 on the map's MainMenu; setup changes the player on the server first (bag, money).
 		static Game OnMap(Action<GameServer> setup = null)
 		{

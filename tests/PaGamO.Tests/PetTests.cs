@@ -15,7 +15,7 @@ namespace PaGamO.Tests
 		const string Tutorials = Menu + "GameTutorialController/";
 		const string Dialogue = "MapSceneManager/CanvasPartner/PanelPartnerDialogue(Clone)/panel/panelDialogue/";
 		const string Choose = "MapSceneManager/CanvasPartner/PanelPartnerChoose(Clone)/Panel/";
-		const string Confirm = "Persistent/ModalFactory/ModalConfirm/";
+		const string Confirm = "Persistent/ModalFactory/ModalConfirm/modalPanelObject/";
 
 		static readonly FieldInfo AiState = typeof(PartnerAI.IPartnerAi).GetField("AiState", BindingFlags.NonPublic | BindingFlags.Instance);
 
@@ -172,8 +172,8 @@ namespace PaGamO.Tests
 			bool passed = false, refused = false;
 			ParentalGateManager.Instance.ShowParentalGate(() => passed = true, () => refused = true);
 			game.Click(GateButton(game, right: false));
-			game.RunUntil(() => game.Screen.Contains("ModalTip/message: ParentalGate/Tip/IncorrectAnswer"));
-			game.Click("Persistent/ModalFactory/ModalTip/btnPositive");
+			game.RunUntil(() => game.Screen.Contains("ModalTip/modalPanelObject/message: ParentalGate/Tip/IncorrectAnswer"));
+			game.Click("Persistent/ModalFactory/ModalTip/modalPanelObject/btnPositive");
 			Assert.False(passed);
 			Assert.True(refused);
 		}

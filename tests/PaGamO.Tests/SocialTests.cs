@@ -37,7 +37,7 @@ namespace PaGamO.Tests
 
 		static bool Shows(Game game, string text) => game.RunUntil(() => game.Screen.Contains(text));
 
-		static void Confirm(Game game) => game.Click(Modals + "ModalConfirm/btnPositive");
+		static void Confirm(Game game) => game.Click(Modals + "ModalConfirm/modalPanelObject/btnPositive");
 
 		[Fact]
 		public void AFriendRequestSentByOnePlayerIsAcceptedByTheOther()
@@ -50,12 +50,12 @@ namespace PaGamO.Tests
 			first.Click(Friends + "tabAddFriend/btnSearch");
 			Assert.True(first.RunUntil(() => Frame(first, "tabAddFriend/searchPanel/listSearches", "Student Three") != null), first.Screen);
 			Tap(Frame(first, "tabAddFriend/searchPanel/listSearches", "Student Three").btnWhole.transform.Find("useButton"));
-			Assert.True(Shows(first, "ModalTip/message: Friends/InvitationSent"), first.Screen);
+			Assert.True(Shows(first, "ModalTip/modalPanelObject/message: Friends/InvitationSent"), first.Screen);
 
 			using var other = Other(first, "student03", "password3");
 			OpenMenu(other, "Friends");
 			Tap(Frame(other, "tabAddFriend/requestPanel/listRequests", "Student One").btnLeft);
-			Assert.True(Shows(other, "ModalTip/message: Friends/InvitationAccepted"), other.Screen);
+			Assert.True(Shows(other, "ModalTip/modalPanelObject/message: Friends/InvitationAccepted"), other.Screen);
 			Assert.True(other.RunUntil(() => Frame(other, "tabFriends/listFriends", "Student One") != null), other.Screen);
 			Assert.Contains(101, first.Server.FindUser("student03")["friends"].AsArray().Select(id => (int)id));
 		}
@@ -93,7 +93,7 @@ namespace PaGamO.Tests
 			Assert.True(Shows(game, "OtherUserInfoPanel/txtGcId: Student Two"), game.Screen);
 			game.Click("OtherUserInfoPanel/btnDelete");
 			Confirm(game);
-			Assert.True(Shows(game, "ModalTip/message: Friends/FriendDeleted"), game.Screen);
+			Assert.True(Shows(game, "ModalTip/modalPanelObject/message: Friends/FriendDeleted"), game.Screen);
 			Assert.Empty(game.Server.FindUser("student01")["friends"].AsArray());
 		}
 
@@ -108,7 +108,7 @@ namespace PaGamO.Tests
 			Assert.True(Shows(game, "modalMsgDetail/txtContent: Your first lands are waiting for you on the map."), game.Screen);
 			game.Click(Messages + "modalMsgDetail/btnDelete");
 			Confirm(game);
-			Assert.True(Shows(game, "ModalMessage/message: Map/MessageDeleted"), game.Screen);
+			Assert.True(Shows(game, "ModalMessage/modalPanelObject/message: Map/MessageDeleted"), game.Screen);
 			Assert.DoesNotContain("messageItem/textTitle", game.Screen);
 			var refresh = MessageCenter.Instance.ForceRefreshAllMessages();
 			Assert.True(game.RunUntil(() => refresh.IsCompleted));
@@ -137,7 +137,7 @@ namespace PaGamO.Tests
 			Tap(hello.btnSendMessage);
 			Assert.True(Shows(game, "modalSendMessage/txtRemain: 0"), game.Screen);
 			Tap(hello.btnSendMessage);
-			Assert.True(Shows(game, "ModalMessage/message: Map/SendMessage/NoQuota"), game.Screen);
+			Assert.True(Shows(game, "ModalMessage/modalPanelObject/message: Map/SendMessage/NoQuota"), game.Screen);
 			Assert.Single(game.Server.Requests, r => r == "POST /private_msgs/send_msg_with_receiver_gc_id");
 
 			using var other = Other(game, "student02", "password2");
@@ -180,13 +180,13 @@ namespace PaGamO.Tests
 			using var game = new Game();
 			game.EnterMap();
 			MissionAction(game, "Answer five questions", "btnStart");
-			Assert.True(Shows(game, "ModalMessage/message: Mission/Tip/LetsFighting"), game.Screen);
+			Assert.True(Shows(game, "ModalMessage/modalPanelObject/message: Mission/Tip/LetsFighting"), game.Screen);
 			Assert.True(game.RunUntil(() => Status(game, 1) == "start"), game.Screen);
 			MissionAction(game, "Answer five questions", "btnParse");
 			Confirm(game);
 			Assert.True(game.RunUntil(() => Status(game, 1) == "suspend"), game.Screen);
 			MissionAction(game, "Own three lands", "btnComplete");
-			Assert.True(Shows(game, "ModalRewardTip/message: P_EnergyPill1"), game.Screen);
+			Assert.True(Shows(game, "ModalRewardTip/modalPanelObject/message: P_EnergyPill1"), game.Screen);
 			Assert.Null(Status(game, 2));
 		}
 
@@ -198,7 +198,7 @@ namespace PaGamO.Tests
 			MissionAction(game, "Answer five questions", "btnStart");
 			Assert.True(game.RunUntil(() => Status(game, 1) == "start"), game.Screen);
 			MissionAction(game, "Win two battles", "btnStart");
-			Assert.True(Shows(game, "ModalConfirm/message: Mission/Tip/PauseMissionBeforeStart"), game.Screen);
+			Assert.True(Shows(game, "ModalConfirm/modalPanelObject/message: Mission/Tip/PauseMissionBeforeStart"), game.Screen);
 			Confirm(game);
 			Assert.True(game.RunUntil(() => Status(game, 3) == "start"), game.Screen);
 			Assert.Equal("suspend", Status(game, 1));
