@@ -32,12 +32,6 @@ namespace PaGamO.Player
 				return input;
 			}
 
-			static GameObject Hidden(GameObject go)
-			{
-				go.SetActive(false);
-				return go;
-			}
-
 			internal static void SignUpScene()
 			{
 				var signUp = Root<SignUp>();

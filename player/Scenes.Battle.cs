@@ -126,28 +126,6 @@ namespace PaGamO.Player
 				page.indicators = Enumerable.Range(1, count).Select(i => Hidden(Child<ReadingIndicatorItem>(page.gameObject, "indicator" + i))).ToList();
 				return page.gameObject;
 			}
-
-			/// A UI object (with a RectTransform) under parent (none: a prefab's root).
-			static GameObject Ui(GameObject parent, string name)
-			{
-				var go = new GameObject(name, typeof(RectTransform));
-				if (parent != null) go.transform.SetParent(parent.transform, false);
-				return go;
-			}
-
-			static T Ui<T>(GameObject parent, string name) where T : Component => Ui(parent, name).AddComponent<T>();
-
-			static GameObject Hidden(GameObject go)
-			{
-				go.SetActive(false);
-				return go;
-			}
-
-			static T Hidden<T>(T component) where T : Component
-			{
-				component.gameObject.SetActive(false);
-				return component;
-			}
 		}
 	}
 }

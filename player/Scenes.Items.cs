@@ -43,7 +43,7 @@ namespace PaGamO.Player
 		/// A screen's root (SceneObject) and the hidden object it shows.
 		static SceneObject ItemScreen(string name)
 		{
-			var screen = MapRect<SceneObject>(null, name);
+			var screen = Ui<SceneObject>(null, name);
 			screen.sceneObject = Go(screen.gameObject, "SceneObject");
 			screen.sceneObject.SetActive(false);
 			return screen;
@@ -53,7 +53,7 @@ namespace PaGamO.Player
 		static GameObject FramesPage<TPage, TFrame>(string name, System.Action<TPage, List<TFrame>> setFrames, System.Action<TFrame> setFrame)
 			where TPage : Component where TFrame : Component
 		{
-			var page = MapRect<TPage>(null, name);
+			var page = Ui<TPage>(null, name);
 			var frames = new List<TFrame>();
 			for (var i = 0; i < 9; i++)
 			{
@@ -72,14 +72,6 @@ namespace PaGamO.Player
 			call.target = target;
 			call.method = method;
 			return button;
-		}
-
-		static CommonButton CommonButtonChild(GameObject parent, string name)
-		{
-			var button = Child<Button>(parent, name);
-			var common = button.gameObject.AddComponent<CommonButton>();
-			Set(common, "useButton", button);
-			return common;
 		}
 
 		/// The checkout and sell modals: amount buttons and a close button, hidden until an item is chosen.
@@ -127,7 +119,7 @@ namespace PaGamO.Player
 		/// A forge page: 9 recipe frames.
 		static ForgeItemsPage ForgePage(GameObject parent)
 		{
-			var page = MapRect<ForgeItemsPage>(parent, "ForgePage");
+			var page = Ui<ForgeItemsPage>(parent, "ForgePage");
 			page.itemFrames = new List<ForgeItemFrame>();
 			for (var i = 0; i < 9; i++)
 			{
@@ -203,9 +195,9 @@ namespace PaGamO.Player
 		static partial void MapItems(GameObject map)
 		{
 			var ui = map.transform.Find("GUIs/UI").gameObject;
-			var backpack = MapRect<BackpackPanel>(ui.transform.Find("Scenes/HexagonMap/SceneObject").gameObject, "PanelBackpack");
-			var frame = backpack.backpackFrame = MapRect<BackpackFrame>(backpack.gameObject, "BackpackFrame");
-			var desc = backpack.itemDescPanel = frame.itemDescPanel = MapRect<ItemDescPanel>(backpack.gameObject, "ItemDescPanel");
+			var backpack = Ui<BackpackPanel>(ui.transform.Find("Scenes/HexagonMap/SceneObject").gameObject, "PanelBackpack");
+			var frame = backpack.backpackFrame = Ui<BackpackFrame>(backpack.gameObject, "BackpackFrame");
+			var desc = backpack.itemDescPanel = frame.itemDescPanel = Ui<ItemDescPanel>(backpack.gameObject, "ItemDescPanel");
 			desc.backpackFrame = frame;
 			desc.itemFrame = None<ItemFrame>();
 			desc.btnUse = CommonButtonChild(desc.gameObject, "btnUse");
@@ -224,7 +216,7 @@ namespace PaGamO.Player
 			page.gameObject.SetActive(false);
 			frame.defaultPage = page.gameObject;
 
-			var gifts = MapRect<PanelGiftList>(ui, "PanelGiftList");
+			var gifts = Ui<PanelGiftList>(ui, "PanelGiftList");
 			gifts.panelObject = Go(gifts.gameObject, "panelObject");
 			gifts.btnBack = Child<Button>(gifts.panelObject, "btnBack");
 			gifts.btnSearch = Child<Button>(gifts.panelObject, "btnSearch");

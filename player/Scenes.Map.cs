@@ -23,10 +23,10 @@ namespace PaGamO.Player
 			{
 				var manager = Root<MapSceneManager>();
 				var map = manager.gameObject;
-				var ui = MapRect(Go(map, "GUIs"), "UI");
+				var ui = Ui(Go(map, "GUIs"), "UI");
 				ui.AddComponent<Canvas>();
 				ui.AddComponent<CanvasScaler>();
-				var mapScreen = Screen(MapRect(ui, "Scenes"), ScenesHexagonMap.ScreenMap).sceneObject;
+				var mapScreen = Screen(Ui(ui, "Scenes"), ScenesHexagonMap.ScreenMap).sceneObject;
 				MapBattle(map);
 				MapItems(map);
 				MapSocial(map);
@@ -35,8 +35,8 @@ namespace PaGamO.Player
 				Set(manager, "mapRenderer", World(map));
 				Set(manager, "missionNotificationController", Notices(ui));
 				MapUi(map, ui, mapScreen);
-				MapRect<TutorialManager>(ui, "TutorialManager").tutorialsContainer = MapRect(ui, "Tutorials");
-				MapRect<FunctionTipManager>(ui, "FunctionTipManager");
+				Ui<TutorialManager>(ui, "TutorialManager").tutorialsContainer = Ui(ui, "Tutorials");
+				Ui<FunctionTipManager>(ui, "FunctionTipManager");
 				foreach (var type in new[] { typeof(HexagonManager), typeof(HexagonSelectManager), typeof(MapManager),
 					typeof(HighlightManager), typeof(Canvas3DManager), typeof(EsportActionManager), typeof(PartnerManager) })
 				{
@@ -49,27 +49,27 @@ namespace PaGamO.Player
 			Resources.RegisterPrefab(ScreenPath(ScenesHexagonMap.ScreenCourseLobby), CourseLobbyScreen);
 			Resources.RegisterPrefab("Prefabs/CourseLobby/CourseItem", () =>
 			{
-				var item = MapSized(MapRect<CourseItem>(null, "CourseItem"), 300, 300);
+				var item = Sized(Ui<CourseItem>(null, "CourseItem"), 300, 300);
 				item.btnCourse = Child<Button>(item.gameObject, "btnCourse");
 				return item.gameObject;
 			});
-			Resources.RegisterPrefab("Prefabs/CourseLobby/CourseListItem", () => MapSized(MapRect<CourseListItem>(null, "CourseListItem"), 1000, 200).gameObject);
+			Resources.RegisterPrefab("Prefabs/CourseLobby/CourseListItem", () => Sized(Ui<CourseListItem>(null, "CourseListItem"), 1000, 200).gameObject);
 			SceneManager.RegisterScene(ScenesController.ScenesCharacterSelect, CharacterSelectScene);
 			Resources.RegisterPrefab("Prefabs/CharacterSelect/PanelCharacterV2", () =>
 			{
-				var panel = MapRect<CharacterPanel>(null, "PanelCharacterV2");
-				panel.rearObjParent = MapRect(panel.gameObject, "rearObjParent");
+				var panel = Ui<CharacterPanel>(null, "PanelCharacterV2");
+				panel.rearObjParent = Ui(panel.gameObject, "rearObjParent");
 				// The large picture of each character (by key), and the general one for others.
 				foreach (var key in new[] { "antelope", "cat", "cheetah", "eagle", "lizard", "wolf", "LargeCharacter" }) Child<Image>(panel.rearObjParent, key);
 				return panel.gameObject;
 			});
-			SceneManager.RegisterScene(ScenesController.ScenesNewCharacterSelect, () => MapRect(null, "UI").AddComponent<Canvas>());
+			SceneManager.RegisterScene(ScenesController.ScenesNewCharacterSelect, () => Ui(null, "UI").AddComponent<Canvas>());
 			Resources.RegisterPrefab("Prefabs/NewCharacterSelect/CharacterPanel", NewCharacterPanel);
 			// The first-login tutorials (the attack one first, then the main menu's), steps of the narrator's words, and the tips.
 			Resources.RegisterPrefab(TutorialTips + "TutorialAttack", () => Tutorial<TutorialAttack>(0, "Intro", "Attack"));
 			Resources.RegisterPrefab(TutorialTips + "TutorialMainMenu", () => Tutorial<TutorialMainMenu>(1, "MainMenu"));
 			foreach (var tip in new[] { "ClickHead", "ZoomPinch", "ClickMission", "HpBar", "ExpBar" })
-				Resources.RegisterPrefab(TutorialTips + "FunctionTipMap" + tip, () => MapRect<FunctionTip>(null, "FunctionTipMap" + tip).gameObject);
+				Resources.RegisterPrefab(TutorialTips + "FunctionTipMap" + tip, () => Ui<FunctionTip>(null, "FunctionTipMap" + tip).gameObject);
 			Resources.RegisterPrefab(HexagonPrefab, () => new GameObject("Hexagon").AddComponent<Hexagon>().gameObject);
 			Resources.RegisterPrefab(LandPrefab, () => new GameObject("Land"));
 			Resources.RegisterPrefab(FlagPrefab, () => new GameObject("LandFlag").AddComponent<BannerFlag>().gameObject);
@@ -105,12 +105,12 @@ namespace PaGamO.Player
 		/// Course notices (new subscriptions, unfinished first missions) shown while the map loads.
 		static MissionNotificationController Notices(GameObject ui)
 		{
-			var notices = MapRect<MissionNotificationController>(ui, "MissionNotificationController");
-			var panel = MapRect<MissionNotificationPanel>(notices.gameObject, "MissionNotificationPanel");
-			var shown = MapRect(panel.gameObject, "panel");
+			var notices = Ui<MissionNotificationController>(ui, "MissionNotificationController");
+			var panel = Ui<MissionNotificationPanel>(notices.gameObject, "MissionNotificationPanel");
+			var shown = Ui(panel.gameObject, "panel");
 			Set(panel, "panel", shown);
 			foreach (var text in new[] { "textTitle", "textContent", "textCourse" }) Set(panel, text, Child<TextMeshProUGUI>(shown, text));
-			foreach (var button in new[] { "buttonEnterCourse", "buttonEnterLater" }) Set(panel, button, MapRect<CommonButton>(shown, button));
+			foreach (var button in new[] { "buttonEnterCourse", "buttonEnterLater" }) Set(panel, button, Ui<CommonButton>(shown, button));
 			Set(notices, "missionNotificationPanel", panel);
 			return notices;
 		}
@@ -119,8 +119,8 @@ namespace PaGamO.Player
 		/// any screen; the user-info drawer and the land info panel on the map screen.
 		static void MapUi(GameObject map, GameObject hud, GameObject ui)
 		{
-			var menu = MapRect<MapMenu>(hud, "MapMenu");
-			var bar = MapRect(menu.gameObject, "menuPanel");
+			var menu = Ui<MapMenu>(hud, "MapMenu");
+			var bar = Ui(menu.gameObject, "menuPanel");
 			menu.menuPanel = bar;
 			menu.btnBack = Child<Button>(bar, "btnBack");
 			menu.btnBack.gameObject.SetActive(false);
@@ -128,42 +128,42 @@ namespace PaGamO.Player
 			menu.imgAvatar = Child<Image>(menu.btnAvatar.gameObject, "imgAvatar");
 			menu.textNickname = Child<Text>(bar, "textNickname");
 			menu.textMoney = Child<TextMeshProUGUI>(bar, "textMoney");
-			var top = MapRect(menu.gameObject, "topMenuPanel");
+			var top = Ui(menu.gameObject, "topMenuPanel");
 			top.AddComponent<VerticalLayoutGroup>();
 			menu.topMenuPanel = top;
-			var content = MapRect(top, "Content");
+			var content = Ui(top, "Content");
 			content.AddComponent<GridLayoutGroup>();
-			Button Item(string name) => Child<Button>(MapRect(MapRect(content, name), "Frame"), "btn" + name);
+			Button Item(string name) => Child<Button>(Ui(Ui(content, name), "Frame"), "btn" + name);
 			(menu.btnChooseContent, menu.btnShop, menu.btnFriends, menu.btnMission, menu.btnSignal, menu.btnForge) =
 				(Item("ChooseContent"), Item("Shop"), Item("Friends"), Item("Mission"), Item("Signal"), Item("Forge"));
 			menu.btnCloseMore = Child<Button>(top, "btnCloseMore");
-			menu.info = MapRect<UserInfo>(ui, "UserInfo");
+			menu.info = Ui<UserInfo>(ui, "UserInfo");
 			menu.info.messagePanel = map.GetComponentInChildren<MessagePanel>(true);
 			menu.backpackPanel = map.GetComponentInChildren<BackpackPanel>(true);
 
-			var info = MapRect<HexagonInfoPanel>(ui, "HexagonInfoPanel");
-			info.hintModalTrain = MapRect<ModalTrainHint>(info.gameObject, "hintModalTrain");
+			var info = Ui<HexagonInfoPanel>(ui, "HexagonInfoPanel");
+			info.hintModalTrain = Ui<ModalTrainHint>(info.gameObject, "hintModalTrain");
 			info.hintModalTrain.gameObject.SetActive(false);
-			info.teamName = Child<Text>(MapRect(info.gameObject, "Team"), "teamName");
-			var monsters = MapRect(info.gameObject, "panelMonsters");
+			info.teamName = Child<Text>(Ui(info.gameObject, "Team"), "teamName");
+			var monsters = Ui(info.gameObject, "panelMonsters");
 			info.panelMonsters = monsters;
 			info.btnMonsters = Enumerable.Range(1, 3).Select(i => Child<Button>(monsters, "btnMonster" + i)).ToArray();
 			info.backpackPanel = menu.backpackPanel;
 			info.sendMessagePanel = map.GetComponentInChildren<SendMessagePanel>(true);
 
-			var panels = MapRect<ModalPanelFactory>(hud, "ModalPanelFactory");
-			Set(panels, "userInfoPanel", MapRect<UserInfoPanel>(panels.gameObject, "UserInfoPanel"));
-			Set(panels, "otherUserInfoPanel", MapRect<OtherUserInfoPanel>(panels.gameObject, "OtherUserInfoPanel"));
+			var panels = Ui<ModalPanelFactory>(hud, "ModalPanelFactory");
+			Set(panels, "userInfoPanel", Ui<UserInfoPanel>(panels.gameObject, "UserInfoPanel"));
+			Set(panels, "otherUserInfoPanel", Ui<OtherUserInfoPanel>(panels.gameObject, "OtherUserInfoPanel"));
 		}
 
 		static GameObject MainMenuScreen()
 		{
 			var screen = Screen(null, ScenesHexagonMap.ScreenMainMenu);
-			var menu = MapRect<MainMenu>(screen.sceneObject, "MainMenu");
+			var menu = Ui<MainMenu>(screen.sceneObject, "MainMenu");
 			// Each menu block plays its animation when tapped: the map's block holds the map button.
 			Button Block(GameObject parent, string name) => Child<Button>(parent, name).gameObject.AddComponent<Animator>().GetComponent<Button>();
 			menu.btnContent = Block(menu.gameObject, "btnContent");
-			var mapBlock = MapRect<MenuBlock>(menu.gameObject, "MapBlock");
+			var mapBlock = Ui<MenuBlock>(menu.gameObject, "MapBlock");
 			mapBlock.gameObject.AddComponent<Animator>();
 			menu.btnMap = Child<Button>(mapBlock.gameObject, "btnMap");
 			menu.btnShop = Block(menu.gameObject, "btnShop");
@@ -172,30 +172,20 @@ namespace PaGamO.Player
 			MainMenuItems(screen.sceneObject);
 			if (screen.GetComponentInChildren<ModalDailyRewards>(true) == null)
 			{
-				var rewards = MapRect<ModalDailyRewards>(MapRect(screen.sceneObject, "CanvasDailyReward"), "ModalDailyRewards");
+				var rewards = Ui<ModalDailyRewards>(Ui(screen.sceneObject, "CanvasDailyReward"), "ModalDailyRewards");
 				rewards.rewards = Enumerable.Range(1, 7).Select(i => Child<DailyRewardsItem>(rewards.gameObject, "Day" + i)).ToArray();
 			}
 			return screen.gameObject;
 		}
 
-		/// A UI object (with a RectTransform) under parent (none: a prefab's root).
-		static GameObject MapRect(GameObject parent, string name)
-		{
-			var go = new GameObject(name, typeof(RectTransform));
-			if (parent != null) go.transform.SetParent(parent.transform, false);
-			return go;
-		}
-
-		static T MapRect<T>(GameObject parent, string name) where T : Component => MapRect(parent, name).AddComponent<T>();
-
 		/// The course lobby: the hot and my course lists (10 each, "more" opens the full list), join by code, the course modal.
 		static GameObject CourseLobbyScreen()
 		{
 			var screen = Screen(null, ScenesHexagonMap.ScreenCourseLobby);
-			var lobby = MapRect<CourseLobby>(screen.sceneObject, "LobbySceneObject");
+			var lobby = Ui<CourseLobby>(screen.sceneObject, "LobbySceneObject");
 			ListViewLayout List(string container, string name)
 			{
-				var list = MapSized(MapRect<ListViewLayout>(MapSized(MapRect<RectTransform>(lobby.gameObject, container), 1000, 300).gameObject, name), 1000, 300);
+				var list = Sized(Ui<ListViewLayout>(Sized(Ui<RectTransform>(lobby.gameObject, container), 1000, 300).gameObject, name), 1000, 300);
 				list.listview = list.transform;
 				return list;
 			}
@@ -203,16 +193,16 @@ namespace PaGamO.Player
 			lobby.myCourses = List("mineContainer", "myCourses");
 			lobby.hotContainer = (RectTransform)lobby.hotCourses.transform.parent;
 			lobby.mineContainer = (RectTransform)lobby.myCourses.transform.parent;
-			lobby.objCourseCode = MapRect(lobby.gameObject, "objCourseCode");
+			lobby.objCourseCode = Ui(lobby.gameObject, "objCourseCode");
 			lobby.ifCourseCode = Child<InputField>(lobby.objCourseCode, "ifCourseCode");
 			lobby.btnSearch = Child<Button>(lobby.objCourseCode, "btnSearch");
-			var list = lobby.courseList = MapRect<CourseList>(lobby.gameObject, "courseList");
-			list.panel = MapSized(MapRect<ScrollRect>(list.gameObject, "panel"), 1000, 1600);
-			list.listCourse = MapRect<ListViewLayout>(list.panel.gameObject, "listCourse");
+			var list = lobby.courseList = Ui<CourseList>(lobby.gameObject, "courseList");
+			list.panel = Sized(Ui<ScrollRect>(list.gameObject, "panel"), 1000, 1600);
+			list.listCourse = Ui<ListViewLayout>(list.panel.gameObject, "listCourse");
 			list.listCourse.listview = list.listCourse.transform;
 			list.listCourse.isVertical = true;
-			var modal = lobby.courseModal = MapRect<CourseModal>(lobby.gameObject, "courseModal");
-			modal.bouncePanel = MapRect(modal.gameObject, "bouncePanel");
+			var modal = lobby.courseModal = Ui<CourseModal>(lobby.gameObject, "courseModal");
+			modal.bouncePanel = Ui(modal.gameObject, "bouncePanel");
 			modal.txtCourseName = Child<Text>(modal.bouncePanel, "txtCourseName");
 			modal.btnConfirm = Child<Button>(modal.bouncePanel, "btnConfirm");
 			Child<Text>(modal.btnConfirm.gameObject, "Text");
@@ -223,10 +213,10 @@ namespace PaGamO.Player
 		/// Choose character: a swipe page per character, a top button per page, confirm.
 		static void CharacterSelectScene()
 		{
-			var select = MapRect<CharacterSelect>(null, "CharacterSelect");
-			select.swipePage = MapSized(MapRect<SwipePage>(select.gameObject, "swipePage"), 1000, 1400);
-			select.swipePage.viewport = MapSized(MapRect<RectTransform>(select.swipePage.gameObject, "Viewport"), 1000, 1400);
-			var top = MapRect(select.gameObject, "topButtons");
+			var select = Ui<CharacterSelect>(null, "CharacterSelect");
+			select.swipePage = Sized(Ui<SwipePage>(select.gameObject, "swipePage"), 1000, 1400);
+			select.swipePage.viewport = Sized(Ui<RectTransform>(select.swipePage.gameObject, "Viewport"), 1000, 1400);
+			var top = Ui(select.gameObject, "topButtons");
 			select.topButtons = Enumerable.Range(0, 6).Select(i => Child<Button>(top, "top" + i)).ToArray();
 			select.btnConfirm = Child<Button>(select.gameObject, "btnConfirm");
 		}
@@ -234,20 +224,20 @@ namespace PaGamO.Player
 		/// The new character choice: an OSA carousel of the characters with next/previous, their story and abilities, and select.
 		static GameObject NewCharacterPanel()
 		{
-			var controller = MapRect<frame8.scrollRectItemsAdapter.CharacterController.CharacterController>(null, "CharacterPanel");
+			var controller = Ui<frame8.scrollRectItemsAdapter.CharacterController.CharacterController>(null, "CharacterPanel");
 			var p = controller.Parameters;
-			p.content = MapRect<RectTransform>(controller.gameObject, "Content");
-			p.itemPrefab = MapSized(MapRect<RectTransform>(controller.gameObject, "item"), 400, 600);
+			p.content = Ui<RectTransform>(controller.gameObject, "Content");
+			p.itemPrefab = Sized(Ui<RectTransform>(controller.gameObject, "item"), 400, 600);
 			Child<Image>(p.itemPrefab.gameObject, "image");
 			p.itemPrefab.gameObject.SetActive(false);
 			p.characters = Enumerable.Range(0, 6).Select(i => new Sprite()).ToArray();
-			Button Arrow(string name) => Child<Button>(MapRect(controller.gameObject, name + "Frame"), name).gameObject.AddComponent<Animator>().GetComponent<Button>();
+			Button Arrow(string name) => Child<Button>(Ui(controller.gameObject, name + "Frame"), name).gameObject.AddComponent<Animator>().GetComponent<Button>();
 			(p.btnNext, p.btnPrevious) = (Arrow("btnNext"), Arrow("btnPrevious"));
-			var info = MapRect(controller.gameObject, "Info");
+			var info = Ui(controller.gameObject, "Info");
 			(p.characterMotto, p.characterName, p.characterSkill1, p.characterSkill2, p.characterStory) =
 				(Child<Text>(info, "characterMotto"), Child<Text>(info, "characterName"), Child<Text>(info, "characterSkill1"), Child<Text>(info, "characterSkill2"), Child<Text>(info, "characterStory"));
-			p.characterAbility = Enumerable.Range(1, 6).Select(i => { var a = MapRect(info, "ability" + i); MapRect(a, "Expertise"); return a; }).ToList();
-			p.selectBtnParent = MapRect<CommonButton>(controller.gameObject, "selectBtnParent");
+			p.characterAbility = Enumerable.Range(1, 6).Select(i => { var a = Ui(info, "ability" + i); Ui(a, "Expertise"); return a; }).ToList();
+			p.selectBtnParent = Ui<CommonButton>(controller.gameObject, "selectBtnParent");
 			return controller.gameObject;
 		}
 
@@ -256,24 +246,18 @@ namespace PaGamO.Player
 		/// A tutorial: a step per name, each with the narrator, its words and next (the last one: go).
 		static GameObject Tutorial<T>(int order, params string[] steps) where T : Tutorial
 		{
-			var tutorial = MapRect<T>(null, typeof(T).Name);
+			var tutorial = Ui<T>(null, typeof(T).Name);
 			tutorial.sortOrder = order;
 			foreach (var name in steps)
 			{
-				var step = MapRect<TutorialStep>(tutorial.gameObject, name);
+				var step = Ui<TutorialStep>(tutorial.gameObject, name);
 				step.tutorial = tutorial;
 				step.narrator = Child<Image>(step.gameObject, "narrator").gameObject;
-				Child<Text>(step.dialog = MapRect(step.gameObject, "dialog"), "Text").text = "Tutorial/" + typeof(T).Name + "/" + name;
+				Child<Text>(step.dialog = Ui(step.gameObject, "dialog"), "Text").text = "Tutorial/" + typeof(T).Name + "/" + name;
 				step.isShowNextButton = name != steps[steps.Length - 1];
 				step.isShowGoButton = !step.isShowNextButton;
 			}
 			return tutorial.gameObject;
-		}
-
-		static T MapSized<T>(T c, float width, float height) where T : Component
-		{
-			((RectTransform)c.transform).sizeDelta = new Vector2(width, height);
-			return c;
 		}
 
 		/// A blank object of type unless an area has laid one out.
@@ -287,8 +271,8 @@ namespace PaGamO.Player
 		/// A screen of the map scene: its root carries SceneObject, whose sceneObject is what is shown and hidden.
 		static SceneObject Screen(GameObject parent, string name)
 		{
-			var screen = MapRect<SceneObject>(parent, name);
-			screen.sceneObject = MapRect(screen.gameObject, "SceneObject");
+			var screen = Ui<SceneObject>(parent, name);
+			screen.sceneObject = Ui(screen.gameObject, "SceneObject");
 			return screen;
 		}
 	}

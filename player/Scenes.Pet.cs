@@ -42,9 +42,9 @@ namespace PaGamO.Player
 		static GameObject DialoguePanel()
 		{
 			var root = new GameObject("PanelPartnerDialogue", typeof(RectTransform)).AddComponent<PartnerDialoguePanel>();
-			var panel = PetUi(root.gameObject, "panel");
+			var panel = Ui(root.gameObject, "panel");
 			panel.SetActive(false);
-			var dialogue = PetUi(panel, "panelDialogue");
+			var dialogue = Ui(panel, "panelDialogue");
 			Set(root, "panel", panel);
 			Set(root, "panelDialogue", dialogue);
 			foreach (var field in new[] { "imgCharacterLeft", "imgCharacterRight" }) Set(root, field, Child<Image>(dialogue, field));
@@ -57,13 +57,13 @@ namespace PaGamO.Player
 		static GameObject ChoosePanel()
 		{
 			var root = new GameObject("PanelPartnerChoose", typeof(RectTransform)).AddComponent<PartnerChooseController>();
-			var panel = PetUi(root.gameObject, "Panel");
+			var panel = Ui(root.gameObject, "Panel");
 			panel.SetActive(false);
-			var top = PetUi(panel, "TopGroup");
-			PetUi(top, "ChooseText").SetActive(false);
-			var middle = PetUi(panel, "MiddleGroup");
+			var top = Ui(panel, "TopGroup");
+			Ui(top, "ChooseText").SetActive(false);
+			var middle = Ui(panel, "MiddleGroup");
 			middle.SetActive(false);
-			var bottom = PetUi(panel, "BottomGroup");
+			var bottom = Ui(panel, "BottomGroup");
 			Set(root, "panel", panel);
 			Set(root, "topGroup", top);
 			Set(root, "middleGroup", middle);
@@ -72,13 +72,13 @@ namespace PaGamO.Player
 			Set(root, "midFade", middle.AddComponent<FadeIn>());
 			Set(root, "partnerFrameL", PartnerFrame(middle, "partnerFrameL", 0));
 			Set(root, "partnerFrameR", PartnerFrame(middle, "partnerFrameR", 1));
-			Set(root, "btnConfirm", CommonButton(bottom, "btnConfirm"));
+			Set(root, "btnConfirm", CommonButtonChild(bottom, "btnConfirm"));
 			return root.gameObject;
 		}
 
 		static PartnerFrame PartnerFrame(GameObject parent, string name, int index)
 		{
-			var frame = PetUi(parent, name).AddComponent<PartnerFrame>();
+			var frame = Ui(parent, name).AddComponent<PartnerFrame>();
 			frame.gameObject.AddComponent<FadeIn>();
 			frame.PartnerIndex = index;
 			frame.PartnerName = Child<Text>(frame.gameObject, "PartnerName");
@@ -89,21 +89,6 @@ namespace PaGamO.Player
 			frame.finalSelectedObject = Child<Image>(frame.gameObject, "finalSelectedObject").gameObject;
 			frame.finalSelectedObject.SetActive(false);
 			return frame;
-		}
-
-		static GameObject PetUi(GameObject parent, string name)
-		{
-			var go = new GameObject(name, typeof(RectTransform));
-			go.transform.SetParent(parent.transform, false);
-			return go;
-		}
-
-		static CommonButton CommonButton(GameObject parent, string name)
-		{
-			var button = Child<Button>(parent, name);
-			var common = button.gameObject.AddComponent<CommonButton>();
-			Set(common, "useButton", button);
-			return common;
 		}
 
 		/// The help modal of MainMenu (support chat, help centre, tutorials) and, beside it, the tutorial list it opens.
@@ -122,8 +107,8 @@ namespace PaGamO.Player
 			success.SetActive(false);
 			Set(tutorials, "successedTip", Child<Text>(success, "successedTip"));
 			Set(tutorials, "petSprite", Child<Image>(success, "petSprite"));
-			Set(tutorials, "btnBack", CommonButton(success, "btnBack"));
-			Set(tutorials, "btnExit", CommonButton(success, "btnExit"));
+			Set(tutorials, "btnBack", CommonButtonChild(success, "btnBack"));
+			Set(tutorials, "btnExit", CommonButtonChild(success, "btnExit"));
 			return help;
 		}
 	}

@@ -130,6 +130,42 @@ namespace PaGamO.Player
 			return go;
 		}
 
+		/// A UI object (with a RectTransform) under parent (none: a prefab's root).
+		static GameObject Ui(GameObject parent, string name)
+		{
+			var go = new GameObject(name, typeof(RectTransform));
+			if (parent != null) go.transform.SetParent(parent.transform, false);
+			return go;
+		}
+
+		static T Ui<T>(GameObject parent, string name) where T : Component => Ui(parent, name).AddComponent<T>();
+
+		static GameObject Hidden(GameObject go)
+		{
+			go.SetActive(false);
+			return go;
+		}
+
+		static T Hidden<T>(T component) where T : Component
+		{
+			component.gameObject.SetActive(false);
+			return component;
+		}
+
+		static T Sized<T>(T c, float width, float height) where T : Component
+		{
+			((RectTransform)c.transform).sizeDelta = new Vector2(width, height);
+			return c;
+		}
+
+		static CommonButton CommonButtonChild(GameObject parent, string name)
+		{
+			var button = Child<Button>(parent, name);
+			var common = button.gameObject.AddComponent<CommonButton>();
+			Set(common, "useButton", button);
+			return common;
+		}
+
 		static T Root<T>() where T : Component => new GameObject(typeof(T).Name).AddComponent<T>();
 
 		static T Child<T>(GameObject parent, string name) where T : Component

@@ -216,15 +216,21 @@ namespace PaGamO.Tests
 			FrameLoop.RunFrames(60);
 		}
 
-		[Fact]
-		public void UsingAPropFromTheBackpackOnOwnLandSpendsIt()
+		/// Selects own land, opens the backpack and uses the item in the frame named.
+		static Game UseFromBackpack(Game game, string frame)
 		{
-			using var game = OnMap();
 			game.OpenMap();
 			SelectLand(game, 0, 0);
 			Tap(game, Info + "btnBackpack");
-			Tap(game, Items + "Item0");
+			Tap(game, Items + frame);
 			Tap(game, Backpack + "ItemDescPanel/btnUse");
+			return game;
+		}
+
+		[Fact]
+		public void UsingAPropFromTheBackpackOnOwnLandSpendsIt()
+		{
+			using var game = UseFromBackpack(OnMap(), "Item0");
 			Assert.True(game.RunUntil(() => ServerCount(game, "student01", 4) == 1), game.Screen);
 			Assert.Equal(25, (int)game.Server.FindUser("student01")["gc"]["quota"]);
 			Assert.True(game.RunUntil(() => Gc.GetItemCountInBag(4) == 1));
@@ -233,12 +239,7 @@ namespace PaGamO.Tests
 		[Fact]
 		public void UsingABombFromTheBackpackTargetsTheLand()
 		{
-			using var game = OnMap(s => InBag(s, 5, 1));
-			game.OpenMap();
-			SelectLand(game, 0, 0);
-			Tap(game, Info + "btnBackpack");
-			Tap(game, Items + "Item2");
-			Tap(game, Backpack + "ItemDescPanel/btnUse");
+			using var game = UseFromBackpack(OnMap(s => InBag(s, 5, 1)), "Item2");
 			Assert.True(game.RunUntil(() => ServerCount(game, "student01", 5) == 0), game.Screen);
 			Assert.Contains("POST /api/backpack/place_item", game.Server.Requests);
 		}
@@ -246,12 +247,7 @@ namespace PaGamO.Tests
 		[Fact]
 		public void UsingAParachuteAsksFirst()
 		{
-			using var game = OnMap(s => InBag(s, 8, 1));
-			game.OpenMap();
-			SelectLand(game, 0, 0);
-			Tap(game, Info + "btnBackpack");
-			Tap(game, Items + "Item2");
-			Tap(game, Backpack + "ItemDescPanel/btnUse");
+			using var game = UseFromBackpack(OnMap(s => InBag(s, 8, 1)), "Item2");
 			Assert.Equal(1, ServerCount(game, "student01", 8));
 			Tap(game, Confirm);
 			Assert.True(game.RunUntil(() => ServerCount(game, "student01", 8) == 0), game.Screen);
