@@ -49,6 +49,7 @@ namespace UnityEngine
                 if (file != null) return new TextAsset(File.ReadAllBytes(file)) { name = name };
                 if (!anyType) return null;
             }
+            if (anyType && path.StartsWith("Images/")) return Make(path, typeof(Sprite)); // missing art: what the image folders hold
             if (anyType || type == typeof(GameObject)) return Placeholders.Run(true, () => new GameObject(name));
             if (typeof(Component).IsAssignableFrom(type)) return type.IsAbstract ? null : Placeholders.Run(true, () => new GameObject(name).AddComponent(type));
             if (typeof(ScriptableObject).IsAssignableFrom(type)) { var so = ScriptableObject.CreateInstance(type); so.name = name; return so; }

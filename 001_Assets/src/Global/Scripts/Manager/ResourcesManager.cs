@@ -28,11 +28,6 @@ public class ResourcesManager : Singleton<ResourcesManager>
             }
         }
 
-        if (type == null && path.StartsWith("Images/"))
-        {
-            type = typeof(Sprite); // what the image folders hold (callers cast an untyped load to Sprite)
-        }
-
         return type == null ? Resources.Load(path) : Resources.Load(path, type);
     }
 
