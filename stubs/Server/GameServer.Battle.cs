@@ -1,7 +1,8 @@
 // Stand-in for the game's server (see GameServer.cs): battles. Attacking or training a land opens a room with one question,
 // of the kind next in QuestionOrder, and costs one energy (quota); the answer submitted is judged against that question: a
-// right one wins the attacked land (or heals the trained one) and pays money and experience. Give up, resume (also of an
-// exam mission, StartExam), explanations, error reports and the placement quiz of the courses in PreQuizCourses.
+// right one lowers the attacked land's HP, winning it at none left (or heals the trained one and adds to its EXP), and pays
+// money and experience. Give up, resume (also of an exam mission, StartExam), explanations, error reports and the placement
+// quiz of the courses in PreQuizCourses.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -122,8 +123,9 @@ namespace Stubs.Server
 			var owner = LandOwnerOf(x, y);
 			if ((owner == c.User) != (type == "train")) throw new Fail("GENERAL005", type == "train" ? "You can only train your own land" : "You cannot attack your own land");
 			if ((int)c.Gc["quota"] <= 0) return new JsonObject { ["is_no_quota"] = true, ["is_attack_monster"] = false, ["has_enough_question"] = true };
+			var kind = QuestionOrder[_asked++ % QuestionOrder.Count];
+			var room = new JsonObject { ["type"] = type, ["qid"] = Bank.First(q => (string)q["kind"] == kind)["id"].DeepClone(), ["x"] = x, ["y"] = y };
 			c.Gc["quota"] = (int)c.Gc["quota"] - 1;
-			var room = new JsonObject { ["type"] = type, ["qid"] = Bank.First(q => (string)q["kind"] == QuestionOrder[_asked++ % QuestionOrder.Count])["id"].DeepClone(), ["x"] = x, ["y"] = y };
 			return Open(c.User, room, owner == null ? 0 : (int)owner["gc"]["id"]);
 		}
 
@@ -188,14 +190,29 @@ namespace Stubs.Server
 			if (subResults != null) result["answer_result"] = new JsonObject { ["sub_questions"] = subResults };
 			var owner = LandOwnerOf(x, y);
 			var land = owner?["lands"].AsArray().First(l => (int)l[0] == x && (int)l[1] == y);
-			if (right && train) result["heal_hexagon_data"] = new JsonArray(x, y, (int)land[2], 100, 20);
-			if (right && !train)
+			var terrain = TerrainOf(land);
+			var (level, hp, exp) = LandState(x, y, terrain);
+			if (!right) return result;
+			if (train)
 			{
-				owner?["lands"].AsArray().Remove(land);
-				c.User["lands"].AsArray().Add(new JsonArray(x, y, land == null ? 1 : (int)land[2]));
-				result["total_damage"] = 100;
-				result["hexagon_owner_changed"] = true;
+				// Training heals and adds EXP; at the max EXP the land levels up.
+				hp = Math.Min(hp + 20, (int)terrain["max_hp"]);
+				exp += 20;
+				_landStates[(x, y)] = exp >= LandMaxExp ? (level + 1, hp, exp - LandMaxExp) : (level, hp, exp);
+				result["heal_hexagon_data"] = new JsonArray(x, y, (int)land[2], hp, 20);
+				return result;
 			}
+			// An attack lowers the land's HP; at none left the attacker takes the land, fresh.
+			result["total_damage"] = 100;
+			if (hp > 100)
+			{
+				_landStates[(x, y)] = (level, hp - 100, exp);
+				return result;
+			}
+			owner?["lands"].AsArray().Remove(land);
+			c.User["lands"].AsArray().Add(new JsonArray(x, y, land == null ? 1 : (int)land[2]));
+			_landStates.Remove((x, y));
+			result["hexagon_owner_changed"] = true;
 			return result;
 		}
 

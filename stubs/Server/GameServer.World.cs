@@ -61,7 +61,13 @@ namespace Stubs.Server
 			 {"id":3,"name":"forest","kind":"normal","max_hp":200,"can_place_monster":true,"tier":2}]
 			""");
 
-		static readonly JsonNode MapSettings = Json("""{"top":-1000,"bottom":1000,"left":-1000,"right":1000,"distance":40,"center_cell_x":0,"center_cell_y":0,"refresh_interval":60}""");
+		static readonly JsonNode MapSettings = Json("""{"top":-1000,"bottom":1000,"left":-1000,"right":1000,"distance":40,"refresh_interval":60}""");
+
+		/// <summary>The EXP a land needs to level up.</summary>
+		const int LandMaxExp = 100;
+
+		// The level, HP and EXP of each land that has changed since it was taken (until then: its terrain's tier, full HP, no EXP).
+		readonly Dictionary<(int, int), (int Level, int Hp, int Exp)> _landStates = new();
 
 		static readonly JsonNode Translations = Json("""
 			{"private_msgs":{"MSGS":{"hello":"Hello!","thanks":"Thank you!","attack":"Watch out, I am coming!"}},
@@ -97,6 +103,21 @@ namespace Stubs.Server
 		int RankOf(JsonObject user, Func<JsonObject, int> score) => Users.Count(u => score(u) > score(user)) + 1;
 
 		JsonObject LandOwnerOf(int x, int y) => Users.FirstOrDefault(u => u["lands"].AsArray().Any(l => (int)l[0] == x && (int)l[1] == y));
+
+		static JsonNode TerrainOf(JsonNode land) => Terrains.AsArray().First(t => (int)t["id"] == (land == null ? 2 : (int)land[2]));
+
+		(int Level, int Hp, int Exp) LandState(int x, int y, JsonNode terrain) =>
+			_landStates.TryGetValue((x, y), out var state) ? state : ((int)terrain["tier"], (int)terrain["max_hp"], 0);
+
+		// The map settings, centred on the user's first land (0, 0 without one).
+		static JsonNode MapSettingsOf(JsonObject user)
+		{
+			var settings = MapSettings.DeepClone();
+			var land = user["lands"].AsArray().FirstOrDefault();
+			settings["center_cell_x"] = land == null ? 0 : (int)land[0];
+			settings["center_cell_y"] = land == null ? 0 : (int)land[1];
+			return settings;
+		}
 
 		JsonObject UserByGc(int gcId) => Users.FirstOrDefault(u => (int)u["gc"]["id"] == gcId);
 
@@ -217,7 +238,7 @@ namespace Stubs.Server
 
 			Route("POST", "/api/map/terrains", c => Terrains.DeepClone());
 			Route("POST", "/api/map/monsters", c => Monsters.DeepClone());
-			Route("POST", "/api/map/settings", c => MapSettings.DeepClone());
+			Route("POST", "/api/map/settings", c => MapSettingsOf(c.User));
 			Route("POST", "/api/map/hexagons", c =>
 			{
 				var columns = (c.Params["col_array"] as JsonObject ?? new JsonObject()).Select(p => p.Value).ToList();
@@ -236,7 +257,7 @@ namespace Stubs.Server
 					},
 					["left_gift_quota"] = 5,
 					["hexagon_change"] = HexagonGroups(c.User, (x, y) => true),
-					["map_setting"] = MapSettings.DeepClone(),
+					["map_setting"] = MapSettingsOf(c.User),
 					["static_messages"] = new JsonArray(),
 					["backpackitems"] = new JsonArray(c.User["bag"].AsArray().Select(item =>
 					{
@@ -252,12 +273,13 @@ namespace Stubs.Server
 				int x = c.Int("x"), y = c.Int("y");
 				var owner = LandOwnerOf(x, y);
 				var land = owner?["lands"].AsArray().First(l => (int)l[0] == x && (int)l[1] == y);
-				var terrain = Terrains.AsArray().First(t => (int)t["id"] == (land == null ? 2 : (int)land[2]));
+				var terrain = TerrainOf(land);
+				var state = LandState(x, y, terrain);
 				var mine = owner != null && owner == c.User;
 				return new JsonObject
 				{
-					["max_exp"] = 100, ["current_exp"] = mine ? 40 : 0, ["max_hp"] = terrain["max_hp"].DeepClone(), ["current_hp"] = terrain["max_hp"].DeepClone(),
-					["level"] = terrain["tier"].DeepClone(), ["is_wild"] = owner == null, ["owner_id"] = (int?)owner?["id"] ?? 0,
+					["max_exp"] = LandMaxExp, ["current_exp"] = state.Exp, ["max_hp"] = terrain["max_hp"].DeepClone(), ["current_hp"] = state.Hp,
+					["level"] = state.Level, ["is_wild"] = owner == null, ["owner_id"] = (int?)owner?["id"] ?? 0,
 					["owner_gc_id"] = (int?)owner?["gc"]["id"] ?? 0, ["owner_nickname"] = (string)owner?["nickname"], ["team_name"] = null,
 					["cant_fight_status"] = mine ? "own_land" : null, ["cant_train_status"] = mine ? null : "not_own_land",
 					["monster_list"] = new JsonArray((land?.AsArray().Skip(3) ?? Enumerable.Empty<JsonNode>()).Select((id, i) =>

@@ -89,15 +89,32 @@ namespace PaGamO.Tests
 		}
 
 		[Fact]
-		public void TrainingOwnLandHealsIt()
+		public void TrainingOwnLandHealsItAndAddsToItsExp()
 		{
 			using var game = OnMap("true_false");
 			Fight(game, 0, 0);
+			Assert.Equal("0 / 100", HexagonInfoPanel.Instance.expBar.valueText.text);
 			Submit(game, "panelSelection/selections/btn2");
 			Assert.Equal("Room/ResultPanel/HealValue", Shown(game, View + "panelResult/resultNoProps/BtnAttack/LabelAttack"));
 			Assert.Equal("20", Shown(game, View + "panelResult/resultNoProps/BtnAttack/TextAttack"));
 			Assert.Equal(1020, (int)game.Server.FindUser("student01")["gc"]["money"]);
 			Assert.Contains("POST /api/rooms/train", game.Server.Requests);
+			BackToMap(game);
+			game.TapHexagon(0, 0);
+			Assert.True(game.RunUntil(() => HexagonInfoPanel.Instance.expBar.valueText.text == "20 / 100"), game.Screen);
+		}
+
+		[Fact]
+		public void EachFightOfASessionAsksTheNextKindOfQuestion()
+		{
+			using var game = OnMap("choice", "true_false", "multiple");
+			Fight(game, 0, 0);
+			Submit(game, "panelSelection/selections/btn2");
+			BackToMap(game);
+			Fight(game, 0, 0);
+			Assert.Contains("questionBody: A square has four sides.", game.Screen);
+			Submit(game, "panelSelection/selections/btn2");
+			Assert.Equal(1040, (int)game.Server.FindUser("student01")["gc"]["money"]);
 		}
 
 		[Fact]
