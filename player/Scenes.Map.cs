@@ -12,7 +12,8 @@ namespace PaGamO.Player
 	/// what they have not laid out stays a blank object, as in scene data.
 	public static partial class Scenes
 	{
-		const string HexagonPrefab = "Prefabs/Map/Hexagon", LandPrefab = "Prefabs/Map/Land", FlagPrefab = "Prefabs/Map/LandFlag", OceanPrefab = "Prefabs/Map/Ocean";
+		const string HexagonPrefab = "Prefabs/Map/Hexagon", LandPrefab = "Prefabs/Map/Land", FlagPrefab = "Prefabs/Map/LandFlag", OceanPrefab = "Prefabs/Map/Ocean",
+			AttackPrefab = "Prefabs/Map/Attack";
 
 		// The daily-rewards modal lives in the MainMenu screen (DailyRewardsManager finds it there); the items area may lay it out.
 		static partial void MainMenuItems(GameObject sceneObject);
@@ -74,6 +75,7 @@ namespace PaGamO.Player
 			Resources.RegisterPrefab(LandPrefab, () => new GameObject("Land"));
 			Resources.RegisterPrefab(FlagPrefab, () => new GameObject("LandFlag").AddComponent<BannerFlag>().gameObject);
 			Resources.RegisterPrefab(OceanPrefab, () => new GameObject("Ocean").AddComponent<OceanGrid>().gameObject);
+			Resources.RegisterPrefab(AttackPrefab, () => new GameObject("Attack").AddComponent<AttackEffect>().gameObject);
 		}
 
 		/// The 3-D map: camera, hexagons, ocean, pointer and effects; the returned root is what the map screen shows and hides.
@@ -98,7 +100,7 @@ namespace PaGamO.Player
 			factory.mapContainer = Go(world, "Hexagons");
 			factory.hexagonPrefab = Resources.Load<GameObject>(HexagonPrefab);
 			Child<SelectPointerRenderer>(world, "SelectPointerRenderer").selectPointerContainer = Go(world, "SelectPointer");
-			Child<HexagonEffectManager>(world, "HexagonEffectManager");
+			Child<HexagonEffectManager>(world, "HexagonEffectManager").attackPrefab = Resources.Load<GameObject>(AttackPrefab);
 			return world;
 		}
 
@@ -128,6 +130,10 @@ namespace PaGamO.Player
 			menu.imgAvatar = Child<Image>(menu.btnAvatar.gameObject, "imgAvatar");
 			menu.textNickname = Child<Text>(bar, "textNickname");
 			menu.textMoney = Child<TextMeshProUGUI>(bar, "textMoney");
+			// The floating button: a press shorter than its interval is a click, which focuses the own land.
+			var backToMyLand = Ui<Image>(menu.gameObject, "btnBackToMyLand").gameObject;
+			menu.btnBackToMyLand = backToMyLand.AddComponent<Button>();
+			Set(backToMyLand.AddComponent<FloatingButton>(), "interval", 0.5f);
 			var top = Ui(menu.gameObject, "topMenuPanel");
 			top.AddComponent<VerticalLayoutGroup>();
 			menu.topMenuPanel = top;
@@ -152,7 +158,10 @@ namespace PaGamO.Player
 			info.sendMessagePanel = map.GetComponentInChildren<SendMessagePanel>(true);
 
 			var panels = Ui<ModalPanelFactory>(hud, "ModalPanelFactory");
-			Set(panels, "userInfoPanel", Ui<UserInfoPanel>(panels.gameObject, "UserInfoPanel"));
+			var profile = Ui<UserInfoPanel>(panels.gameObject, "UserInfoPanel");
+			profile.classesPanel = Ui<ClassesPanel>(profile.gameObject, "classesPanel");
+			(profile.classesPanel.panel, profile.classesPanel.scrollPanelController) = ScrollList<ClassItem>(profile.classesPanel.gameObject, "panel", "classItem");
+			Set(panels, "userInfoPanel", profile);
 			Set(panels, "otherUserInfoPanel", Ui<OtherUserInfoPanel>(panels.gameObject, "OtherUserInfoPanel"));
 		}
 

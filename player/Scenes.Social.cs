@@ -65,9 +65,16 @@ namespace PaGamO.Player
 			send.txtRemain = Ui<Text>(send.gameObject, "txtRemain");
 			send.txtRemain.text = "{[QUOTA]}";
 			send.txtRemain.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
-			send.scrollerContent = Ui<ScrollerContentCaculator>(send.gameObject, "scrollerContent");
-			send.scrollPanelController = send.gameObject.AddComponent<ScrollPanelController>();
-			send.scrollPanelController.scrollItems = new[] { Ui<SendMessageItem>(send.scrollerContent.gameObject, "message").gameObject }.ToList();
+			(send.scrollerContent, send.scrollPanelController) = ScrollList<SendMessageItem>(send.gameObject, "scrollerContent", "message");
+		}
+
+		/// A list that ScrollPanelController fills: its content under owner and a first item there, cloned for each further entry.
+		static (ScrollerContentCaculator, ScrollPanelController) ScrollList<TItem>(GameObject owner, string content, string item) where TItem : Component
+		{
+			var list = Ui<ScrollerContentCaculator>(owner, content);
+			var controller = owner.AddComponent<ScrollPanelController>();
+			controller.scrollItems = new[] { Ui<TItem>(list.gameObject, item).gameObject }.ToList();
+			return (list, controller);
 		}
 
 		static Toggle Tab(ToggleGroup tabs, string name)

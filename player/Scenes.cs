@@ -110,7 +110,7 @@ namespace PaGamO.Player
 		{
 			var dropdown = Child<DropDownParent>(parent, "dropdownController");
 			dropdown.gameObject.AddComponent<Image>();
-			var menu = Child<DropDownMenuManager>(dropdown.gameObject, "menu");
+			var menu = Ui<DropDownMenuManager>(dropdown.gameObject, "menu");
 			var items = Go(menu.gameObject, "toggleGroup");
 			Set(menu, "toggleGroup", items);
 			var group = items.AddComponent<ToggleGroup>();
