@@ -61,7 +61,7 @@ namespace PaGamO.Player
 				foreach (var name in new[] { "TextMoney", "TextCorrect", "TextRate" }) Child<Text>(view.resultExam, name);
 				view.btnResultExplanation = Child<Button>(result, "btnResultExplanation");
 				view.btnMediaExplanation = Child<Button>(result, "btnMediaExplanation");
-				view.btnResultExit = Child<Button>(result, "btnResultExit");
+				view.btnResultExit = Highlightable(Child<Button>(result, "BtnExit"));
 
 				var explanation = view.panelExplanation = Ui(root, "panelExplanation");
 				view.explanationBody = Ui(explanation, "explanationBody");
@@ -97,9 +97,9 @@ namespace PaGamO.Player
 			{
 				var panel = Hidden(Child<TPanel>(parent, name));
 				panel.selections = Child<AnswerPanelButtons>(panel.gameObject, "selections");
-				panel.selections.buttons = Enumerable.Range(1, 4).Select(i =>
+				panel.selections.buttons = "ABCD".Select(letter =>
 				{
-					var button = Child<TButton>(panel.selections.gameObject, "btn" + i);
+					var button = Highlightable(Child<TButton>(panel.selections.gameObject, "Btn_" + letter));
 					Child<Text>(button.gameObject, "Text");
 					return (Button)button;
 				}).ToList();

@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
 using TMPro;
+using UnityEditor.Events;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -13,7 +15,7 @@ namespace PaGamO.Player
 	public static partial class Scenes
 	{
 		const string HexagonPrefab = "Prefabs/Map/Hexagon", LandPrefab = "Prefabs/Map/Land", FlagPrefab = "Prefabs/Map/LandFlag", OceanPrefab = "Prefabs/Map/Ocean",
-			AttackPrefab = "Prefabs/Map/Attack";
+			AttackPrefab = "Prefabs/Map/Attack", PointerPrefab = "Prefabs/Map/SelectPointer";
 
 		// The daily-rewards modal lives in the MainMenu screen (DailyRewardsManager finds it there); the items area may lay it out.
 		static partial void MainMenuItems(GameObject sceneObject);
@@ -38,6 +40,7 @@ namespace PaGamO.Player
 				MapUi(map, ui, mapScreen);
 				Ui<TutorialManager>(ui, "TutorialManager").tutorialsContainer = Ui(ui, "Tutorials");
 				Ui<FunctionTipManager>(ui, "FunctionTipManager");
+				Ui<HighlightManager>(ui, "HighlightManager");
 				foreach (var type in new[] { typeof(HexagonManager), typeof(HexagonSelectManager), typeof(MapManager),
 					typeof(HighlightManager), typeof(Canvas3DManager), typeof(EsportActionManager), typeof(PartnerManager) })
 				{
@@ -66,9 +69,15 @@ namespace PaGamO.Player
 			});
 			SceneManager.RegisterScene(ScenesController.ScenesNewCharacterSelect, () => Ui(null, "UI").AddComponent<Canvas>());
 			Resources.RegisterPrefab("Prefabs/NewCharacterSelect/CharacterPanel", NewCharacterPanel);
-			// The first-login tutorials (the attack one first, then the main menu's), steps of the narrator's words, and the tips.
-			Resources.RegisterPrefab(TutorialTips + "TutorialAttack", () => Tutorial<TutorialAttack>(0, "Intro", "Attack"));
-			Resources.RegisterPrefab(TutorialTips + "TutorialMainMenu", () => Tutorial<TutorialMainMenu>(1, "MainMenu"));
+			// The first-login tutorials (the attack one first, then the main menu's): steps of the narrator's words whose events call
+			// the tutorial's own step methods; and the tips.
+			Resources.RegisterPrefab(TutorialTips + "TutorialAttack", AttackTutorial);
+			Resources.RegisterPrefab(TutorialTips + "TutorialMainMenu", () =>
+			{
+				var tutorial = Tutorial<TutorialMainMenu>(1);
+				Step(tutorial, "MainMenu", GoButton).afterStepActions = Calls(tutorial.LogTutorialMainMenuFinished);
+				return tutorial.gameObject;
+			});
 			foreach (var tip in new[] { "ClickHead", "ZoomPinch", "ClickMission", "HpBar", "ExpBar" })
 				Resources.RegisterPrefab(TutorialTips + "FunctionTipMap" + tip, () => Ui<FunctionTip>(null, "FunctionTipMap" + tip).gameObject);
 			Resources.RegisterPrefab(HexagonPrefab, () => new GameObject("Hexagon").AddComponent<Hexagon>().gameObject);
@@ -76,6 +85,12 @@ namespace PaGamO.Player
 			Resources.RegisterPrefab(FlagPrefab, () => new GameObject("LandFlag").AddComponent<BannerFlag>().gameObject);
 			Resources.RegisterPrefab(OceanPrefab, () => new GameObject("Ocean").AddComponent<OceanGrid>().gameObject);
 			Resources.RegisterPrefab(AttackPrefab, () => new GameObject("Attack").AddComponent<AttackEffect>().gameObject);
+			Resources.RegisterPrefab(PointerPrefab, () =>
+			{
+				var pointer = new GameObject("SelectPointer").AddComponent<SelectPointer>();
+				pointer.characterImagePlane = Child<SpriteRenderer>(pointer.gameObject, "characterImagePlane").gameObject;
+				return pointer.gameObject;
+			});
 		}
 
 		/// The 3-D map: camera, hexagons, ocean, pointer and effects; the returned root is what the map screen shows and hides.
@@ -99,7 +114,8 @@ namespace PaGamO.Player
 			var factory = Child<HexagonFactory>(world, "HexagonFactory");
 			factory.mapContainer = Go(world, "Hexagons");
 			factory.hexagonPrefab = Resources.Load<GameObject>(HexagonPrefab);
-			Child<SelectPointerRenderer>(world, "SelectPointerRenderer").selectPointerContainer = Go(world, "SelectPointer");
+			var pointer = Child<SelectPointerRenderer>(world, "SelectPointerRenderer");
+			(pointer.selectPointerContainer, pointer.selectPointerPrefab) = (Go(world, "SelectPointer"), Resources.Load<GameObject>(PointerPrefab));
 			Child<HexagonEffectManager>(world, "HexagonEffectManager").attackPrefab = Resources.Load<GameObject>(AttackPrefab);
 			return world;
 		}
@@ -150,6 +166,7 @@ namespace PaGamO.Player
 			var info = Ui<HexagonInfoPanel>(ui, "HexagonInfoPanel");
 			info.hintModalTrain = Ui<ModalTrainHint>(info.gameObject, "hintModalTrain");
 			info.hintModalTrain.gameObject.SetActive(false);
+			info.btnAttack = Highlightable(Child<Button>(info.gameObject, "BtnAttack"));
 			info.teamName = Child<Text>(Ui(info.gameObject, "Team"), "teamName");
 			var monsters = Ui(info.gameObject, "panelMonsters");
 			info.panelMonsters = monsters;
@@ -252,21 +269,53 @@ namespace PaGamO.Player
 
 		const string TutorialTips = "Prefabs/TutorialTips/";
 
-		/// A tutorial: a step per name, each with the narrator, its words and next (the last one: go).
-		static GameObject Tutorial<T>(int order, params string[] steps) where T : Tutorial
+		const string NextButton = "btnNext", GoButton = "btnGo";
+
+		/// A tutorial prefab's root; its steps are added in order (Step).
+		static T Tutorial<T>(int order) where T : Tutorial
 		{
 			var tutorial = Ui<T>(null, typeof(T).Name);
 			tutorial.sortOrder = order;
-			foreach (var name in steps)
-			{
-				var step = Ui<TutorialStep>(tutorial.gameObject, name);
-				step.tutorial = tutorial;
-				step.narrator = Child<Image>(step.gameObject, "narrator").gameObject;
-				Child<Text>(step.dialog = Ui(step.gameObject, "dialog"), "Text").text = "Tutorial/" + typeof(T).Name + "/" + name;
-				step.isShowNextButton = name != steps[steps.Length - 1];
-				step.isShowGoButton = !step.isShowNextButton;
-			}
-			return tutorial.gameObject;
+			return tutorial;
+		}
+
+		/// A tutorial step, hidden until the tutorial reaches it: the narrator, its words, its button (next, go, or none where it
+		/// waits for the user), and its events, whose calls go to the tutorial's methods (stepActions: these).
+		static TutorialStep Step(Tutorial tutorial, string name, string button, params UnityAction[] stepActions)
+		{
+			var step = Hidden(Ui<TutorialStep>(tutorial.gameObject, name));
+			step.tutorial = tutorial;
+			step.narrator = Child<Image>(step.gameObject, "narrator").gameObject;
+			Child<Text>(step.dialog = Ui(step.gameObject, "dialog"), "Text").text = "Tutorial/" + tutorial.GetType().Name + "/" + name;
+			(step.isShowNextButton, step.isShowGoButton) = (button == NextButton, button == GoButton);
+			(step.beforeStepActions, step.stepActions, step.afterStepActions, step.onAbortActions) = (Calls(), Calls(stepActions), Calls(), Calls());
+			return step;
+		}
+
+		/// An event's calls as scene data keeps them (persistent calls: each a target and its method).
+		static UnityEvent Calls(params UnityAction[] calls)
+		{
+			var actions = new UnityEvent();
+			foreach (var call in calls) UnityEventTools.AddPersistentListener(actions, call);
+			return actions;
+		}
+
+		/// The guided attack: to the map and the own land; a tap on the land it points at; Attack; answer A of the question; the
+		/// result's exit back to the map. Where the user acts, the step shows a copy of the button (by name) over the rest.
+		static GameObject AttackTutorial()
+		{
+			var t = Tutorial<TutorialAttack>(0);
+			Step(t, "Intro", NextButton).afterStepActions = Calls(t.GoToMap);
+			Step(t, "MyLand", NextButton).beforeStepActions = Calls(t.FocusOnSelfTerritory);
+			var select = Step(t, "SelectLand", null, t.WaitForSelectLand);
+			select.isShowHighlight = false;
+			select.onAbortActions = Calls(t.CancelWaitForSelectLand);
+			Step(t, "Attack", null, t.WaitForClickAttackButton).highlightGameObjectCloneNames = new[] { "BtnAttack" };
+			Step(t, "Answer", null, t.ShowQuestion, t.WaitForClickAnswerButton).highlightGameObjectCloneNames = new[] { "Btn_A" };
+			Step(t, "Result", null, t.WaitForExitButton).highlightGameObjectCloneNames = new[] { "BtnExit" };
+			var done = Step(t, "Done", GoButton);
+			(done.beforeStepActions, done.afterStepActions) = (Calls(t.BackToMap), Calls(t.LogTutorialAttackFinished));
+			return t.gameObject;
 		}
 
 		/// A blank object of type unless an area has laid one out.

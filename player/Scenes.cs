@@ -158,6 +158,13 @@ namespace PaGamO.Player
 			return c;
 		}
 
+		/// An object a tutorial step may highlight (it looks among the tagged ones by name).
+		static T Highlightable<T>(T c) where T : Component
+		{
+			c.tag = "TutorialHighlight";
+			return c;
+		}
+
 		static CommonButton CommonButtonChild(GameObject parent, string name)
 		{
 			var button = Child<Button>(parent, name);

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Object (Unity engine): identity, "== null after Destroy", Instantiate as a deep clone of a GameObject
-// hierarchy (fields copied, references into the cloned hierarchy remapped), Destroy at the end of the frame, Find of live objects.
+// hierarchy (fields copied, references into the cloned hierarchy remapped; of a UnityEvent only its persistent calls), Destroy at
+// the end of the frame, Find of live objects.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -112,7 +113,10 @@ namespace UnityEngine
             switch (v)
             {
                 case Object o: return map.TryGetValue(o, out var m) ? m : o;
-                case UnityEventBase e: return Activator.CreateInstance(e.GetType(), true);
+                case UnityEventBase e:
+                    var copy = (UnityEventBase)Activator.CreateInstance(e.GetType(), true);
+                    foreach (var (target, method) in e.persistent) copy.persistent.Add(((Object)CopyValue(target, map), method));
+                    return copy;
                 case Array a:
                     var r = (Array)a.Clone();
                     if (typeof(Object).IsAssignableFrom(a.GetType().GetElementType()))

@@ -55,7 +55,7 @@ namespace PaGamO.Tests
 
 		static void BackToMap(Game game)
 		{
-			game.Click(View + "panelResult/btnResultExit");
+			game.Click(View + "panelResult/BtnExit");
 			Assert.True(game.RunUntil(() => ScenesController.CurrentScreenName == ScenesHexagonMap.ScreenMap && game.Find(View) == null && !game.Loading), game.Screen);
 		}
 
@@ -72,13 +72,13 @@ namespace PaGamO.Tests
 			using var game = OnMap("choice");
 			Fight(game);
 			Assert.Contains("questionBody: 3 + 4 = ? (A) 6 (B) 7 (C) 8 (D) 9", game.Screen);
-			Submit(game, "panelSelection/selections/btn1");
+			Submit(game, "panelSelection/selections/Btn_A");
 			Assert.Equal("0", MoneyWon(game));
 			BackToMap(game);
 			Assert.Contains((5, 5), Lands(game, "student02"));
 
 			Fight(game);
-			Submit(game, "panelSelection/selections/btn2");
+			Submit(game, "panelSelection/selections/Btn_B");
 			Assert.Equal("50", MoneyWon(game));
 			BackToMap(game);
 			Assert.Contains((5, 5), Lands(game));
@@ -93,7 +93,7 @@ namespace PaGamO.Tests
 		{
 			using var game = OnMap("true_false");
 			Fight(game, 0, 0);
-			Submit(game, "panelSelection/selections/btn2");
+			Submit(game, "panelSelection/selections/Btn_B");
 			Assert.Equal("Room/ResultPanel/HealValue", Shown(game, View + "panelResult/resultNoProps/BtnAttack/LabelAttack"));
 			Assert.Equal("20", Shown(game, View + "panelResult/resultNoProps/BtnAttack/TextAttack"));
 			Assert.Equal(1020, (int)game.Server.FindUser("student01")["gc"]["money"]);
@@ -105,21 +105,21 @@ namespace PaGamO.Tests
 		{
 			using var game = OnMap("choice");
 			Fight(game);
-			Submit(game, "panelSelection/selections/btn2");
+			Submit(game, "panelSelection/selections/Btn_B");
 			game.Click(View + "panelResult/btnResultExplanation");
 			Assert.True(game.RunUntil(() => Shown(game, View + "panelExplanation/explanationBody")?.Contains("Question/Explanation: 3 + 4 = 7.") == true), game.Screen);
 			game.Click(View + "panelExplanation/btnBackToResult");
-			Assert.NotNull(game.Find(View + "panelResult/btnResultExit"));
+			Assert.NotNull(game.Find(View + "panelResult/BtnExit"));
 		}
 
 		[Theory]
-		[InlineData("multiple", "panelMultipleSelection/selections/btn1", "panelMultipleSelection/selections/btn3", "panelMultipleSelection/btnSubmit")]
-		[InlineData("fill_in", "panelDynaFillIn/selections/btn1", "panelDynaFillIn/fillInModal/inputField=15", "panelDynaFillIn/fillInModal/btnConfirm",
-			"panelDynaFillIn/selections/btn2", "panelDynaFillIn/fillInModal/inputField=5", "panelDynaFillIn/fillInModal/btnConfirm", "panelDynaFillIn/btnSubmit")]
+		[InlineData("multiple", "panelMultipleSelection/selections/Btn_A", "panelMultipleSelection/selections/Btn_C", "panelMultipleSelection/btnSubmit")]
+		[InlineData("fill_in", "panelDynaFillIn/selections/Btn_A", "panelDynaFillIn/fillInModal/inputField=15", "panelDynaFillIn/fillInModal/btnConfirm",
+			"panelDynaFillIn/selections/Btn_B", "panelDynaFillIn/fillInModal/inputField=5", "panelDynaFillIn/fillInModal/btnConfirm", "panelDynaFillIn/btnSubmit")]
 		[InlineData("essay", "panelEssay/btnAnswer", "panelEssay/essayModal/inputField=They save water.", "panelEssay/essayModal/btnConfirm", "panelEssay/btnSubmit")]
-		[InlineData("reading", "../panelReading/btnNextQuestion", "panelSelection/selections/btn1", "panelEssay/btnAnswer", "panelEssay/essayModal/inputField=By day",
+		[InlineData("reading", "../panelReading/btnNextQuestion", "panelSelection/selections/Btn_A", "panelEssay/btnAnswer", "panelEssay/essayModal/inputField=By day",
 			"panelEssay/essayModal/btnConfirm", "panelEssay/btnSubmit", "../panelReading/btnSubmit")]
-		[InlineData("pdf", "panelSelection/selections/btn3")]
+		[InlineData("pdf", "panelSelection/selections/Btn_C")]
 		public void EachKindOfQuestionIsAnsweredOnItsPanel(string kind, params string[] steps)
 		{
 			using var game = OnMap(kind);
@@ -170,7 +170,7 @@ namespace PaGamO.Tests
 			game.EnterMap();
 			game.Click(Game.MapScreens + "MainMenu/SceneObject/MainMenu/MapBlock/btnMap");
 			Assert.True(game.RunUntil(() => game.Screen.Contains("questionBody: 3 + 4 = ?") && !game.Loading), game.Screen);
-			Do(game, "panelSelection/selections/btn2", "panelSelection/selections/btn2");
+			Do(game, "panelSelection/selections/Btn_B", "panelSelection/selections/Btn_B");
 			UnityEngine.FrameLoop.RunFrames(70);
 			Do(game, "../panelExam/btnQCard", "../panelQCard/btnSubmit");
 			Assert.True(game.RunUntil(() => game.Modal("ModalConfirm") == "Question/Exam/ConfirmSubmitMessage"), game.Screen);
@@ -215,8 +215,8 @@ namespace PaGamO.Tests
 			game.RunUntil(() => game.Find("SignInPanel/generalPanel/inputAccount") != null);
 			game.SignIn();
 			Assert.True(game.RunUntil(() => game.Screen.Contains("questionBody: Welcome! Answer two questions")), game.Screen);
-			Do(game, "../panelReading/btnNextQuestion", "panelSelection/selections/btn2", "panelMultipleSelection/selections/btn1",
-				"panelMultipleSelection/selections/btn3", "panelMultipleSelection/btnSubmit", "../panelReading/btnSubmit");
+			Do(game, "../panelReading/btnNextQuestion", "panelSelection/selections/Btn_B", "panelMultipleSelection/selections/Btn_A",
+				"panelMultipleSelection/selections/Btn_C", "panelMultipleSelection/btnSubmit", "../panelReading/btnSubmit");
 			Assert.True(game.RunUntil(() => game.Modal() == "You got 2 of 2 right. Your lands are ready!"), game.Screen);
 			game.Answer();
 			Assert.True(game.RunUntil(() => game.MapLoaded), game.Screen);

@@ -373,17 +373,32 @@ namespace PaGamO.Tests
 		}
 
 		[Fact]
-		public void AFirstLoginRunsTheTutorialsToTheirEnd()
+		public void AFirstLoginGuidesAnAttackOnTheNextLandThenTheMainMenu()
 		{
 			using var game = TutorialCourse();
+			game.Server.FindUser("student02")["lands"].AsArray().Add(new JsonArray(2, 0, 1));
 			PreferenceManager.IsFirstLogin = true;
 			game.EnterMap();
-			foreach (var step in new[] { "TutorialAttack(Clone)/Intro/btnNext", "TutorialAttack(Clone)/Attack/btnGo", "TutorialMainMenu(Clone)/MainMenu/btnGo" })
+			const string Attack = Tutorials + "TutorialAttack(Clone)/", Shown = "MapSceneManager/GUIs/UI/HighlightManager/highlightLayer/container/";
+			void Tap(string path)
 			{
-				Assert.True(game.RunUntil(() => game.Find(Tutorials + step) != null), game.Screen);
-				Assert.Contains(Tutorials + step.Substring(0, step.LastIndexOf('/')) + "/dialog/Text: Tutorial/", game.Screen);
-				game.Click(Tutorials + step);
+				Assert.True(game.RunUntil(() => game.Find(path)?.GetComponent<UnityEngine.UI.Button>().IsInteractable() == true && !game.Loading), path + "\n" + game.Screen);
+				game.Click(path);
 			}
+			Tap(Attack + "Intro/btnNext");
+			Assert.True(game.RunUntil(() => ScenesController.CurrentScreenName == ScenesHexagonMap.ScreenMap));
+			Tap(Attack + "MyLand/btnNext");
+			// The pointer on the land next to the own one, which the user taps.
+			Assert.True(game.RunUntil(() => game.Find("MapSceneManager/Map3D/SelectPointer/SelectPointer(Clone)") != null), game.Screen);
+			game.TapHexagon(2, 0);
+			Tap(Shown + "BtnAttack(Clone)");
+			Assert.True(game.RunUntil(() => ScenesController.CurrentScreenName == ScenesHexagonMap.ScreenAnswerQuestion));
+			Tap(Shown + "Btn_A(Clone)");
+			Assert.True(game.RunUntil(() => AttackManager.Instance.GetAttackResult()?.correct == true));
+			Tap(Shown + "BtnExit(Clone)");
+			Assert.True(game.RunUntil(() => ScenesController.CurrentScreenName == ScenesHexagonMap.ScreenMap));
+			Tap(Attack + "Done/btnGo");
+			Tap(Tutorials + "TutorialMainMenu(Clone)/MainMenu/btnGo");
 			Assert.True(game.RunUntil(() => !TutorialManager.Instance.IsDoingTutorial()));
 			Assert.False(PreferenceManager.IsFirstLogin);
 		}
