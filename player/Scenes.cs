@@ -110,7 +110,7 @@ namespace PaGamO.Player
 		{
 			var dropdown = Child<DropDownParent>(parent, "dropdownController");
 			dropdown.gameObject.AddComponent<Image>();
-			var menu = Child<DropDownMenuManager>(dropdown.gameObject, "menu");
+			var menu = Ui<DropDownMenuManager>(dropdown.gameObject, "menu");
 			var items = Go(menu.gameObject, "toggleGroup");
 			Set(menu, "toggleGroup", items);
 			var group = items.AddComponent<ToggleGroup>();
@@ -155,6 +155,13 @@ namespace PaGamO.Player
 		static T Sized<T>(T c, float width, float height) where T : Component
 		{
 			((RectTransform)c.transform).sizeDelta = new Vector2(width, height);
+			return c;
+		}
+
+		/// An object a tutorial step may highlight (it looks among the tagged ones by name).
+		static T Highlightable<T>(T c) where T : Component
+		{
+			c.tag = "TutorialHighlight";
 			return c;
 		}
 
