@@ -149,6 +149,7 @@ public class InitSplashController : MonoBehaviour {
             Singleton<ModalFactory>.Instance.HideLoadingProgressModal(false);
             modalChooseRegion.Show();
         } else {
+            Singleton<ModalFactory>.Instance.HideLoadingProgressModal(false);
             ScenesController.ToScenes(
                 ScenesController.ScenesSignIn,
                 isReloadScene: false
@@ -160,6 +161,7 @@ public class InitSplashController : MonoBehaviour {
         var message = exception is NullReferenceException
         ? ScriptLocalization.Get("Error/NullReferenceTip")
         : exception.Message;
+        Singleton<ModalFactory>.Instance.HideLoadingProgressModal(false);
         Singleton<ModalFactory>.Instance.ShowTip(
             message, null, null, TMPro.TextAlignmentOptions.TopLeft
             );

@@ -56,11 +56,12 @@ public class MessageItem : MonoBehaviour
 
     private async void DeleteMessage()
     {
-        _beforeMsgItemDelete?.Invoke(_message);
+        var message = _message;
+        _beforeMsgItemDelete?.Invoke(message);
         
         try
         {
-            await Singleton<MessageCenter>.Instance.DeleteMessage(_message);
+            await Singleton<MessageCenter>.Instance.DeleteMessage(message);
             Singleton<ModalFactory>.Instance.HideLoadingModal();
         }
         catch (Exception ex)

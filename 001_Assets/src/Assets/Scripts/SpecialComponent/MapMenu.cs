@@ -285,12 +285,12 @@ public class MapMenu : Singleton<MapMenu> {
 
         await UniTask.DelayFrame(1);
         topMenuPanel.SetActive(more == 1);
-        VerticalLayoutGroup LG2 = topMenuPanel.GetComponentInChildren<VerticalLayoutGroup>();
+        VerticalLayoutGroup LG2 = topMenuPanel.GetComponentInChildren<VerticalLayoutGroup>(true);
         LG2.enabled = true;
         int height = topMenuPanel.FindChild("Content").gameObject.GetAllChild().Count > 6 ? 220 : 260;
-        GridLayoutGroup GLG = topMenuPanel.GetComponentInChildren<GridLayoutGroup>();
+        GridLayoutGroup GLG = topMenuPanel.GetComponentInChildren<GridLayoutGroup>(true);
         GLG.cellSize = new Vector2(190, height);
-        await topMenuPanel.GetComponentsInChildren<Transform>()[1].gameObject.transform
+        await topMenuPanel.GetComponentsInChildren<Transform>(true)[1].gameObject.transform
                                 .DOScale(Vector3.one * more, 0.3f).GetAwaiter();
 
         _isBouncing = false;

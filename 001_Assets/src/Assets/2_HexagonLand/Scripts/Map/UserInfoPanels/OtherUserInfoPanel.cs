@@ -132,7 +132,7 @@ public class OtherUserInfoPanel : UserInfoPanelBasic
             Singleton<ModalFactory>.Instance.ShowLoadingModal(ModalFactory.HasBackground.Yes, "");
             await Singleton<FriendsManager>.Instance.UnFriend(_gc.id);
             await Singleton<FriendsManager>.Instance.RefreshData();
-            Singleton<PanelFriends>.Instance.RefreshData();
+            FindObjectOfType<PanelFriends>(true)?.RefreshData();
             RefreshGcProfile();
             Singleton<ModalFactory>.Instance.ShowTip(ScriptLocalization.Get(TxtKeyFriendDeleted), null, null,
                 TextAlignmentOptions.TopLeft);
