@@ -17,7 +17,7 @@ namespace UnityEngine
         public static string UserId = "20001", UserName = "Device User";
 
         // UnityPlayer.UnitySendMessage: delivered on the main thread at the next frame, to the named object.
-        internal static void UnitySendMessage(string objectName, string methodName, string message) =>
+        public static void UnitySendMessage(string objectName, string methodName, string message) =>
             FrameLoop.Post(() => GameObject.Find(objectName)?.SendMessage(methodName, message, SendMessageOptions.DontRequireReceiver));
     }
 

@@ -140,6 +140,17 @@ namespace PaGamO.Tests
 		}
 
 		[Fact]
+		public void GoogleSignsInWithTheIdTokenOfThePhonesUser()
+		{
+			using var game = AtSignIn();
+			game.Click("SignIn/panelOpenId/btnGoogleLogin");
+			game.Answer("ModalConfirm");
+			Assert.True(game.ReachScene(ScenesController.ScenesCharacterSelect), game.Screen);
+			Assert.Contains("POST /api/open_id/google", game.Server.Requests);
+			Assert.Equal("google:google-id-" + AndroidDevice.UserId, (string)game.Server.Users.Last()["open_id"]);
+		}
+
+		[Fact]
 		public void QQWithoutItsAppGivesTheNotInstalledTip()
 		{
 			using var game = AtSignIn(china: true);

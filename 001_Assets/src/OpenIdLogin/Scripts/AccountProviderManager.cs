@@ -103,7 +103,7 @@ public class AccountProviderManager : Singleton<AccountProviderManager>
                 new PaGamOAccountProvider(),
                 new OpenIdAccountProvider("Facebook", new OpenIdFacebookAndroid(receiver),
                     o => APIOpenID.FacebookSignIn(o.GetAccessToken(), o.GetUserId())),
-                new OpenIdAccountProvider("Google", null, o => APIOpenID.GoogleSignIn(o.GetIdToken())),
+                new OpenIdAccountProvider("Google", new OpenIdGoogle(receiver), o => APIOpenID.GoogleSignIn(o.GetIdToken())),
                 new OpenIdAccountProvider("Apple", null, o => APIOpenID.AppleSignIn(o.GetIdToken())),
                 new OpenIdAccountProvider("Oidc", new OpenIdAppAndroid(receiver, Resources.Load<AppLoginConfig>("OpenId/AppLoginConfig")),
                     o => APIOpenID.OidcSignIn(o.GetAccessToken(), o.GetIdToken())),
