@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Text.Json.Nodes;
+using UnityEngine;
 using Xunit;
 
 namespace PaGamO.Tests
@@ -62,6 +63,27 @@ namespace PaGamO.Tests
 			Assert.NotNull(game.Find(Items + "Forge/Frame/btnForge"));
 			game.Click(Items + "Shop/Frame/btnShop");
 			Assert.True(game.RunUntil(() => ScenesController.CurrentScreenName == ScenesHexagonMap.ScreenShop && !game.Loading), game.Screen);
+		}
+
+		[Fact]
+		public void TheMoreDrawerOpensAgainAfterGoingBackFromAnItem()
+		{
+			using var game = new Game();
+			game.EnterMap();
+			game.OpenMap();
+			bool Shows(string screen) => game.RunUntil(() => ScenesController.CurrentScreenName == screen && !game.Loading);
+			void Open(string item, string screen)
+			{
+				game.Click(Hud + "btnMore");
+				FrameLoop.RunFrames(60); // the drawer's bounce
+				Assert.True(game.Click(Hud + $"topMenuPanel/Content/{item}/Frame/btn{item}"), game.Screen);
+				Assert.True(Shows(screen), game.Screen);
+				FrameLoop.RunFrames(60);
+			}
+			Open("Mission", ScenesHexagonMap.ScreenMission);
+			Assert.True(game.Click(Hud + "menuPanel/btnBack"));
+			Assert.True(Shows(ScenesHexagonMap.ScreenMap), game.Screen);
+			Open("Forge", ScenesHexagonMap.ScreenForge);
 		}
 
 		[Fact]

@@ -115,6 +115,34 @@ namespace PaGamO.Tests
 			Assert.Empty(MessageCenter.Instance.GetPrivateMessages());
 		}
 
+		[Fact]
+		public void AMessageDeletedFromTheListIsTheOneTheServerDeletes()
+		{
+			using var first = new Game();
+			first.EnterMap();
+			first.OpenMap();
+			first.TapHexagon(5, 5);
+			Assert.True(first.RunUntil(() => HexagonInfoPanel.Instance.landOwner.text == "Student Two"), first.Screen);
+			first.Click("HexagonInfoPanel/btnMessage");
+			Assert.True(Shows(first, "modalSendMessage/txtRemain: 3"), first.Screen);
+			Tap(first.Find("SendMessagePanel/modalSendMessage/scrollerContent").GetComponentInChildren<SendMessageItem>().btnSendMessage);
+			Assert.True(Shows(first, "modalSendMessage/txtRemain: 2"), first.Screen);
+
+			using var game = Other(first, "student02", "password2");
+			OpenMessages(game);
+			Assert.True(game.RunUntil(() => game.Find(Messages + "messages/messageItem(Clone)") != null), game.Screen);
+			var top = game.Find(Messages + "messages/messageItem").GetComponent<MessageItem>().GetMessage();
+			game.Click(Messages + "messages/messageItem/btnUnread");
+			game.Click(Messages + "modalMsgDetail/btnClose");
+			Assert.True(game.RunUntil(() => game.Click(Messages + "messages/messageItem/btnDelete")), game.Screen);
+			Confirm(game);
+			Assert.True(Shows(game, "ModalMessage/modalPanelObject/message: Map/MessageDeleted"), game.Screen);
+			var refresh = MessageCenter.Instance.ForceRefreshAllMessages();
+			Assert.True(game.RunUntil(() => refresh.IsCompleted));
+			Assert.DoesNotContain(MessageCenter.Instance.GetPrivateMessages(), m => m.id == top.id);
+			Assert.Single(MessageCenter.Instance.GetPrivateMessages());
+		}
+
 		static void OpenMessages(Game game)
 		{
 			game.OpenMap();
