@@ -1,5 +1,6 @@
 // The player: the Unity player's part and no more. It starts the stand-in game server, points the game at it through
-// the game's own host setting, loads the first scene (InitSplash, whose script is InitSplashController), runs frames
+// the game's own host setting, keeps the device's data in one folder under the user's home (~/.config/unity3d/PaGamO/
+// PaGamO, kept between starts), loads the first scene (InitSplash, whose script is InitSplashController), runs frames
 // and takes typed commands from standard input, one a line:
 //   scene            the active scene and the texts on screen
 //   click PATH       taps the object at PATH (object path in the hierarchy, e.g. SignInPanel/btnGeneralLogin;
@@ -24,7 +25,7 @@ namespace PaGamO.Player
 		public static int Main()
 		{
 			using var server = GameServer.Start();
-			Boot.Start(server.Url);
+			Boot.Start(server.Url, Environment.GetFolderPath(Environment.SpecialFolder.UserProfile));
 			SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine($"== scene {scene.name}");
 			var lines = new BlockingCollection<string>();
 			new Thread(() =>

@@ -1,3 +1,5 @@
+using System.IO;
+using PaGamO.Player;
 using Xunit;
 
 namespace PaGamO.Tests
@@ -15,20 +17,16 @@ namespace PaGamO.Tests
 		}
 
 		[Fact]
-		public void SavedUserSignsInByItselfOnTheNextStart()
+		public void PlayerKeepsTheDeviceUnderHomeSoTheSavedUserSignsInByItselfOnTheNextStart()
 		{
-			using (var first = new Game())
+			var home = Directory.CreateTempSubdirectory("pagamo-home").FullName;
+			using (var first = new Game(boot: false))
 			{
-				first.ChooseRegion();
-				Assert.True(first.ReachScene(ScenesController.ScenesSignIn));
-				first.RunUntil(() => first.Find("SignInPanel/generalPanel/inputAccount") != null);
-				first.SignIn();
-				Assert.True(first.ReachScene(ScenesController.ScenesHexagonMap), first.Screen);
+				Boot.Start(first.Server.Url, home);
+				first.EnterMap();
 			}
-			var prefs = UnityEngine.Application.persistentDataPath;
 			using var second = new Game(boot: false);
-			UnityEngine.Application.persistentDataPath = prefs;
-			PaGamO.Player.Boot.Start(second.Server.Url);
+			Boot.Start(second.Server.Url, home);
 			Assert.True(second.ReachScene(ScenesController.ScenesHexagonMap), second.Screen);
 		}
 	}
