@@ -1,11 +1,13 @@
 // The player: the Unity player's part and no more. It starts the stand-in game server, points the game at it through
-// the game's own host setting, keeps the device's data in one folder under the user's home (~/.config/unity3d/PaGamO/
-// PaGamO, kept between starts), loads the first scene (InitSplash, whose script is InitSplashController), runs frames
-// and takes typed commands from standard input, one a line:
+// the game's own host setting, keeps the device's data in one folder under the user's home, kept between starts
+// (~/.config/unity3d/PaGamO/PaGamO), loads the first scene (InitSplash, whose script is InitSplashController), runs
+// frames and takes typed commands from standard input, one a line:
 //   scene            the active scene and the texts on screen
 //   click PATH       taps the object at PATH (object path in the hierarchy, e.g. SignInPanel/btnGeneralLogin;
-//                    name#N is the Nth of same-named siblings), a UI element or an object on the map
+//                    name#N is the Nth of same-named siblings), a UI element or an object on the map; a click on
+//                    a drop-down opens its list, PATH/list/OPTION, whose click picks that option
 //   type PATH TEXT   types TEXT into the input field at PATH
+//   slide PATH V     moves the slider at PATH to the value V (from its least to its most, 0 to 1 unless set)
 //   tap X Y          taps the screen at pixel X,Y past the UI (the map: its centre is the land in view)
 //   frames N         runs N frames
 //   quit
@@ -25,7 +27,7 @@ namespace PaGamO.Player
 		public static int Main()
 		{
 			using var server = GameServer.Start();
-			Boot.Start(server.Url, Environment.GetFolderPath(Environment.SpecialFolder.UserProfile));
+			Boot.Start(server.Url, Environment.GetFolderPath(Environment.SpecialFolder.UserProfile, Environment.SpecialFolderOption.DoNotVerify));
 			SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine($"== scene {scene.name}");
 			var lines = new BlockingCollection<string>();
 			new Thread(() =>
@@ -69,8 +71,13 @@ namespace PaGamO.Player
 					var text = parts.Length > 2 ? parts[2] : "";
 					Console.WriteLine(UIInput.Type(ScreenText.Find(parts[1]), text) ? "typed into " + parts[1] : "no input field at " + parts[1]);
 					break;
+				case "slide" when parts.Length > 2 && float.TryParse(parts[2], out var value):
+					var slider = ScreenText.Find(parts[1])?.GetComponent<UnityEngine.UI.Slider>();
+					if (slider != null && slider.IsInteractable()) slider.value = value;
+					Console.WriteLine(slider != null && slider.IsInteractable() ? $"slid {parts[1]} to {slider.value}" : "no slider at " + parts[1]);
+					break;
 				default:
-					Console.WriteLine("commands: scene | click PATH | type PATH TEXT | tap X Y | frames N | quit");
+					Console.WriteLine("commands: scene | click PATH | type PATH TEXT | slide PATH V | tap X Y | frames N | quit");
 					break;
 			}
 			return true;

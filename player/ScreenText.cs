@@ -63,9 +63,13 @@ namespace PaGamO.Player
 			}
 		}
 
+		/// A drop-down shows its chosen option, as its caption would.
+		static string Chosen(Dropdown d) => d != null && d.value < d.options.Count ? d.options[d.value].text : null;
+
 		static void Add(StringBuilder text, Transform t, string path)
 		{
-			var shown = t.GetComponent<InputField>()?.text ?? t.GetComponent<Text>()?.text ?? t.GetComponent<TMPro.TMP_Text>()?.text;
+			var shown = t.GetComponent<InputField>()?.text ?? t.GetComponent<Text>()?.text ?? t.GetComponent<TMPro.TMP_Text>()?.text
+				?? t.GetComponent<Slider>()?.value.ToString() ?? Chosen(t.GetComponent<Dropdown>());
 			if (!string.IsNullOrEmpty(shown)) text.Append('\n').Append(path).Append(": ").Append(shown);
 			else if (t.GetComponent<Selectable>() != null) text.Append('\n').Append(path).Append(" [button]");
 			else if (t.GetComponent<Collider>() != null) text.Append('\n').Append(path).Append(" [tap]");

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.UI's selectables (Unity UI): Selectable (states and transitions), Button, Toggle, ToggleGroup,
-// Slider, Scrollbar, Dropdown. Events fire as in Unity: a pointer click presses a Button or flips a Toggle when it is
-// active and interactable, and the value setters fire onValueChanged when the value changes. The graphics a prefab would
+// Slider, Scrollbar, Dropdown. Events fire as in Unity: a pointer click presses a Button, flips a Toggle or opens a
+// Dropdown's list when it is active and interactable, and the value setters fire onValueChanged when the value changes. The graphics a prefab would
 // wire up (a Button's image, a Toggle's background and checkmark) are made on first use when nothing set them.
 using System;
 using System.Collections.Generic;
@@ -244,7 +244,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Dropdown : Selectable
+    public class Dropdown : Selectable, IPointerClickHandler, ISubmitHandler
     {
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
 
@@ -260,6 +260,7 @@ namespace UnityEngine.UI
         }
 
         int m_Value;
+        GameObject m_List;
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
         public List<OptionData> options { get; set; } = new List<OptionData>();
         public Text captionText { get; set; }
@@ -286,5 +287,25 @@ namespace UnityEngine.UI
         public void AddOptions(List<string> newOptions) => AddOptions(newOptions.Select(s => new OptionData(s)).ToList());
         public void AddOptions(List<Sprite> newOptions) => AddOptions(newOptions.Select(s => new OptionData(s)).ToList());
         public void ClearOptions() { options.Clear(); m_Value = 0; RefreshShownValue(); }
+
+        // The list Unity opens under the drop-down: one button per option, named after it; a click on one picks it
+        // (value, onValueChanged) and closes the list.
+        public void Show()
+        {
+            if (!IsActive() || !IsInteractable() || m_List != null) return;
+            m_List = new GameObject("list", typeof(RectTransform));
+            m_List.transform.SetParent(transform, false);
+            for (var i = 0; i < options.Count; i++)
+            {
+                var index = i;
+                var item = new GameObject(options[i].text, typeof(RectTransform));
+                item.transform.SetParent(m_List.transform, false);
+                item.AddComponent<Button>().onClick.AddListener(() => { value = index; Hide(); });
+            }
+        }
+
+        public void Hide() { if (m_List != null) Destroy(m_List); m_List = null; }
+        public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) Show(); }
+        public virtual void OnSubmit(BaseEventData eventData) => Show();
     }
 }
