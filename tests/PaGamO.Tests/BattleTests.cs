@@ -109,11 +109,11 @@ namespace PaGamO.Tests
 		{
 			using var game = OnMap("choice", "true_false", "multiple");
 			Fight(game, 0, 0);
-			Submit(game, "panelSelection/selections/btn2");
+			Submit(game, "panelSelection/selections/Btn_B");
 			BackToMap(game);
 			Fight(game, 0, 0);
 			Assert.Contains("questionBody: A square has four sides.", game.Screen);
-			Submit(game, "panelSelection/selections/btn2");
+			Submit(game, "panelSelection/selections/Btn_B");
 			Assert.Equal(1040, (int)game.Server.FindUser("student01")["gc"]["money"]);
 		}
 
