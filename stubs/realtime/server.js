@@ -20,6 +20,9 @@ function makeQuestion(id) {
   };
 }
 let nextQuestionId = 1;
+// the contest's questions: one list, made at start, that every player fetches
+const contestQuestions = Array.from({ length: MAX_QUESTIONS }, () => makeQuestion(nextQuestionId++))
+  .map(q => ({ id: q.id, content: q.content, selections: JSON.stringify(q.selections), is_dynamic: false }));
 
 // ---- REST
 const stats = new Map(); // gcId -> arena record
@@ -33,8 +36,7 @@ const sorted = ids => ids.map(ranking).sort((x, y) => x.rank - y.rank);
 const routes = {
   '/api/rankings': b => ({ worldRankings: sorted([...stats.keys()]), friendRankings: sorted((b.gcIds || []).map(Number)) }),
   '/api/rankings/player_info': b => ranking(Number(b.gcId)),
-  '/UnityApp/Contests/Questions/sample_questions.json': () =>
-    Array.from({ length: MAX_QUESTIONS }, () => makeQuestion(nextQuestionId++)).map(q => ({ id: q.id, content: q.content, selections: JSON.stringify(q.selections), is_dynamic: false })),
+  '/UnityApp/Contests/Questions/sample_questions.json': () => contestQuestions,
 };
 const server = http.createServer((req, res) => {
   let body = '';

@@ -134,13 +134,17 @@ namespace PaGamO.Tests
 		}
 
 		[Fact]
-		public void ContestPlayersAnswerTheQuestionsAndSeeTheResult()
+		public void ContestPlayersGetTheSameQuestionsAnswerThemAndSeeTheResult()
 		{
 			using var s = new Session();
 			var me = UserManager.Instance.currentUser.id;
 			var questions = ContestQuestionManager.Instance;
 			var load = questions.RefreshQuestions();
 			Assert.True(s.Game.RunUntil(() => load.IsCompleted));
+			var first = questions.GetQuestionChoices().Select(q => (q.id, q.content, q.selections)).ToList();
+			load = questions.RefreshQuestions(); // as the other player's game fetches them
+			Assert.True(s.Game.RunUntil(() => load.IsCompleted));
+			Assert.Equal(first, questions.GetQuestionChoices().Select(q => (q.id, q.content, q.selections)));
 			var contest = ContestManager.Instance;
 			List<ContestResult> results = null;
 			contest.AddOnAllMemberJoinedListener(players => contest.PlayerReady());
