@@ -1,6 +1,7 @@
 // Stand-in for the game's server (see GameServer.cs): friends (requests, search, energy, unfriend, position), the message
-// centre (public/private/group messages, delete, preset messages with a daily quota per receiver), rankings (territory,
-// problem solving, contest), missions (start, pause, finish) and the contest course (course 4: its time range, live
+// centre (public/private/group messages, delete, preset messages with a daily quota per receiver), rankings of the course
+// (territory, problem solving, contest), missions (start, pause, finish for the reward; the progress counted from the
+// lands held, the questions answered right and the battles won) and the contest course (course 4: its time range, live
 // ranks, result and podium).
 using System;
 using System.Collections.Generic;
@@ -36,14 +37,14 @@ namespace Stubs.Server
 		readonly Dictionary<JsonObject, Social> _social = new Dictionary<JsonObject, Social>();
 		int _lastMessageId = 100;
 
-		// Besides the course's missions: one already done (to be finished) and another to start.
+		// Besides the course's missions: one to hold lands (done by the seeded player) and one to win battles.
 		static readonly JsonNode MoreMissions = Json("""
-			[{"id":2,"num_of_finishers":7,"progress":1.0,"name":"Own three lands","type":"territory","status":"suspend","category":"world",
+			[{"id":2,"num_of_finishers":7,"name":"Own three lands","type":"territory","status":"suspend","category":"world",
 			 "assigner":"PaGamO","remain_text":"5 days","description":"Hold three lands at once.","mission_answer_mode":"default",
-			 "reward_name":"P_EnergyPill1","remain_rewards":5,"finish_count":3,"total_count":3},
-			 {"id":3,"num_of_finishers":0,"progress":0.0,"name":"Win two battles","type":"attack","status":"is_new","category":"world",
+			 "reward_name":"P_EnergyPill1","remain_rewards":5,"total_count":3},
+			 {"id":3,"num_of_finishers":0,"name":"Win two battles","type":"attack","status":"is_new","category":"world",
 			 "assigner":"PaGamO","remain_text":"7 days","description":"Take two lands from other players.","mission_answer_mode":"default",
-			 "reward_name":null,"finish_count":0,"total_count":2}]
+			 "reward_name":null,"total_count":2}]
 			""");
 
 		static readonly string[] PresetMessages = { "hello", "thanks", "attack" };
@@ -102,7 +103,9 @@ namespace Stubs.Server
 			return new JsonArray(new JsonObject { ["name"] = "World", ["topten"] = Nodes(ranked.Take(10)), ["near"] = Nodes(ranked.Skip(Math.Max(0, self - 2)).Take(5)) });
 		}
 
-		IEnumerable<JsonObject> Contestants => Users.Where(u => (int)u["current_course_id"] == ContestCourseId);
+		IEnumerable<JsonObject> InCourse(int courseId) => Users.Where(u => (int)u["current_course_id"] == courseId);
+
+		IEnumerable<JsonObject> Contestants => InCourse(ContestCourseId);
 
 		static double JsonNumber(JsonNode value) => double.Parse(value.ToJsonString(), System.Globalization.CultureInfo.InvariantCulture);
 
@@ -225,14 +228,15 @@ namespace Stubs.Server
 			// Rankings (the world's; the classes joined are the map area's, none unless it answers them).
 			if (!_routes.Any(r => string.Join("/", r.Segments) == "/api/gamecharacters/joined_groups"))
 				Route("POST", "/api/gamecharacters/joined_groups", c => new JsonArray());
-			Route("GET", "/api/rankings/territory/{n}/{period}", c => Ranking(c, LandCount, Users));
-			Route("GET", "/api/rankings/problem_solving/{n}/{period}", c => Ranking(c, u => (int)u["gc"]["problem_solving"], Users));
+			Route("GET", "/api/rankings/territory/{n}/{period}", c => Ranking(c, LandCount, InCourse((int)c.User["current_course_id"])));
+			Route("GET", "/api/rankings/problem_solving/{n}/{period}", c => Ranking(c, u => (int)u["gc"]["problem_solving"], InCourse((int)c.User["current_course_id"])));
 			Route("GET", "/api/rankings/contest/{n}/{period}", c => Ranking(c, LandCount, Contestants));
 
 			// Missions.
 			Route("POST", "/mission", c =>
 			{
 				var list = Missions.DeepClone();
+				foreach (var mission in SocialOf(c.User).Missions) Counted(c.User, mission.AsObject());
 				list["missions"] = SocialOf(c.User).Missions.DeepClone();
 				return list;
 			});
@@ -251,10 +255,17 @@ namespace Stubs.Server
 			});
 			Route("POST", "/mission/finish_mission", c =>
 			{
-				var mission = MissionOf(c, c.Int("mid"));
+				var mission = Counted(c.User, MissionOf(c, c.Int("mid")));
 				if (JsonNumber(mission["progress"]) < 1) throw new Fail("MISSION003", "The mission is not complete");
 				SocialOf(c.User).Missions.Remove(mission);
+				if (mission["reward_name"] is JsonNode reward) AddToBag(c.User, (int)Monsters.First(m => (string)m["name"] == (string)reward)["id"], 1);
 				return new JsonObject();
+			});
+
+			// A battle won counts for the missions of battles.
+			Wrap("POST", "/api/rooms/submit/{qid}", (c, result) =>
+			{
+				if ((bool)result["hexagon_owner_changed"]) c.User["battles_won"] = ((int?)c.User["battles_won"] ?? 0) + 1;
 			});
 
 			// The contest course: its parameter carries the rules and the time range.
@@ -305,6 +316,21 @@ namespace Stubs.Server
 			var quota = Math.Min(JsonNumber(gc["quota"]) + count, JsonNumber(gc["quota_maximum"]));
 			gc["quota"] = quota;
 			return (float)quota;
+		}
+
+		// A mission with its progress: of its total, the lands held, the battles won or (else) the questions answered right.
+		static JsonObject Counted(JsonObject user, JsonObject mission)
+		{
+			var total = (int)mission["total_count"];
+			var done = (string)mission["type"] switch
+			{
+				"territory" => LandCount(user),
+				"attack" => (int?)user["battles_won"] ?? 0,
+				_ => (int)user["gc"]["problem_solving"],
+			};
+			mission["finish_count"] = Math.Min(done, total);
+			mission["progress"] = Math.Min(done, total) / (double)total;
+			return mission;
 		}
 
 		JsonObject MissionOf(Call c, int id) =>
