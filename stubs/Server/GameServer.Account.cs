@@ -1,5 +1,6 @@
 // Stand-in for the game's server (see GameServer.cs): accounts. Sign-in (password, school group, OpenId), sign-up (account,
-// phone), sign-out, account settings (password, locale, merge, basic info) and the seeded users.
+// phone), sign-out, account settings (password, locale, merge, basic info) and the seeded users: two players, and in
+// course 2 one left in an exam mission, one account made by an IT teacher (to merge or activate) and one missing profile data.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -19,6 +20,17 @@ namespace Stubs.Server
 			second["group"] = "class01";
 			first["friends"] = new JsonArray((int)second["gc"]["id"]);
 			second["friends"] = new JsonArray((int)first["gc"]["id"]);
+			StartExam(InCourse2(AddUser("student04", "password4", "Student Four", characterId: 2)));
+			InCourse2(AddUser("student05", "password5", "Student Five", characterId: 4))["need_merge_account"] = true;
+			InCourse2(AddUser("student06", "password6", characterId: 5))["user_missing_data"] = Json("{\"nickname\":null,\"grade\":[\"4\",\"5\"]}");
+		}
+
+		static JsonObject InCourse2(JsonObject user)
+		{
+			user["courses"] = new JsonArray(2);
+			user["current_course_id"] = 2;
+			user["gc"]["course_id"] = 2;
+			return user;
 		}
 
 		/// <summary>A new account with a game character in course 1 (no character chosen unless characterId is given).</summary>
@@ -48,7 +60,7 @@ namespace Stubs.Server
 
 		readonly Dictionary<string, string> SmsCodes = new Dictionary<string, string>();
 
-		static readonly string[] Hidden = { "password", "token", "group", "open_id", "phone", "courses", "friends", "bag", "lands", "gc", "received_days", "doing_sections" };
+		static readonly string[] Hidden = { "password", "token", "group", "open_id", "phone", "courses", "friends", "bag", "lands", "gc", "received_days", "doing_sections", "battles_won", "characters" };
 
 		/// <summary>The user as the client reads it (no password, no server-side state).</summary>
 		static JsonObject UserView(JsonObject user)

@@ -49,6 +49,7 @@ namespace Stubs.Server
 			SocialRoutes();
 			ContentRoutes();
 			PetRoutes();
+			CourseRoutes();
 			Seed();
 			_listener.Start();
 			Task.Run(Listen);
@@ -60,6 +61,7 @@ namespace Stubs.Server
 		partial void SocialRoutes();
 		partial void ContentRoutes();
 		partial void PetRoutes();
+		partial void CourseRoutes();
 
 		/// <summary>Adds (or replaces) the answer to VERB pattern; "{name}" matches one path segment. auth: only for a signed-in user.</summary>
 		public void Route(string verb, string pattern, Func<Call, JsonNode> handler, bool auth = true)
