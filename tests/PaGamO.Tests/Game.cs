@@ -126,6 +126,15 @@ namespace PaGamO.Tests
 			InputManager.Instance.oneTapGesture.RaiseTapped(point);
 		}
 
+		/// Signs in, opens the map and taps Student Two's land (5, 5), waiting until its info shows.
+		public void OpenStudentTwosLand()
+		{
+			EnterMap();
+			OpenMap();
+			TapHexagon(5, 5);
+			if (!RunUntil(() => HexagonInfoPanel.Instance.landOwner.text == "Student Two")) throw new InvalidOperationException("Student Two's land did not open:\n" + Screen);
+		}
+
 		public void Dispose() => Server.Dispose();
 	}
 }

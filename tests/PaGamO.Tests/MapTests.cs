@@ -280,10 +280,7 @@ namespace PaGamO.Tests
 		public void AnotherPlayersLandOpensTheirProfile()
 		{
 			using var game = new Game();
-			game.EnterMap();
-			game.OpenMap();
-			game.TapHexagon(5, 5);
-			game.RunUntil(() => HexagonInfoPanel.Instance.landOwner.text == "Student Two");
+			game.OpenStudentTwosLand();
 			game.Click(Map + "HexagonInfoPanel/btnPlayer");
 			var panel = game.Find(Panels + "OtherUserInfoPanel").GetComponent<OtherUserInfoPanel>();
 			Assert.True(game.RunUntil(() => panel.txtGcId.text == "Student Two"), game.Screen);

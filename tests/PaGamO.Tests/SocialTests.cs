@@ -119,10 +119,7 @@ namespace PaGamO.Tests
 		public void AMessageDeletedFromTheListIsTheOneTheServerDeletes()
 		{
 			using var first = new Game();
-			first.EnterMap();
-			first.OpenMap();
-			first.TapHexagon(5, 5);
-			Assert.True(first.RunUntil(() => HexagonInfoPanel.Instance.landOwner.text == "Student Two"), first.Screen);
+			first.OpenStudentTwosLand();
 			first.Click("HexagonInfoPanel/btnMessage");
 			Assert.True(Shows(first, "modalSendMessage/txtRemain: 3"), first.Screen);
 			Tap(first.Find("SendMessagePanel/modalSendMessage/scrollerContent").GetComponentInChildren<SendMessageItem>().btnSendMessage);
@@ -155,10 +152,7 @@ namespace PaGamO.Tests
 		{
 			using var game = new Game();
 			game.Server.MessageQuota = 1;
-			game.EnterMap();
-			game.OpenMap();
-			game.TapHexagon(5, 5);
-			Assert.True(game.RunUntil(() => HexagonInfoPanel.Instance.landOwner.text == "Student Two"), game.Screen);
+			game.OpenStudentTwosLand();
 			game.Click("HexagonInfoPanel/btnMessage");
 			Assert.True(Shows(game, "modalSendMessage/txtRemain: 1"), game.Screen);
 			var hello = game.Find("SendMessagePanel/modalSendMessage/scrollerContent").GetComponentsInChildren<SendMessageItem>().First(i => i.txtMessage.text == "Hello!");
