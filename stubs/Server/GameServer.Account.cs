@@ -16,7 +16,7 @@ namespace Stubs.Server
 		{
 			var first = AddUser("student01", "password1", "Student One", characterId: 1, lands: "[[0,0,1],[1,0,1],[0,1,3]]");
 			first["bag"] = Json("[{\"id\":1,\"count\":2,\"count_in_bag\":2,\"monster_id\":4},{\"id\":2,\"count\":1,\"count_in_bag\":1,\"monster_id\":1}]");
-			var second = AddUser("student02", "password2", "Student Two", characterId: 3, lands: "[[5,5,1],[6,5,3]]");
+			var second = AddUser("student02", "password2", "Student Two", characterId: 3, lands: "[[5,5,1],[6,5,3],[2,0,1]]");
 			second["group"] = "class01";
 			first["friends"] = new JsonArray((int)second["gc"]["id"]);
 			second["friends"] = new JsonArray((int)first["gc"]["id"]);

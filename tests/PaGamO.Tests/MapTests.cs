@@ -284,7 +284,7 @@ namespace PaGamO.Tests
 			game.Click(Map + "HexagonInfoPanel/btnPlayer");
 			var panel = game.Find(Panels + "OtherUserInfoPanel").GetComponent<OtherUserInfoPanel>();
 			Assert.True(game.RunUntil(() => panel.txtGcId.text == "Student Two"), game.Screen);
-			Assert.Equal("2", panel.txtLands.text);
+			Assert.Equal("3", panel.txtLands.text);
 			Assert.True(panel.btnMessage.gameObject.activeSelf);
 		}
 
@@ -395,7 +395,6 @@ namespace PaGamO.Tests
 		public void AFirstLoginGuidesAnAttackOnTheNextLandThenTheMainMenu()
 		{
 			using var game = TutorialCourse();
-			game.Server.FindUser("student02")["lands"].AsArray().Add(new JsonArray(2, 0, 1));
 			PreferenceManager.IsFirstLogin = true;
 			game.EnterMap();
 			const string Attack = Tutorials + "TutorialAttack(Clone)/", Shown = "MapSceneManager/GUIs/UI/HighlightManager/highlightLayer/container/";
