@@ -73,8 +73,9 @@ namespace PaGamO.Player
 					break;
 				case "slide" when parts.Length > 2 && float.TryParse(parts[2], out var value):
 					var slider = ScreenText.Find(parts[1])?.GetComponent<UnityEngine.UI.Slider>();
-					if (slider != null && slider.IsInteractable()) slider.value = value;
-					Console.WriteLine(slider != null && slider.IsInteractable() ? $"slid {parts[1]} to {slider.value}" : "no slider at " + parts[1]);
+					var movable = slider != null && slider.IsInteractable();
+					if (movable) slider.value = value;
+					Console.WriteLine(movable ? $"slid {parts[1]} to {slider.value}" : "no slider at " + parts[1]);
 					break;
 				default:
 					Console.WriteLine("commands: scene | click PATH | type PATH TEXT | slide PATH V | tap X Y | frames N | quit");

@@ -42,7 +42,7 @@ namespace PaGamO.Player
 				Ui<FunctionTipManager>(ui, "FunctionTipManager");
 				Ui<HighlightManager>(ui, "HighlightManager");
 				foreach (var type in new[] { typeof(HexagonManager), typeof(HexagonSelectManager), typeof(MapManager),
-					typeof(HighlightManager), typeof(Canvas3DManager), typeof(EsportActionManager), typeof(PartnerManager) })
+					typeof(Canvas3DManager), typeof(EsportActionManager), typeof(PartnerManager) })
 				{
 					Ensure(map, type);
 				}
