@@ -140,6 +140,9 @@ namespace PaGamO.Player
 			Set(loading, "_missionLoading", loading.gameObject);
 			Set(panel, "missionLoadingUi", loading);
 			var detail = Ui<MissionDetailPanel>(screen, "detailPanel");
+			var rewards = Ui(detail.gameObject, "rewardGroup");
+			foreach (var text in new[] { "txtReward", "txtFinishers", "txtRemainReward" }) Set(detail, text, Ui<Text>(rewards, text));
+			Set(detail, "rewardGroup", rewards);
 			detail.transform.localScale = detail.closedScale;
 			detail.gameObject.SetActive(false);
 			Set(panel, "detailPanel", detail);

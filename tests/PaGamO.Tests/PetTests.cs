@@ -138,6 +138,7 @@ namespace PaGamO.Tests
 			game.Click(Menu + "modalHelp/btnTutorial");
 			game.Click(Tutorials + "TutorialsList/btnItemVideo");
 			Assert.True(game.RunUntil(() => game.Screen.Contains(Tutorials + "ModalTutorialSuccess/successedTip: MainMenu/Tutorial/SuccessForVideo")));
+			Assert.False(game.Loading);
 			Assert.Equal(data + "island_intro_story.mp4", Handheld.LastMoviePath);
 			game.Click(Menu + "MapBlock/btnMap");
 			Assert.True(game.RunUntil(() => AudioController.Instance.audioSourceBgMusic.clip != null));

@@ -71,7 +71,7 @@ public class GameTutorialController : MonoBehaviour {
         await Singleton<CourseVideoManager>.Instance.RefreshCourseVideoParameter();
         await UniRx.Async.UniTask.Delay(TimeSpan.FromSeconds(0.2f));
         tutorialListParent.SetActive(false);
-        await Singleton<CourseVideoManager>.Instance.PlayCourseVideo(CourseVideoManager.CourseVideo.IntroStory);
+        await Singleton<CourseVideoManager>.Instance.PlayCourseVideo(CourseVideoManager.CourseVideo.IntroStory, true);
         InitSuccessedModal(VideoSuccessedTip);
     }
 
