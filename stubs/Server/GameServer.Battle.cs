@@ -188,11 +188,11 @@ namespace Stubs.Server
 			var train = (string)room["type"] == "train";
 			var result = Pay(c, right, train ? 20 : 50, train ? 5 : 10);
 			if (subResults != null) result["answer_result"] = new JsonObject { ["sub_questions"] = subResults };
+			if (!right) return result;
 			var owner = LandOwnerOf(x, y);
 			var land = owner?["lands"].AsArray().First(l => (int)l[0] == x && (int)l[1] == y);
 			var terrain = TerrainOf(land);
 			var (level, hp, exp) = LandState(x, y, terrain);
-			if (!right) return result;
 			if (train)
 			{
 				// Training heals and adds EXP; at the max EXP the land levels up.

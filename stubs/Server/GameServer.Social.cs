@@ -322,14 +322,14 @@ namespace Stubs.Server
 		static JsonObject Counted(JsonObject user, JsonObject mission)
 		{
 			var total = (int)mission["total_count"];
-			var done = (string)mission["type"] switch
+			var done = Math.Min(total, (string)mission["type"] switch
 			{
 				"territory" => LandCount(user),
 				"attack" => (int?)user["battles_won"] ?? 0,
 				_ => (int)user["gc"]["problem_solving"],
-			};
-			mission["finish_count"] = Math.Min(done, total);
-			mission["progress"] = Math.Min(done, total) / (double)total;
+			});
+			mission["finish_count"] = done;
+			mission["progress"] = done / (double)total;
 			return mission;
 		}
 
