@@ -47,7 +47,7 @@ public abstract class SlideDownPanel : MonoBehaviour
         
         if (IsPanelHidden)
             PanelSlideIn();
-        else
+        else if (IsSliding)
             Show();
     }
 
@@ -62,7 +62,10 @@ public abstract class SlideDownPanel : MonoBehaviour
         await UniTask.Delay(TimeSpan.FromSeconds(hideDelay));
         
         if (IsPanelHidden)
-            Hide();
+        {
+            if (IsSliding)
+                Hide();
+        }
         else 
             PanelSlideOut();
     }
