@@ -162,7 +162,9 @@ public class CourseLobby : MonoBehaviour
     {
         _successSettingCount = 0;
         SetMaxLoadingCourse();
-        Singleton<ModalFactory>.Instance.ShowLoadingModal();
+        if (_maxLoadingCourseCount > 0) {
+            Singleton<ModalFactory>.Instance.ShowLoadingModal();
+        }
         
         hotCourses.ClearList();
 
