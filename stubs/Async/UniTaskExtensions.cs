@@ -58,7 +58,7 @@ namespace UniRx.Async
         public static IEnumerable<UniTask> Select<T>(this IEnumerable<T> source, Func<T, UniTask> selector) =>
             Enumerable.Select(source, selector);
 
-        public static IEnumerable<UniTask<TResult>> Select<T, TResult>(this IEnumerable<T> source, Func<T, int, UniTask<TResult>> selector) =>
+        public static IEnumerable<UniTask> Select<T>(this IEnumerable<T> source, Func<T, int, UniTask> selector) =>
             Enumerable.Select(source, selector);
     }
 }

@@ -76,7 +76,7 @@ public class HexagonEffectManager : Singleton<HexagonEffectManager>
         {
             await UniTask.Delay(System.TimeSpan.FromSeconds(delay * index));
             reducerFunction?.Invoke();
-            return ShowOneTimeEffect(effect, hexagon);
+            await ShowOneTimeEffect(effect, hexagon);
         }));
     }
 
