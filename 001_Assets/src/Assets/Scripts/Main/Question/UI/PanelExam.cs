@@ -251,6 +251,7 @@ public class PanelExam : MonoBehaviour {
       
       Singleton<ModalFactory>.Instance.HideLoadingModal();
     } catch (Exception e) {
+      _currentQuestionId = NoQuestionId;
       questionNotFound.SetActive(true);
       Singleton<ModalFactory>.Instance.HideLoadingModal();
       Singleton<ModalFactory>.Instance.ShowConfirm(
@@ -333,6 +334,8 @@ public class PanelExam : MonoBehaviour {
   #endregion
 
   void AddListeners() {
+    btnSubmit.onClick.RemoveAllListeners();
+    btnQCard.onClick.RemoveAllListeners();
     btnSubmit.onClick.AddListener(() => {
       SubmitExamQuestionAnswers(false);
       btnSubmit.gameObject.SetActive(false);
