@@ -23,6 +23,7 @@ public class PanelQCard : Singleton<PanelQCard> {
   List<int> _currentExamQuestionIds;
   bool _isExplanation;
   bool _isCurrentReading;
+  bool _listenersAdded;
   #endregion
   #region Inspector
   public SwipePage swipePage;
@@ -136,6 +137,10 @@ public class PanelQCard : Singleton<PanelQCard> {
   #endregion
 
   void AddListeners() {
+    if (_listenersAdded) {
+      return;
+    }
+    _listenersAdded = true;
     btnSubmit.onClick.AddListener(() => {
       var unansweredCount = Singleton<QuestionView>.Instance.panelExam.GetUnansweredCount();
       if (unansweredCount != 0) {
