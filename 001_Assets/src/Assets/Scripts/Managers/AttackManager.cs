@@ -365,6 +365,7 @@ public class AttackManager : Singleton<AttackManager>
         catch (Exception e)
         {
             ErrorManager.Instance.ReportExceptionError(e);
+            throw;
         }
     }
 
