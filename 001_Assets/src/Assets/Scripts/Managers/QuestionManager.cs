@@ -58,7 +58,7 @@ public class QuestionManager : Singleton<QuestionManager>
         var question = new Question
         {
             id = int.Parse(questionData["id"].ToString()),
-            answer_type = questionData["answer_type"].ToString(),
+            answer_type = questionData["answer_type"]?.ToString(),
             ans_slot_count = int.Parse(questionData["ans_slot_count"].ToString()),
             ques_type_id = quesTypeId,
             q_info_id = int.Parse(quesTypeId == AppConstant.KQTypeReading || quesTypeId == AppConstant.KQTypePdfQChoice || quesTypeId == AppConstant.KQTypePdfQFillIn
