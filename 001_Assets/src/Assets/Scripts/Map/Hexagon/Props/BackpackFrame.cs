@@ -40,6 +40,9 @@ public class BackpackFrame : MonoBehaviour
   // 項目框是否正在移動
   private bool _isItemFrameToggling;
 
+  // 目前執行中的項目框移動序列
+  private Sequence _itemFrameSequence;
+
   /// <summary>
   /// 使項目框顯示在螢幕正中央。
   /// </summary>
@@ -165,18 +168,22 @@ public class BackpackFrame : MonoBehaviour
   {
     if (_isItemFrameToggling)
     {
-      return;
+      _itemFrameSequence.Kill();
     }
 
     _isItemFrameToggling = true;
 
     var result = isShow ? 0f : 1f;
     var itemFrameRect = GetComponent<RectTransform>();
-    await DOTween.Sequence()
+    var sequence = DOTween.Sequence()
       .Join(itemFrameRect.DOPivotY(result, duration))
-      .Join(itemFrameRect.DOMoveY(0f, duration))
-      .GetAwaiter();
+      .Join(itemFrameRect.DOMoveY(0f, duration));
+    _itemFrameSequence = sequence;
+    await sequence.GetAwaiter();
 
-    _isItemFrameToggling = false;
+    if (_itemFrameSequence == sequence)
+    {
+      _isItemFrameToggling = false;
+    }
   }
 }
