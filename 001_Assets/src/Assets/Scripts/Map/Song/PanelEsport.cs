@@ -72,7 +72,11 @@ public class PanelEsport : Singleton<PanelEsport>
   private void ParseContestInfo(ServerResponse response)
   {
     var dictionary = response.GetJsonData();
-    ParsePersonalData(dictionary["personal_rank_data"] as Dictionary<string, object>);
+    var personalData = dictionary["personal_rank_data"] as Dictionary<string, object>;
+    if (personalData != null && personalData.Count > 0)
+    {
+      ParsePersonalData(personalData);
+    }
     ParseTopTenData(dictionary["top_ten_rank_data"] as List<object>);
   }
 
