@@ -213,6 +213,19 @@ namespace PaGamO.Tests
 		}
 
 		[Fact]
+		public void AMissionTheServerNoLongerCountsCompleteLeavesTheScreenUsable()
+		{
+			using var game = new Game();
+			game.EnterMap();
+			OpenMenu(game, "Mission");
+			Assert.True(game.RunUntil(() => MissionCenter.Instance.GetMissionsByCategory("world").Any(m => m.id == 2 && m.IsComplete())), game.Screen);
+			game.Server.FindUser("student01")["lands"].AsArray().RemoveAt(0);
+			MissionAction(game, "Own three lands", "btnComplete");
+			Assert.True(game.RunUntil(() => game.Server.Requests.Contains("POST /mission/finish_mission") && !game.Loading), game.Screen);
+			Assert.NotNull(Status(game, 2));
+		}
+
+		[Fact]
 		public void StartingAMissionWhileAnotherIsUnderWayPausesThatOneFirst()
 		{
 			using var game = new Game();

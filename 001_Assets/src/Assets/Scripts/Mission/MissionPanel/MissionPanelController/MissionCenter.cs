@@ -175,9 +175,15 @@ public class MissionCenter : Singleton<MissionCenter>
     private async UniTask SendMissionAction(ValderixRequest req)
     {
         Singleton<ModalFactory>.Instance.ShowLoadingModal(ModalFactory.HasBackground.Yes, string.Empty);
-        await Singleton<RequestManager>.Instance.DoQueryAsync(req, BestHTTP.HTTPMethods.Post);
-        await RefreshMissionList();
-        Singleton<ModalFactory>.Instance.HideLoadingModal();
+        try
+        {
+            await Singleton<RequestManager>.Instance.DoQueryAsync(req, BestHTTP.HTTPMethods.Post);
+            await RefreshMissionList();
+        }
+        finally
+        {
+            Singleton<ModalFactory>.Instance.HideLoadingModal();
+        }
     }
 
     public void AllMissionShown()
