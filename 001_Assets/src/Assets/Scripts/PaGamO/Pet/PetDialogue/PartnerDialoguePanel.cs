@@ -113,6 +113,9 @@ public class PartnerDialoguePanel : Singleton<PartnerDialoguePanel>
                 InputManager.Instance.IsBypassAllEvent(false);
 
                 ShowHideUi(true);
+
+                onDialogueFinished?.Invoke();
+                onDialogueHidden?.Invoke();
             }
         }
         catch (Exception ex)
