@@ -303,7 +303,16 @@ public class ContentChoose : MonoBehaviour
     private async void GiveUpMissionBeforeChoose()
     {
         Singleton<ModalFactory>.Instance.ShowLoadingModal(ModalFactory.HasBackground.Yes, "");
-        await Singleton<MissionCenter>.Instance.QuitCurrentMission();
+        try
+        {
+            await Singleton<MissionCenter>.Instance.QuitCurrentMission();
+        }
+        catch (Exception ex)
+        {
+            Singleton<ModalFactory>.Instance.HideLoadingModal();
+            Singleton<ModalFactory>.Instance.ShowTip($"{ex.Message}");
+            return;
+        }
 
         DoSetDoingSectionId();
     }
@@ -735,7 +744,7 @@ public class ContentChoose : MonoBehaviour
         
         searchText = searchText.ToLower();
         
-        if (_currentBookVolume == null || _currentSection == null || !_currentSection.HasChildren()) return;
+        if (_currentBookVolume == null) return;
 
         List<Section> results = (_currentSection != null && _currentSection.HasChildren()
                 ? _currentSection.sections
@@ -748,7 +757,7 @@ public class ContentChoose : MonoBehaviour
     private void OnSearchTextChanges(string value)
     {
         if (!string.IsNullOrEmpty(value)) return;
-        if (_currentBookVolume == null || _currentSection == null || !_currentSection.HasChildren()) return;
+        if (_currentBookVolume == null) return;
 
         List<Section> results = _currentSection != null && _currentSection.HasChildren()
             ? _currentSection.sections
