@@ -176,11 +176,19 @@ public class MissionPanel : MonoBehaviour
 		missionLoadingUi.HideLoading();
 	}
 
-	private void ClickCategoryButtonEvent(string category)
+	private async void ClickCategoryButtonEvent(string category)
 	{
 		CurrentMissionTag = category;
 		ResetMissionPanel();
-		RefreshMissionView();
+		try
+		{
+			await RefreshMissionView();
+		}
+		catch (Exception e)
+		{
+			missionLoadingUi.HideLoading();
+			Debug.LogException(e);
+		}
 	}
 
 	private void ResetMissionPanel()
