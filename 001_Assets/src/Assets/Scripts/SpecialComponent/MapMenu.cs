@@ -152,27 +152,27 @@ public class MapMenu : Singleton<MapMenu> {
         }
         if (btnChooseContent != null) {
             btnChooseContent.onClick.AddListener(async () => {
-                await OpenDropMenuIcon(OpenContentChoosePanel());
+                if (!_isOpeningIcon) await OpenDropMenuIcon(OpenContentChoosePanel());
             });
         }
         if (btnShop != null) {
             btnShop.onClick.AddListener(async () => {
-                await OpenDropMenuIcon (OpenShopPanel());
+                if (!_isOpeningIcon) await OpenDropMenuIcon (OpenShopPanel());
             });
         }
         if (btnForge != null) {
             btnForge.onClick.AddListener(async () => {
-                await OpenDropMenuIcon (OpenForgePanel());
+                if (!_isOpeningIcon) await OpenDropMenuIcon (OpenForgePanel());
             });
         }
         if (btnFriends != null) {
             btnFriends.onClick.AddListener(async () => {
-                await OpenDropMenuIcon (OpenFriendPanel());
+                if (!_isOpeningIcon) await OpenDropMenuIcon (OpenFriendPanel());
             });
         }
         if (btnMission != null) {
             btnMission.onClick.AddListener(async () => {
-                await OpenDropMenuIcon (OpenMissionPanel());
+                if (!_isOpeningIcon) await OpenDropMenuIcon (OpenMissionPanel());
             });
         }
         if (btnMore != null) {
@@ -360,11 +360,14 @@ public class MapMenu : Singleton<MapMenu> {
         _isOpeningIcon = true;
         backCommandInvoke.AnimLock();
 
-        await UniTask.WhenAll(ToggleDropMenu(),
-                              openMenuIconTask);
-
-        backCommandInvoke.AnimUnLock();
-        _isOpeningIcon = false;
+        try {
+            await UniTask.WhenAll(ToggleDropMenu(),
+                                  openMenuIconTask);
+        }
+        finally {
+            backCommandInvoke.AnimUnLock();
+            _isOpeningIcon = false;
+        }
     }
 
     public void ShowBtnMore(bool show) {
