@@ -138,17 +138,15 @@ public class SignInPanel : MonoBehaviour
                 return;
             }
         }
-        else
-        {
-            Singleton<ErrorManager>.Instance.ReportExceptionError(error);
-            var tip = 
-                error is NullReferenceException ? ScriptLocalization.Get("Error/NullReferenceTip") : error.Message;
-            Singleton<ModalFactory>.Instance.ShowTip(
-                tip,
-                null,
-                null,
-                TextAlignmentOptions.TopLeft);
-        }
+
+        Singleton<ErrorManager>.Instance.ReportExceptionError(error);
+        var tip = 
+            error is NullReferenceException ? ScriptLocalization.Get("Error/NullReferenceTip") : error.Message;
+        Singleton<ModalFactory>.Instance.ShowTip(
+            tip,
+            null,
+            null,
+            TextAlignmentOptions.TopLeft);
     }
 
     private void ShowErrorMessage(string errorCode, string message)
