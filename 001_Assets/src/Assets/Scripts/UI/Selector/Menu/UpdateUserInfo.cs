@@ -215,6 +215,11 @@ public class UpdateUserInfo : MonoBehaviour
             HandleServerValidationError(error.ServerResponse.GetJsonData());
             Singleton<ModalFactory>.Instance.HideLoadingModal();
         }
+        catch (Exception exception)
+        {
+            Singleton<ModalFactory>.Instance.HideLoadingModal();
+            Debug.LogException(exception);
+        }
     }
 
     private async UniRx.Async.UniTask CheckEmailExist()
