@@ -74,17 +74,17 @@ namespace Views.Contents.Components
 
         private static float GetDraggedPositionY(RectTransform rectTransform, float dragDiffY, float snapShownHeight, float snapHiddenHeight)
         {
-            return Mathf.Clamp(rectTransform.position.y + dragDiffY, snapHiddenHeight, snapShownHeight);
+            return Mathf.Clamp(rectTransform.anchoredPosition.y + dragDiffY, snapHiddenHeight, snapShownHeight);
         }
 
         private void DragMoveRectTransform(float dragHeightDiff)
         {
-            Vector3 position = RectTransform.position;
+            Vector2 position = RectTransform.anchoredPosition;
 
             float draggedPositionY = GetDraggedPositionY(RectTransform, dragHeightDiff, SnapShownHeight, SnapHiddenHeight);
             position = new Vector2(position.x, draggedPositionY);
 
-            RectTransform.position = position;
+            RectTransform.anchoredPosition = position;
         }
 
         private void CheckNeedSnap(float dragHeightDiff)
