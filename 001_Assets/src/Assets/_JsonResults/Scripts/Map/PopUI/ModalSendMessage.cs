@@ -22,6 +22,7 @@ public class ModalSendMessage : ModalBounce
     ScrollPanelController.InitItemDetailEvent _callback;
     User _receiver;
     PoolMessages _poolMessages;
+    bool _isLastSendSucceed;
 
     public void InitModalSendMessage()
     {
@@ -108,6 +109,7 @@ public class ModalSendMessage : ModalBounce
         var (isSucceed, isFailed, remainQuota, failedMessage) =
             await Singleton<MessageCenter>.Instance.SendPrivateMessageTo(receiverGcId, message);
 
+        _isLastSendSucceed = isSucceed;
         if (isSucceed)
         {
             _poolMessages.UpdateReceiverInfo(_poolMessages.ReceiverInfo.UpdateRemainMessageQuota(remainQuota));
@@ -128,6 +130,8 @@ public class ModalSendMessage : ModalBounce
         });
 
         await SetVisibleMessageWaitSending(false);
+        if (!_isLastSendSucceed)
+            return;
         await SetVisibleMessageSent(true);
 
         await UniTask.Delay(System.TimeSpan.FromSeconds(1.2f));
