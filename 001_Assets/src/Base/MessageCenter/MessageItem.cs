@@ -62,7 +62,7 @@ public class MessageItem : MonoBehaviour
         try
         {
             await Singleton<MessageCenter>.Instance.DeleteMessage(message);
-            Singleton<ModalFactory>.Instance.HideLoadingModal();
+            Singleton<ModalFactory>.Instance.ShowMessage(ScriptLocalization.Get("Map/MessageDeleted"));
         }
         catch (Exception ex)
         {
@@ -70,7 +70,6 @@ public class MessageItem : MonoBehaviour
         }
         finally
         {
-            Singleton<ModalFactory>.Instance.ShowMessage(ScriptLocalization.Get("Map/MessageDeleted"));
             Singleton<ModalFactory>.Instance.HideLoadingModal();
         }
     }
