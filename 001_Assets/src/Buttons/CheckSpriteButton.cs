@@ -7,10 +7,12 @@ public class CheckSpriteButton : CheckButton
     public Sprite checkedHighlightedSprite;
 
     private SpriteState _origSpriteState;
+    private Sprite _origSprite;
 
     protected override void OnInitialize()
     {
         _origSpriteState = spriteState;
+        _origSprite = image.sprite;
     }
 
     protected override void OnCheck()
@@ -20,7 +22,7 @@ public class CheckSpriteButton : CheckButton
 
     protected override void OnUncheck()
     {
-        SetButtonSprite(image.sprite, _origSpriteState.highlightedSprite);
+        SetButtonSprite(_origSprite, _origSpriteState.highlightedSprite);
     }
 
     private void SetButtonSprite(Sprite sprite, Sprite highlightedSprite = null)
