@@ -14,6 +14,7 @@ public class TextButton : Button
         {
             case SelectionState.Normal:
             case SelectionState.Highlighted:
+            case SelectionState.Selected:
                 ChangeText(text, 1f, 1f);
                 break;
             case SelectionState.Pressed:
