@@ -112,7 +112,7 @@ public class ListViewVertical : ListView
         float height;
         if (_isTwoColumn)
         {
-            height = (_currentItemCount / 2 + 1) * _contentHeight;
+            height = ((_currentItemCount + 1) / 2) * _contentHeight;
         }
         else
         {
