@@ -517,7 +517,7 @@ public class ArenaManager : Singleton<ArenaManager>
 
     private void SetCurrentPlayer(ArenaPlayer player) { CurrentPlayer = player; }
 
-    private void ParseConfig(JSONNode configData) { LastRoundMultiply = configData["lastRoundMultiply"].AsInt; }
+    private void ParseConfig(JSONNode configData) { LastRoundMultiply = configData["lastRoundMultiply"].AsFloat; }
 
     private static ArenaRoom ParseRoom(JSONNode roomData)
     {
