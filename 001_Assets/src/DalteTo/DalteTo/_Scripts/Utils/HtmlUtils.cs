@@ -30,7 +30,7 @@ public static class HtmlUtils
     public static string SanitizeHtml(string html, params string[] allowedTags)
     {
         html = html.Replace("&nbsp;", "");
-        string allow = allowedTags.Length > 0 ? "(" + string.Join("|", allowedTags) + ")" : " ";
+        string allow = allowedTags.Length > 0 ? "(" + string.Join("|", allowedTags) + ")(?![a-zA-Z0-9])" : " ";
         string tags = @"</?(?(?=" + allow + @")notag|[a-zA-Z0-9]+)(?:\s[a-zA-Z0-9\-]+=?(?:([""',]?).*?\1?)?)*\s*/?>";
         return Regex.Replace(html, tags, "");
     }
