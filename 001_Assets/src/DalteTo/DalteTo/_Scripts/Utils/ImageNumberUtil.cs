@@ -17,6 +17,7 @@ public class ImageNumberUtil : MonoBehaviour
     {
         _nowNumber = number.ToString();
         var currentLength = _nowNumber.Length;
+        _numberList.Clear();
         foreach (var group in _groupList)
         {
             if (!group.name.EndsWith(currentLength.ToString())) continue;
