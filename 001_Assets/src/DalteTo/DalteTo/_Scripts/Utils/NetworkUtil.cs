@@ -268,6 +268,6 @@ public class NetworkUtil : Singleton<NetworkUtil>
             pingFailTick++;
         }
 
-        return ping.isDone;
+        return ping.isDone && ping.time >= 0;
     }
 }
