@@ -37,7 +37,7 @@ namespace Stubs.Server
 		static readonly int[] DailyRewards = { 4, 1, 6, 4, 2, 5, 3 };
 
 		static readonly JsonNode Parameter = Json("""
-			{"config":{"enable_save_energy_mode":false,"enable_friend_system":true,"enable_tutorial":false,"with_pet":true,
+			{"config":{"enable_save_energy_mode":false,"enable_friend_system":true,"enable_tutorial":false,"with_pet":true,"show_my_classes":true,
 			  "show_choose_sections_btn":true,"show_mission_btn":true,"show_detail_answer":true,"show_free_respawnable":true,
 			  "respawnable":true,"show_xpt_missions_tab":false,"show_intro_video":false,"colorize_terrain":true,
 			  "new_character_select":false,"allow_treasure_signal":false,"is_limit_ip":false,"need_seat_number":false,

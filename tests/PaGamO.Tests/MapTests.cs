@@ -277,6 +277,17 @@ namespace PaGamO.Tests
 		}
 
 		[Fact]
+		public void JoinClassIsNotAvailableWhereTheCourseHidesClassesThoughItHasAPet()
+		{
+			using var game = new Game();
+			game.Server.FindUser("student01")["course_config"] = JsonNode.Parse("{\"with_pet\":true,\"show_my_classes\":false}");
+			OpenProfile(game);
+			game.Click(Profile + "btnJoinClass");
+			Assert.True(game.RunUntil(() => game.Modal() == "Course/FunctionNotAvailable"), game.Screen);
+			Assert.Null(game.Find(JoinClass + "btnConfirm"));
+		}
+
+		[Fact]
 		public void AnotherPlayersLandOpensTheirProfile()
 		{
 			using var game = new Game();

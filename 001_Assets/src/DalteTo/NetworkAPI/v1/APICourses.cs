@@ -101,7 +101,7 @@ public class APICourses
                 EnableFriendSystem = Convert.ToBoolean(response["enable_friend_system"]);
                 EnableTutorial = Convert.ToBoolean(response["enable_tutorial"]);
                 WithPet = Convert.ToBoolean(response["with_pet"]);
-                ShowMyClasses = Convert.ToBoolean(response["with_pet"]);
+                ShowMyClasses = Convert.ToBoolean(response["show_my_classes"]);
                 ShowChooseSectionsBtn = Convert.ToBoolean(response["show_choose_sections_btn"]);
                 ShowMissionBtn = Convert.ToBoolean(response["show_mission_btn"]);
                 ShowDetailAnswer = Convert.ToBoolean(response["show_detail_answer"]);
