@@ -408,7 +408,8 @@ public class CourseManager : Singleton<CourseManager>
             if (eroResult.ErrorCode != ErrCodeAlreadyJoined &&
                 eroResult.ErrorCode != ErrCodeAlreadyJoinedIntCourse)
             {
-                return;
+                ModalFactory.Instance.ShowTip(eroResult.Message, null, null, TextAlignmentOptions.TopLeft);
+                throw eroResult;
             }
 
             var myCourse = GetMyCourse(courseCode);
