@@ -63,6 +63,7 @@ public class FloatingButton : MonoBehaviour, IPointerDownHandler, IPointerUpHand
         if (_isPointerDown && Time.time - _recordTime > interval)
         {
             _hadInvoke = true;
+            _recordTime = Time.time;
             onPress.Invoke();
         }
     }
@@ -85,12 +86,11 @@ public class FloatingButton : MonoBehaviour, IPointerDownHandler, IPointerUpHand
     void IPointerUpHandler.OnPointerUp(PointerEventData eventData)
     {
         _isPointerDown = false;
-        _hadInvoke = false;
-
-        if (Time.time - _recordTime < interval)
+        if (!_hadInvoke && Time.time - _recordTime < interval)
         {
             onClick.Invoke();
         }
+        _hadInvoke = false;
 
         // 按鈕變回原圖
         _floatingImg.sprite = unClickImg;
