@@ -63,7 +63,15 @@ public class FriendsFrame : MonoBehaviour
         btnProfile.onClick.AddListener(async () =>
         {
             Singleton<ModalFactory>.Instance.ShowLoadingModal(ModalFactory.HasBackground.Yes);
-            await RefreshUserData();
+            try
+            {
+                await RefreshUserData();
+            }
+            catch
+            {
+                Singleton<ModalFactory>.Instance.HideLoadingModal();
+                throw;
+            }
             Singleton<ModalPanelFactory>.Instance.ShowOtherUserInfoPanel(_user);
         });
         ConvertLastLogin();
