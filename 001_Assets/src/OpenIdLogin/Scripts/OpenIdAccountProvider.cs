@@ -44,7 +44,7 @@ public class OpenIdAccountProvider : AccountProvider
 
         if (!OpenId.IsAuthorized())
         {
-            var status = await WaitForAnswer(Start(OpenId.Authenticate));
+            var status = await Start(OpenId.Authenticate).Task;
             if (status != OpenId.AuthStatusSuccess)
             {
                 throw new Exception($"{Name}: {status}");
