@@ -716,7 +716,7 @@ public class AnswerHistory {
                     ans => string.IsNullOrEmpty(ans)
                         ? isTimeout ? Timeout : NoAnswers
                         : ans).Select(
-                            ans => "\"" + ans + "\"").ToArray()));
+                            ans => MiniJSON.Json.Serialize(ans)).ToArray()));
             jsonSb.Append("]");
             jsonSb.Append("}");
 
