@@ -68,8 +68,14 @@ public class AccountMerge : MonoBehaviour {
         var provider = Singleton<AccountProviderManager>.Instance.providerPaGamO;
         provider.SetUserInfo(username, password, "");
         Singleton<ModalFactory>.Instance.ShowLoadingModal(ModalFactory.HasBackground.Yes, "", ModalFactory.HasProgress.No);
-        await Singleton<CourseManager>.Instance.SwitchToNewestCourse();
-        await Singleton<AccountProviderManager>.Instance.SignIn(provider);
+        try {
+            await Singleton<CourseManager>.Instance.SwitchToNewestCourse();
+            await Singleton<AccountProviderManager>.Instance.SignIn(provider);
+        } catch (System.Exception err) {
+            Singleton<ModalFactory>.Instance.HideLoadingModal();
+            Singleton<ModalFactory>.Instance.ShowTip(err.Message);
+            return;
+        }
         ScenesController.ToScenes(ScenesController.ScenesHexagonMap, isReloadScene: false);
     }
 
