@@ -30,19 +30,22 @@ public class ValidateInputField : InputField
     private bool _isValidSync;
     private bool _isValidAsync;
 
-    private void Awake()
+    protected override void Awake()
     {
+        base.Awake();
         ResetValid();
     }
 
-    private void OnEnable()
+    protected override void OnEnable()
     {
+        base.OnEnable();
         AddListeners();
     }
 
-    private void OnDisable()
+    protected override void OnDisable()
     {
         RemoveListeners();
+        base.OnDisable();
     }
 
     public bool IsValid => _isValidSync && _isValidAsync;
