@@ -75,6 +75,7 @@ public class ScheduledTask
             
             if (!_isOn)
             {
+                _isStarted = false;
                 return;
             }
             await task();

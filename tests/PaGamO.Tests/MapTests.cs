@@ -49,6 +49,22 @@ namespace PaGamO.Tests
 		}
 
 		[Fact]
+		public void TheMapKeepsRefreshingAfterAMinuteOnAnotherScreen()
+		{
+			using var game = new Game();
+			game.EnterMap();
+			game.OpenMap();
+			Assert.True(game.Click(Hud + "menuPanel/btnBack"));
+			Assert.True(game.RunUntil(() => game.MapLoaded), game.Screen);
+			UnityEngine.FrameLoop.RunFrames(61 * 60);
+			game.OpenMap();
+			int Refreshes() => game.Server.Requests.Count(r => r == "POST /api/map/refresh");
+			var refreshes = Refreshes();
+			UnityEngine.FrameLoop.RunFrames(61 * 60);
+			Assert.True(Refreshes() > refreshes, game.Screen);
+		}
+
+		[Fact]
 		public void TheMoreDrawerListsWhatTheCourseAllowsAndOpensTheShop()
 		{
 			using var game = new Game();
