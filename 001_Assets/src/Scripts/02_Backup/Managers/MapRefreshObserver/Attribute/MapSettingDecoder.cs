@@ -12,8 +12,8 @@ public class MapSettingDecoder : IDecode<Dictionary<string,object>, MapSettingAt
         result.right =  Convert.ToInt32(jsonData["right"]);
         result.distance = Convert.ToInt32(jsonData["distance"]);
         result.refresh_interval = Convert.ToInt32(jsonData["refresh_interval"]);
-        result.distance = Convert.ToInt32(jsonData["distance"]);
-        result.distance = Convert.ToInt32(jsonData["distance"]);
+        result.center_cell_x = Convert.ToInt32(jsonData["center_cell_x"]);
+        result.center_cell_y = Convert.ToInt32(jsonData["center_cell_y"]);
         return result;
     }
 }
