@@ -90,10 +90,7 @@ public class ValueBar : MonoBehaviour
     // Update progress value text
     private void UpdateProgressValueText(string text)
     {
-        if (valueText != null && !isHideProgressText)
-        {
-            valueText.text = text;
-        }
+        SetProgressValueText(text);
 
         UpdateProgressValue();
     }
