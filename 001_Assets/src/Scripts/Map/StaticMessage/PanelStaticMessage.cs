@@ -51,6 +51,8 @@ public class PanelStaticMessage : MonoBehaviour
             var skipFade = _currentMessageIndex == GetNextMessageIndex();
             await SwitchMessage(message, skipFade);
             await UniTask.Delay(TimeSpan.FromSeconds(showTime));
+            if (!_isShowing)
+                return;
             UpdateNextMessageIndex();
         }
     }
