@@ -221,8 +221,16 @@ public class MissionDetailPanel : ModalBounce
 		Hide();
 		Singleton<AnalyticsManager>.Instance.Log(AnalyticsEvents.MissionEvents.ClickPauseMission());
 		Singleton<ModalFactory>.Instance.ShowLoadingModal(ModalFactory.HasBackground.Yes, "");
-		await Singleton<MissionCenter>.Instance.PauseMission(_mission.id);
-		_onMissionPauseHandler?.Invoke(_mission);
+		try
+		{
+			await Singleton<MissionCenter>.Instance.PauseMission(_mission.id);
+			_onMissionPauseHandler?.Invoke(_mission);
+		}
+		catch (System.Exception ex)
+		{
+			Singleton<ModalFactory>.Instance.HideLoadingModal();
+			Singleton<ModalFactory>.Instance.ShowTip(ex.Message, null, null, TextAlignmentOptions.TopLeft);
+		}
 	}
 
 	private async void PauseBeforeStart()
