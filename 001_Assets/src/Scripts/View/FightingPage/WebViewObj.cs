@@ -62,7 +62,8 @@ public class WebViewObj : MonoBehaviour {
 
 	// The page's text (no comments, styles or scripts), as the page shows it.
 	private void Render() {
-		var text = GetComponent<Text>() ?? gameObject.AddComponent<Text>();
+		var text = GetComponent<Text>();
+		if(text == null) text = gameObject.AddComponent<Text>();
 		var page = IsShowing && Page != null ? Regex.Replace(Page, @"<!--.*?-->|<(style|script)[^>]*>.*?</\1>", "", RegexOptions.Singleline) : "";
 		text.text = Regex.Replace(WebUtility.HtmlDecode(Regex.Replace(page, "<[^>]*>", " ")), @"\s+", " ").Trim();
 	}
