@@ -194,6 +194,9 @@ public class PanelDynaFillin : PanelAnswer {
 			if (ansState.AnswerText != "") {
 				ansState.AnswerButton.Check();
 			}
+			else {
+				ansState.AnswerButton.Uncheck();
+			}
 
 			if (IsExam()) {
 				Singleton<QuestionView>.Instance.panelExam.SubmitExamTempAnswers(GetAllAnsTexts());
@@ -205,6 +208,10 @@ public class PanelDynaFillin : PanelAnswer {
 				panelRead.SetActive(true);
 				if (IsExam()) {
 					Singleton<QuestionView>.Instance.panelExam.ShowIndicatorPanel();
+				}
+
+				if (IsReading()) {
+					Singleton<QuestionView>.Instance.panelReading.ShowIndicatorPanel();
 				}
 
 				GetQuestionWebview().ShowWebView();
