@@ -12,6 +12,8 @@ public class PanelMultipleSelection : PanelAnswer {
 	private string[] _answers;
 
 	public override void InitPanel(Question question, string[] answers = null) {
+		_answers = answers;
+
 		swipePage.Initialize();
 		AdjustSelectionButtons(question.answer_type);
 		AddBtnListeners();
