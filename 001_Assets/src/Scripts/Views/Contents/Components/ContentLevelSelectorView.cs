@@ -21,7 +21,7 @@ namespace Views.Contents.Components
 
         private int _maxInteractableIndex;
 
-        private float NormalizedItemOffset => 1f / (_selectorItemViews.Count - 1);
+        private float NormalizedItemOffset => 1f / Mathf.Max(1, _selectorItemViews.Count - 1);
         
         public ContentLevelSelectorItemView.ItemSelectedEvent CellLevelSelected { get; } =
             new ContentLevelSelectorItemView.ItemSelectedEvent();
