@@ -14,7 +14,7 @@ namespace Views.Contents.Components
 
         private readonly List<ContentItemView> _contentItemViews = new List<ContentItemView>();
 
-        private float NormalizedItemOffset => 1f / (_contentItemViews.Count - 1);
+        private float NormalizedItemOffset => 1f / Mathf.Max(1, _contentItemViews.Count - 1);
         protected ContentsViewModel ContentsViewModel { get; set; }
 
         public virtual void SetContentsPanel(ContentsViewModel contentsViewModel)
