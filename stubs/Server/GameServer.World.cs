@@ -285,7 +285,8 @@ namespace Stubs.Server
 					["monster_list"] = new JsonArray((land?.AsArray().Skip(3) ?? Enumerable.Empty<JsonNode>()).Select((id, i) =>
 					{
 						var monster = Monsters.First(m => (int)m["id"] == (int)id);
-						return (JsonNode)new JsonObject { ["id"] = (int)id, ["hm_id"] = i + 1, ["name"] = monster["name"].DeepClone(), ["level"] = monster["level"].DeepClone() };
+						return (JsonNode)new JsonObject { ["id"] = (int)id, ["hm_id"] = i + 1, ["url"] = monster["url"].DeepClone(),
+							["name"] = monster["name"].DeepClone(), ["level"] = monster["level"].DeepClone() };
 					}).ToArray()),
 				};
 			});

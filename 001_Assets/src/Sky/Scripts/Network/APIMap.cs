@@ -20,7 +20,7 @@ public static class APIMap
             {
                 Id = System.Convert.ToInt32(responseData["id"]);
                 HmId = System.Convert.ToInt32(responseData["hm_id"]);
-                Url = responseData["hm_id"].ToString();
+                Url = responseData["url"].ToString();
                 Name = responseData["name"].ToString();
                 Level = System.Convert.ToInt32(responseData["level"]);
             }
