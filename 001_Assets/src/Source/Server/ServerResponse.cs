@@ -121,7 +121,12 @@ public class ServerResponse
 
     private void HandleNormalResponse(string response)
     {
-        var dict = (Dictionary<string, object>)Json.Deserialize(response);
+        var dict = Json.Deserialize(response) as Dictionary<string, object>
+            ?? new Dictionary<string, object>
+            {
+                { "status", "error" },
+                { "data", new Dictionary<string, object> { { "code", "SERVER_RESPOND_INVALID" }, { "message", "Server respond with an invalid body, Status Code " + _statusCode } } }
+            };
         Data = dict.ContainsKey("data") ? dict["data"] : null;
         Status = dict.ContainsKey("status") ? dict["status"].ToString() : string.Empty;
 
