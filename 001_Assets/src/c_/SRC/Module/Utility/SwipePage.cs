@@ -240,6 +240,8 @@ public class SwipePage : ScrollRect
         if (!IsValidPageIndex(index))
             return;
 
+        _isSwiping = true;
+
         CurrentPageIndex = index;
 
         float scrollValue = ActivePageCount == 1 ? 0 : NormalizedItemOffset * index;
