@@ -29,7 +29,15 @@ public class AbTaskExecuter : Singleton<AbTaskExecuter>
    private async UniTask RunBackgroundEvent(List<string> downloadTask)
    {
       _isStartRunTask = true;
-      await AbDownloadManager.Instance.ExecuteAbDownload(TransformDownloadTask(downloadTask));
+      try
+      {
+         await AbDownloadManager.Instance.ExecuteAbDownload(TransformDownloadTask(downloadTask));
+      }
+      catch
+      {
+         _isStartRunTask = false;
+         throw;
+      }
       _isAllTaskSuccess = true;
       _successTask.Add(downloadTask[0]);
    }
