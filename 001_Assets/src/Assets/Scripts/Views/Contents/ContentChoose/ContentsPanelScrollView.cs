@@ -23,7 +23,7 @@ namespace Views.Contents.ContentChoose
 
         private readonly List<ContentsPanelView> _contentsPanelViews = new List<ContentsPanelView>();
 
-        private float NormalizedItemOffset => 1f / (_contentsPanelViews.Count - 1);
+        private float NormalizedItemOffset => 1f / Mathf.Max(1, _contentsPanelViews.Count - 1);
 
         private ContentsScrollNavigationViewModel ContentsScrollNavigationViewModel => (ContentsScrollNavigationViewModel)ViewModel;
 
