@@ -142,10 +142,10 @@ public class UpdateUserInfo : MonoBehaviour
     {
         for (var i = 0; i < _userInfoObject.Count ; i++)
         {
-            foreach (var t2 in _userInfoObject.ElementAt(i).Value)
+            foreach (var key in _userInfoObject.ElementAt(i).Value)
             {
                 //如果有此欄位的紀錄
-                if (!_user.user_missing_data.ContainsKey(t2)) continue;
+                if (!_user.user_missing_data.ContainsKey(key)) continue;
                 
                 var tempPage = pageGroup.transform.GetChild(_currentPage - 1).GetComponent<UserInfoPage>();
                 if (tempPage.pageTotalQuota < GetDataCost(i))
@@ -162,7 +162,6 @@ public class UpdateUserInfo : MonoBehaviour
                 dataObj.name = _userInfoObject.ElementAt(i).Key.name;
                 dataObj.SetParent(tempPage.dataParent);
 
-                var key = t2;
                 var data = dataObj.GetComponent<UserInfoData>();
                 data.infoKey = key;
                 dataObj.SetActive(true);
