@@ -38,24 +38,22 @@ public class MissionDetailStatus : MonoBehaviour
 		{
 			txtTestStatus.text = ((!_mission.reach_threshold) ? ScriptLocalization.Get("Mission/Hint/Unanswered") : ScriptLocalization.Get("Mission/Hint/Answered"));
 			string text = string.Empty;
-			string text2 = ScriptLocalization.Get("Mission/Hint/AccuracyRate");
+			string accuracyRate = ScriptLocalization.Get("Mission/Hint/AccuracyRate");
 			if (_mission.reach_threshold)
 			{
-				string text3 = $"<color=\"#AF272D\">{_mission.correct_count}</color>";
-				string text4 = $"/<color=\"#20803D\">{_mission.total}</color>";
-				text = text2 + text3 + text4;
+				string correctCount = $"<color=\"#AF272D\">{_mission.correct_count}</color>";
+				string total = $"/<color=\"#20803D\">{_mission.total}</color>";
+				text = accuracyRate + correctCount + total;
 			}
 			else
 			{
-				string text5 = $"<color=\"#20803D\">0/{_mission.total}</color>";
-				text = text2 + text5;
+				text = accuracyRate + $"<color=\"#20803D\">0/{_mission.total}</color>";
 			}
 			txtTestProgress.text = text;
 		}
 		if (txtPercentage != null)
 		{
-			string text6 = (_mission.progress * 100f).ToString("f1");
-			txtPercentage.text = text6 + "%";
+			txtPercentage.text = (_mission.progress * 100f).ToString("f1") + "%";
 		}
 		if (txtLockMissionName != null)
 		{

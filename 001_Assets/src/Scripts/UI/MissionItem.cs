@@ -55,10 +55,10 @@ public class MissionItem : MonoBehaviour
 			string text = string.Empty;
 			if (_mission.reach_threshold)
 			{
-				string arg = ScriptLocalization.Get("Mission/Hint/AccuracyRate");
-				string text2 = $"<color=\"#AF272D\">{_mission.correct_count}</color>";
-				string text3 = $"/<color=\"#20803D\">{_mission.total}</color>";
-				text = arg + text2 + text3;
+				string accuracyRate = ScriptLocalization.Get("Mission/Hint/AccuracyRate");
+				string correctCount = $"<color=\"#AF272D\">{_mission.correct_count}</color>";
+				string total = $"/<color=\"#20803D\">{_mission.total}</color>";
+				text = accuracyRate + correctCount + total;
 			}
 			else
 			{
@@ -68,16 +68,14 @@ public class MissionItem : MonoBehaviour
 		}
 		else if (_mission.IsContinousMission())
 		{
-			float num = (float)_mission.finished_sub_missions_count / (float)_mission.sub_missions_count;
-			generalProgress.FindChild("FillProgress").GetComponent<Image>().fillAmount = num;
-			string text4 = (num * 100f).ToString("f1");
-			generalProgress.GetComponentInChildren<Text>().text = text4 + "%";
+			float progress = (float)_mission.finished_sub_missions_count / _mission.sub_missions_count;
+			generalProgress.FindChild("FillProgress").GetComponent<Image>().fillAmount = progress;
+			generalProgress.GetComponentInChildren<Text>().text = (progress * 100f).ToString("f1") + "%";
 		}
 		else
 		{
 			generalProgress.FindChild("FillProgress").GetComponent<Image>().fillAmount = _mission.progress;
-			string text5 = (_mission.progress * 100f).ToString("f1");
-			generalProgress.GetComponentInChildren<Text>().text = text5 + "%";
+			generalProgress.GetComponentInChildren<Text>().text = (_mission.progress * 100f).ToString("f1") + "%";
 		}
 	}
 
