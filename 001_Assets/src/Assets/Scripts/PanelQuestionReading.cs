@@ -466,7 +466,7 @@ public class PanelQuestionReading : MonoBehaviour
 
     private void SubmitQuestionChoiceAnswer(string[] answers, bool isTemp)
     {
-        if (_currentQuestionPair.qType == -10000)
+        if (_currentQuestionPair.qType == (int)Question.QuestionType.DynaChoice)
         {
             answers = Singleton<QuestionManager>
                 .Instance.GetRearrangedAnswerFromCache(answers, _currentQuestionPair.qId);
@@ -478,7 +478,7 @@ public class PanelQuestionReading : MonoBehaviour
             indicator.SetIsAnswered();
 
             // For Fillin question
-            bool isFillIn = _currentQuestionPair.qType == -10010;
+            bool isFillIn = _currentQuestionPair.qType == (int)Question.QuestionType.Essay;
 
             if (isTemp)
             {
@@ -525,7 +525,7 @@ public class PanelQuestionReading : MonoBehaviour
 
     private void SubmitPreQuizChoiceAnswer(string[] answers, bool isTemp)
     {
-        if (_currentQuestionPair.qType == -10000)
+        if (_currentQuestionPair.qType == (int)Question.QuestionType.DynaChoice)
         {
             answers = Singleton<QuestionManager>
                 .Instance.GetRearrangedAnswerFromCache(answers, _currentQuestionPair.qId);
@@ -539,10 +539,10 @@ public class PanelQuestionReading : MonoBehaviour
 
         // For PreQuiz color checker, it must call the SetIndicatorAnswered function to prevent
         // some weird bug
-        GetIndicatorById(_currentQuestionPair.qId, -10000).SetIsAnswered();
+        GetIndicatorById(_currentQuestionPair.qId, (int)Question.QuestionType.DynaChoice).SetIsAnswered();
 
         _currentMaterial.AddAnswerHistory(_currentQuestionPair.qId,
-            -10000, correct, answers);
+            (int)Question.QuestionType.DynaChoice, correct, answers);
 
         FinishOrToNext();
     }
@@ -617,14 +617,14 @@ public class PanelQuestionReading : MonoBehaviour
 
         switch (pair.qType)
         {
-            case -10000:
+            case (int)Question.QuestionType.DynaChoice:
                 QuestionChoice questionChoice =
                     Singleton<QuestionManager>.Instance.GetQuestionChoice(pair.qId);
 
                 _panelAnswer.InitAnswerPanelReadingChoice(questionChoice,
                     SubmitQuestionChoiceAnswer, temp);
                 break;
-            case -10010:
+            case (int)Question.QuestionType.Essay:
                 QuestionFillin questionFillin =
                     Singleton<QuestionManager>.Instance.GetQuestionFillIn(pair.qId);
 

@@ -146,7 +146,7 @@ public class QuestionMaterial
         question_sequential_id = -2;
         content = data["description"].ToString();
 
-        var allQuestions = (List<object>) ((Dictionary<string, object>) data["questions"])[(-10000).ToString()];
+        var allQuestions = (List<object>) ((Dictionary<string, object>) data["questions"])[((int)Question.QuestionType.DynaChoice).ToString()];
         readingSubQIds = QuestionManager.Instance.SaveReadingSubQuestions(allQuestions, null);
     }
 

@@ -71,7 +71,7 @@ public class AttackManager : Singleton<AttackManager>
 
         var ansBuilder = new StringBuilder("[");
 
-        if (question.ques_type_id == -10007)
+        if (question.ques_type_id == (int)Question.QuestionType.Reading)
         {
             ansBuilder.Append(answers[0]);
         }

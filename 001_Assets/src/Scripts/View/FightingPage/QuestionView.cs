@@ -156,7 +156,7 @@ public class QuestionView : Singleton<QuestionView> {
 	/// </summary>
 	/// <returns>True if is reading</returns>
 	public bool IsCurrentQuestionReading() {
-		return GetCurrentQuestion().ques_type_id == -10007;
+		return GetCurrentQuestion().ques_type_id == (int)Question.QuestionType.Reading;
 	}
 
 	/// <summary>
@@ -213,7 +213,7 @@ public class QuestionView : Singleton<QuestionView> {
 				case -99999:
 					panelExam.Hide();
 					break;
-				case -10007:
+				case (int)Question.QuestionType.Reading:
 					panelReading.Hide();
 					break;
 			}
@@ -320,7 +320,7 @@ public class QuestionView : Singleton<QuestionView> {
 
 	private void PrepareExplanationUi(bool isMedia) {
 		if(_currentQuestions == null || _currentQuestions.Count <= 0) throw new Exception("currentQuestion count is null");
-		if(_currentQuestions[0].ques_type_id == -10007) {
+		if(_currentQuestions[0].ques_type_id == (int)Question.QuestionType.Reading) {
 			explanationAreaBlock2.SetActive(!isMedia);
 			panelReading.ShowForExplanation(isMedia);
 		}
@@ -491,7 +491,7 @@ public class QuestionView : Singleton<QuestionView> {
 			case -99999:
 				PrepareExamUi(_currentQuestions);
 				break;
-			case -10007:
+			case (int)Question.QuestionType.Reading:
 				PrepareReadingUi(_currentQuestions);
 				break;
 		}
@@ -646,7 +646,7 @@ public class QuestionView : Singleton<QuestionView> {
 
 		try {
 			await Singleton<AttackManager>.Instance.DoSubmit(answers, question.id, isTimeout);
-			if(_currentQuestions[0].ques_type_id == -10007) {
+			if(_currentQuestions[0].ques_type_id == (int)Question.QuestionType.Reading) {
 				var submitResult_ = Singleton<AttackManager>.Instance.GetAttackResult();
 				panelReading.ReplaceAnsweredReadingHistories(submitResult_);
 				panelReading.SetReadingIndicatorResult();
@@ -657,7 +657,7 @@ public class QuestionView : Singleton<QuestionView> {
 			PlayResultAnimation(submitResult.correct);
 			_currentPanel = PanelResult;
 		} catch(Exception e) {
-			if(_currentQuestions[0].ques_type_id == -10007) panelReading.SetReadingIndicatorResult();
+			if(_currentQuestions[0].ques_type_id == (int)Question.QuestionType.Reading) panelReading.SetReadingIndicatorResult();
 			Singleton<AnalyticsManager>.Instance.Log(AnswerQuestionEvents.AnswerException(e.Message));
 			HandleSubmitException(isTimeout);
 		}
@@ -943,7 +943,7 @@ public class QuestionView : Singleton<QuestionView> {
 				case -99999:
 					panelExam.SetWebViewObject(webviewObj);
 					break;
-				case -10007:
+				case (int)Question.QuestionType.Reading:
 					panelReading.SetWebViewObject(webviewObj);
 					break;
 			}
@@ -954,7 +954,7 @@ public class QuestionView : Singleton<QuestionView> {
 		QuestionRenderer.PrepareWebAssets();
 		ShowWebViewLoadingProgress(webviewObj);
 		try {
-			if(Singleton<QuestionManager>.Instance.isDoingPreQuiz || _currentQuestions[0].ques_type_id == -10007)
+			if(Singleton<QuestionManager>.Instance.isDoingPreQuiz || _currentQuestions[0].ques_type_id == (int)Question.QuestionType.Reading)
 				await panelReading.ToFirstView();
 			else
 				await webviewObj.Load();
@@ -1055,7 +1055,7 @@ public class QuestionView : Singleton<QuestionView> {
 	private void HideForTimesUp() {
 		panelAnswer.Hide(true);
 		webviewObj.HideWebView();
-		if(GetCurrentQuestion().ques_type_id == -10007) {
+		if(GetCurrentQuestion().ques_type_id == (int)Question.QuestionType.Reading) {
 			panelReading.Hide();
 		}
 

@@ -32,7 +32,7 @@ public class AnswerView : MonoBehaviour
 				break;
 			case "fill":
 			case "alternate_fill":
-				if (question.ques_type_id == -10005)
+				if (question.ques_type_id == (int)Question.QuestionType.DynaFillIn)
 				{
 					SetAnswerPanel(panelDynaFillIn, question, onSubmitAnswersCallback);
 				}
@@ -66,7 +66,7 @@ public class AnswerView : MonoBehaviour
 	{
 		switch (question.ques_type_id)
 		{
-			case -10000:
+			case (int)Question.QuestionType.DynaChoice:
 				var questionChoice = Singleton<QuestionManager>.Instance.GetQuestionChoice(question.q_info_id);
 				if (answers != null)
 				{
@@ -85,13 +85,13 @@ public class AnswerView : MonoBehaviour
 				}
 				break;
 			case 2:
-			case -10005:
+			case (int)Question.QuestionType.DynaFillIn:
 				SetReadingBasicAnswerPanel(panelDynaFillIn, question, onSubmitAnswersCallback, answers);
 				break;
-			case -10003:
+			case (int)Question.QuestionType.TrueFalse:
 				SetReadingBasicAnswerPanel(panelSelection, question, onSubmitAnswersCallback, answers);
 				break;
-			case -10010:
+			case (int)Question.QuestionType.Essay:
 				var questionFillin = Singleton<QuestionManager>.Instance.GetQuestionFillIn(question.q_info_id);
 				SetReadingEssayAnswerPanel(panelEssay, questionFillin, onSubmitAnswersCallback, answers);
 				break;

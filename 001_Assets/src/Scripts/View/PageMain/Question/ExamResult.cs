@@ -51,7 +51,7 @@ public class ExamResult {
 			var hasSubmitted = false;
 			var isCorrect = false;
 			var qInfoID = int.Parse(qResult["q_info_id"].ToString());
-			var qType = qResult["ques_type"].ToString() == "essay" ? -10010 : -10000;
+			var qType = qResult["ques_type"].ToString() == "essay" ? (int)Question.QuestionType.Essay : (int)Question.QuestionType.DynaChoice;
 			if (qResult["correct"] == null) {
 				hasSubmitted = true;
 			}
