@@ -139,8 +139,8 @@ public class QuestionMaterial
 
     public void UpdateFromPreQuizJson(Dictionary<string, object> data, int gcId)
     {
-        id = -3;
-        question_id = -3;
+        id = Question.PreQuizQuestionId;
+        question_id = Question.PreQuizQuestionId;
         gamecharacter_id = gcId;
         material_type = DefaultMaterialType;
         question_sequential_id = -2;

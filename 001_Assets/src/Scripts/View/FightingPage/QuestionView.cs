@@ -573,7 +573,7 @@ public class QuestionView : Singleton<QuestionView> {
 
 	private void AdjustPreQuizAnswerPanel() {
 		if(panelAnswer != null) {
-			panelAnswer.InitAnswerPanel(Singleton<QuestionManager>.Instance.GetQuestion(-3), OnSubmitPreQuizAnswers);
+			panelAnswer.InitAnswerPanel(Singleton<QuestionManager>.Instance.GetQuestion(Question.PreQuizQuestionId), OnSubmitPreQuizAnswers);
 		}
 	}
 
