@@ -152,27 +152,27 @@ public class MapMenu : Singleton<MapMenu> {
         }
         if (btnChooseContent != null) {
             btnChooseContent.onClick.AddListener(async () => {
-                if (!_isOpeningIcon) await OpenDropMenuIcon(OpenContentChoosePanel());
+                await OpenDropMenuIcon(OpenContentChoosePanel);
             });
         }
         if (btnShop != null) {
             btnShop.onClick.AddListener(async () => {
-                if (!_isOpeningIcon) await OpenDropMenuIcon (OpenShopPanel());
+                await OpenDropMenuIcon (OpenShopPanel);
             });
         }
         if (btnForge != null) {
             btnForge.onClick.AddListener(async () => {
-                if (!_isOpeningIcon) await OpenDropMenuIcon (OpenForgePanel());
+                await OpenDropMenuIcon (OpenForgePanel);
             });
         }
         if (btnFriends != null) {
             btnFriends.onClick.AddListener(async () => {
-                if (!_isOpeningIcon) await OpenDropMenuIcon (OpenFriendPanel());
+                await OpenDropMenuIcon (OpenFriendPanel);
             });
         }
         if (btnMission != null) {
             btnMission.onClick.AddListener(async () => {
-                if (!_isOpeningIcon) await OpenDropMenuIcon (OpenMissionPanel());
+                await OpenDropMenuIcon (OpenMissionPanel);
             });
         }
         if (btnMore != null) {
@@ -353,9 +353,10 @@ public class MapMenu : Singleton<MapMenu> {
         await Singleton<ScenesController>.Instance.SwitchScreen("HexagonMap", "Shop");
     }
 
-    private async UniTask OpenDropMenuIcon(UniTask openMenuIconTask) {
+    private async UniTask OpenDropMenuIcon(Func<UniTask> openMenuIcon) {
         if(_isOpeningIcon)
             return;
+        var openMenuIconTask = openMenuIcon();
         Singleton<ModalFactory>.Instance.ShowLoadingModal(ModalFactory.HasBackground.Yes);
         _isOpeningIcon = true;
         backCommandInvoke.AnimLock();
