@@ -228,7 +228,6 @@ public class MissionDetailPanel : ModalBounce
 		}
 		catch (System.Exception ex)
 		{
-			Singleton<ModalFactory>.Instance.HideLoadingModal();
 			Singleton<ModalFactory>.Instance.ShowTip(ex.Message, null, null, TextAlignmentOptions.TopLeft);
 		}
 	}
