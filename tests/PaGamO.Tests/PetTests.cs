@@ -74,6 +74,26 @@ namespace PaGamO.Tests
 		}
 
 		[Fact]
+		public void ConfirmingAsSoonAsTheGlowEndsStillTakesThePickedPet()
+		{
+			using var game = InPetCourse();
+			game.Click(Menu + "MapBlock/btnMap");
+			Assert.True(game.RunUntil(() => game.Find(Dialogue + "btnNext") != null), game.Screen);
+			game.Click(Dialogue + "btnNext");
+			game.Click(Dialogue + "btnNext");
+			game.RunUntil(() => game.Find(Choose + "MiddleGroup/partnerFrameR/PartnerBtn") != null);
+			// The pick lands just after a glow step, so the glow's next turn (0.4 s on) opens confirm before the pick is stored.
+			var glowOrder = typeof(PartnerChooseController).GetField("_glowOrder", BindingFlags.NonPublic | BindingFlags.Instance);
+			var chooser = game.Find(Choose.TrimEnd('/')).GetComponentInParent<PartnerChooseController>();
+			Assert.True(game.RunUntil(() => (int)glowOrder.GetValue(chooser) == 1));
+			game.Click(Choose + "MiddleGroup/partnerFrameR/PartnerBtn");
+			game.RunUntil(() => game.Find(Choose + "BottomGroup/btnConfirm").GetComponent<UnityEngine.UI.Button>().interactable);
+			game.Click(Choose + "BottomGroup/btnConfirm");
+			Assert.True(game.RunUntil(() => game.Screen.Contains("A fine choice!")), game.Screen);
+			Assert.Equal("cat", (string)game.Server.FindUser(GameServer.SeedAccount)["gc"]["pet_info"]["name"]);
+		}
+
+		[Fact]
 		public void PetWalksSpeaksWhenTappedAndCanBeCarriedOverItsLand()
 		{
 			using var game = new Game();

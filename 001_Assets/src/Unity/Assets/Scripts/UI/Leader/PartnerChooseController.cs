@@ -194,6 +194,7 @@ public class PartnerChooseController : MonoBehaviour
 
     private async void ShowFinalPanel()
     {
+        await UniTask.WaitUntil(() => !_isSelectingPartner);
         MoveBottomPanel(false);
         topFade.StartFade(0.5f, false);
         midFade.StartFade(0.5f, false);
