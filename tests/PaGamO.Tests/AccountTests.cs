@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.Json.Nodes;
 using Stubs.Server;
 using TMPro;
 using UnityEngine;
@@ -330,8 +331,11 @@ namespace PaGamO.Tests
 			Assert.Equal(-80f, AudioController.Instance.GetMusicVolume());
 			game.Click(Settings + "gamePanel/btnSwitchSound");
 			Assert.False(AudioController.Instance.EffectSoundEnable());
+			// The server has no texts of its own in Chinese and answers with English ones: a server text then shows its key.
+			game.Server.Route("POST", "/api/application/translations", c => new JsonObject { ["language"] = "en", ["data"] = new JsonObject() }, auth: false);
 			game.Click(Settings + "gamePanel/btnZhTw");
 			Assert.True(game.RunUntil(() => I2.Loc.LocalizationManager.CurrentLanguageCode == "zh-TW"));
+			Assert.Equal("missions.sign_in.title", ServerTranslationManager.Instance.T("missions.sign_in.title"));
 			Assert.Equal("zh-TW", (string)game.Server.FindUser(GameServer.SeedAccount)["language_setting"]);
 		}
 

@@ -52,10 +52,10 @@ public class ServerTranslationManager : Singleton<ServerTranslationManager>
         var currentLanguageCode = LocalizationManager.CurrentLanguageCode;
         var rexBrackets = new Regex("%{(.*?)}", RegexOptions.Multiline);
         string[] splitString = key.Split('.');
-        Dictionary<string, object> dataMap = _serverTranslationMap[currentLanguageCode];
 
         try
         {
+            Dictionary<string, object> dataMap = _serverTranslationMap[currentLanguageCode];
             Dictionary<string, object> tmp = dataMap;
             for (int i = 0; i < splitString.Length; i++)
             {
