@@ -57,8 +57,8 @@ public class Tutorial : MonoBehaviour
     {
         if (stepIndex >= _tutorialSteps.Length)
         {
-            _currentStep = 0;
             EndTutorial();
+            _currentStep = 0;
             return;
         }
 
