@@ -116,8 +116,8 @@ public class RankingPanel : SlideDownPanel
     private void AddRanks(ListViewSimple listViewRanking, List<Rank> rankList)
     {
         if (listViewRanking == null) return;
-        if (rankList.Count == 0) return;
         listViewRanking.ClearList();
+        if (rankList.Count == 0) return;
         listViewRanking.SetOnAddedEvent(OnRankAdded);
         foreach (Rank rank in rankList)
         {
