@@ -24,6 +24,11 @@ public class MessageCenter : Singleton<MessageCenter>
         OnMessageUpdatedHandler += callback;
     }
 
+    public void RemoveOnMessageUpdatedCallback(OnMessageUpdated callback)
+    {
+        OnMessageUpdatedHandler -= callback;
+    }
+
     public IEnumerable<PublicMessage> GetPublicMessages()
     {
         return _pubMsgs;

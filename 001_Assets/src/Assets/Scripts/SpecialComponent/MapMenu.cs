@@ -194,6 +194,11 @@ public class MapMenu : Singleton<MapMenu> {
         Singleton<MissionCenter>.Instance.AddOnMissionUpdatedCallback(OnMissionNotificationUpdated);
     }
 
+    private void OnDestroy() {
+        Singleton<MessageCenter>.Instance.RemoveOnMessageUpdatedCallback(OnMessageNotificationUpdated);
+        Singleton<MissionCenter>.Instance.RemoveOnMissionUpdatedCallback(OnMissionNotificationUpdated);
+    }
+
     public void InitMapMenuSetting() {
         SettingPanelTopMenu();
     }

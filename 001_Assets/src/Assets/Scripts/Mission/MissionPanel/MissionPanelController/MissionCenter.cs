@@ -25,6 +25,11 @@ public class MissionCenter : Singleton<MissionCenter>
         OnMissionUpdatedHandler += callback;
     }
 
+    public void RemoveOnMissionUpdatedCallback(OnMissionUpdated callback)
+    {
+        OnMissionUpdatedHandler -= callback;
+    }
+
     public bool HasNewMission { get; set; }
 
     public bool HasOnGoingMission()

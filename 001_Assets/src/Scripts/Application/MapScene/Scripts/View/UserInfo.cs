@@ -97,6 +97,11 @@ public class UserInfo : MonoBehaviour
         Singleton<MessageCenter>.Instance.AddOnMessageUpdatedCallback(CheckAlertsMessage);
     }
 
+    private void OnDestroy()
+    {
+        Singleton<MessageCenter>.Instance.RemoveOnMessageUpdatedCallback(CheckAlertsMessage);
+    }
+
     public void TogglePanel()
     {
         if (_isSliding)
