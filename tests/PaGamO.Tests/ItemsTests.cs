@@ -205,7 +205,7 @@ namespace PaGamO.Tests
 			Tap(game, "PanelGiftList/panelObject/scrollPanel/Friend/btnGift");
 			Assert.True(game.RunUntil(() => ServerCount(game, "student02", 1) == 5));
 			Assert.Equal(1, ServerCount(game, "student01", 1));
-			Assert.Contains("Gift/Sent", game.Screen);
+			Assert.True(game.RunUntil(() => game.Screen.Contains("Gift/Sent")), game.Screen);
 		}
 
 		/// On the map: taps the land (hx, hy) and waits for its info panel.
