@@ -53,15 +53,22 @@ namespace PaGamO.Tests
 			FrameLoop.RunFrame();
 		}
 
-		[Fact]
-		public void NewPlayerChoosesAPetOnEnteringTheMap()
+		/// A new player in the pet course goes to the map, past the captain's welcome, to the choice of a pet.
+		static Game AtPetChoice()
 		{
-			using var game = InPetCourse();
+			var game = InPetCourse();
 			game.Click(Menu + "MapBlock/btnMap");
 			Assert.True(game.RunUntil(() => game.Screen.Contains(Dialogue + "textDialogue: Welcome to the island, Student One ! I am the captain.")), game.Screen);
 			game.Click(Dialogue + "btnNext");
 			game.Click(Dialogue + "btnNext");
 			game.RunUntil(() => game.Find(Choose + "MiddleGroup/partnerFrameR/PartnerBtn") != null);
+			return game;
+		}
+
+		[Fact]
+		public void NewPlayerChoosesAPetOnEnteringTheMap()
+		{
+			using var game = AtPetChoice();
 			Assert.Equal("Cat", game.Find(Choose + "MiddleGroup/partnerFrameR/PartnerName").GetComponent<UnityEngine.UI.Text>().text);
 			game.Click(Choose + "MiddleGroup/partnerFrameR/PartnerBtn");
 			game.RunUntil(() => game.Find(Choose + "BottomGroup/btnConfirm").GetComponent<UnityEngine.UI.Button>().interactable);
@@ -76,12 +83,7 @@ namespace PaGamO.Tests
 		[Fact]
 		public void ConfirmingAsSoonAsTheGlowEndsStillTakesThePickedPet()
 		{
-			using var game = InPetCourse();
-			game.Click(Menu + "MapBlock/btnMap");
-			Assert.True(game.RunUntil(() => game.Find(Dialogue + "btnNext") != null), game.Screen);
-			game.Click(Dialogue + "btnNext");
-			game.Click(Dialogue + "btnNext");
-			game.RunUntil(() => game.Find(Choose + "MiddleGroup/partnerFrameR/PartnerBtn") != null);
+			using var game = AtPetChoice();
 			// The pick lands just after a glow step, so the glow's next turn (0.4 s on) opens confirm before the pick is stored.
 			var glowOrder = typeof(PartnerChooseController).GetField("_glowOrder", BindingFlags.NonPublic | BindingFlags.Instance);
 			var chooser = game.Find(Choose.TrimEnd('/')).GetComponentInParent<PartnerChooseController>();
