@@ -4,6 +4,7 @@
 // keeps the little state a job needs (users with passwords and sessions, their game character, lands, bag...).
 // The caller is known by the "Authorization: Bearer <token>" header or the "session" cookie set at sign-in.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -27,7 +28,7 @@ namespace Stubs.Server
 		/// <summary>Accounts: the user's fields plus "password", "token", "gc" (game character), "lands", "bag"...</summary>
 		public List<JsonObject> Users { get; } = new List<JsonObject>();
 		/// <summary>"VERB /path" of every request answered, oldest first.</summary>
-		public List<string> Requests { get; } = new List<string>();
+		public ConcurrentQueue<string> Requests { get; } = new ConcurrentQueue<string>();
 
 		public static GameServer Start()
 		{
@@ -101,7 +102,7 @@ namespace Stubs.Server
 			var call = new Call { Server = this, Verb = request.HttpMethod, Path = path };
 			lock (_lock)
 			{
-				Requests.Add(call.Verb + " " + path);
+				Requests.Enqueue(call.Verb + " " + path);
 				try
 				{
 					call.Params = ReadParams(request);

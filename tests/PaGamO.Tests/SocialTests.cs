@@ -203,7 +203,7 @@ namespace PaGamO.Tests
 			game.EnterMap();
 			MissionAction(game, "Answer five questions", "btnStart");
 			Assert.True(Shows(game, "ModalMessage/modalPanelObject/message: Mission/Tip/LetsFighting"), game.Screen);
-			Assert.True(game.RunUntil(() => Status(game, 1) == "start"), game.Screen);
+			Assert.True(game.RunUntil(() => Status(game, 1) == "start" && game.Find(Missions) == null), game.Screen);
 			MissionAction(game, "Answer five questions", "btnParse");
 			Confirm(game);
 			Assert.True(game.RunUntil(() => Status(game, 1) == "suspend"), game.Screen);
@@ -231,7 +231,7 @@ namespace PaGamO.Tests
 			using var game = new Game();
 			game.EnterMap();
 			MissionAction(game, "Answer five questions", "btnStart");
-			Assert.True(game.RunUntil(() => Status(game, 1) == "start"), game.Screen);
+			Assert.True(game.RunUntil(() => Status(game, 1) == "start" && game.Find(Missions) == null), game.Screen);
 			MissionAction(game, "Win two battles", "btnStart");
 			Assert.True(Shows(game, "ModalConfirm/modalPanelObject/message: Mission/Tip/PauseMissionBeforeStart"), game.Screen);
 			Confirm(game);
